@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text;
 using EIBA.Interop.EtecDOM;
 using JaldeLor.Properties;
-using MyExceptions;
+using static JaldeLor.MyExceptions;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;

@@ -262,6 +262,10 @@ namespace JaldeLor
 				public const byte ReadRuntimeInfo2_cmd_resp_stepCode_size = 1;
 				public const byte ReadRuntimeInfo2_cmd_resp_frequency_idx = 9;
 				public const byte ReadRuntimeInfo2_cmd_resp_frequency_size = 1;
+				public const byte MODE_0x01 = 0x01;
+				public const byte RPS = 0xF6;
+				public const byte ONE_BS = 0xD5;
+				public const byte FOUR_BS = 0xA5;
 				
 				#endregion
 			#region LNK FILE / FACT SHEETS

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using EIBA.Interop.EtecHawk;
 using System.Xml;
 using JaldeLor.Model;
-using JaldeLor.EventArgs;
-using JaldeLor.Model.Controller;
 
 
 namespace JaldeLor

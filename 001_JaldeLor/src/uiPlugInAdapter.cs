@@ -8,7 +8,7 @@ using System.Threading;
 using System.Globalization;
 
 using JaldeLor.Model;
-using MyExceptions;
+using static JaldeLor.MyExceptions;
 
 namespace JaldeLor
 {    

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using JaldeLor.UI_Design;
 
 namespace JaldeLor.Model
 {

@@ -1,4 +1,3 @@
-using JaldeLor.Description;
 using JaldeLor.FSMs;
 using JaldeLor.FSMs.BusFSMs;
 

@@ -2,7 +2,6 @@ using EIBA.DownloadImageHelper;
 using EIBA.Interop.EtecDOM;
 using EIBA.Interop.EtecHawk;
 using JaldeLor.BusProcesses;
-using JaldeLor.Reports;
 using JaldeLor.Tools;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using EIBA.DownloadImageHelper;
 using EIBA.Hawk.Utils;
 using DeviceConfigurationTables = JaldeLor.DeviceConfigurationTables;
-using Settings_v2 = JaldeLor.Settings.Settings_v2;
 using Percentage = JaldeLor.Tools.Percentage;
 
 namespace JaldeLor.FSMs.BusFSMs

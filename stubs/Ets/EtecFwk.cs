@@ -1,0 +1,85 @@
+// Stand-in for the host's framework interop assembly (namespace EIBA.Interop.EtecFwk): the services a
+// plug-in asks the framework for, written from the plug-ins' callers. Plain managed classes, no COM.
+using System;
+
+namespace EIBA.Interop.EtecFwk
+{
+    /// <summary>Hands out the framework's services by id.</summary>
+    public interface IServiceProvider
+    {
+        void RemoteQueryService(ref Guid guidService, ref Guid riid, out object ppvObject);
+    }
+
+    /// <summary>
+    /// The framework manager. The stand-in host offers no remote services (no event manager, so no
+    /// bulk operation): every query gives null.
+    /// </summary>
+    public class FwkManagerClass : IServiceProvider
+    {
+        public void RemoteQueryService(ref Guid guidService, ref Guid riid, out object ppvObject)
+        {
+            ppvObject = null;
+        }
+    }
+
+    public enum LOGSEVERITY
+    {
+        LOG_SEVERITY_WARNING = 2,
+        FWKLOG_WARNING = LOG_SEVERITY_WARNING,
+        LOG_SEVERITY_ERROR = 3,
+    }
+
+    /// <summary>Writes to the host's log.</summary>
+    public interface ILogSource
+    {
+        void Log(LOGSEVERITY severity, string message);
+    }
+
+    /// <summary>The host's log is the console of the stand-in host.</summary>
+    public class LogSourceClass : ILogSource
+    {
+        public void Log(LOGSEVERITY severity, string message)
+        {
+            Console.WriteLine("[log " + (severity == LOGSEVERITY.LOG_SEVERITY_ERROR ? "error" : "warning") + "] " + message);
+        }
+    }
+
+    public interface ILocalise
+    {
+        /// <summary>The language the host runs in.</summary>
+        void GetDefaultLCID(out uint lcid);
+    }
+
+    /// <summary>The stand-in host runs in English (United States).</summary>
+    public class LocaliseClass : ILocalise
+    {
+        public const uint HostLCID = 1033;
+
+        public void GetDefaultLCID(out uint lcid)
+        {
+            lcid = HostLCID;
+        }
+    }
+
+    /// <summary>Formats values as the host shows them.</summary>
+    public class FormatterParserClass
+    {
+        /// <summary>Group addresses are shown in three levels, main/middle/sub.</summary>
+        public static bool TwoLevelGroupAddresses = false;
+
+        /// <summary>
+        /// Formats a value of the named type; the stand-in knows the type "eteC.GroupAddress", a
+        /// 16-bit group address: main group 5 bits, middle group 3 bits, sub group 8 bits (two-level
+        /// style: main group and 11-bit sub group).
+        /// </summary>
+        public string Format(int value, string typeName, int flags)
+        {
+            if (typeName != "eteC.GroupAddress")
+                throw new ArgumentException("unknown type " + typeName, "typeName");
+            int main = (value >> 11) & 0x1F;
+            if (TwoLevelGroupAddresses)
+                return main + "/" + (value & 0x7FF);
+            return main + "/" + ((value >> 8) & 0x07) + "/" + (value & 0xFF);
+        }
+    }
+}

@@ -73,6 +73,19 @@ namespace EIBA.Interop.EtecDOM
     public interface DeviceCommunicationObject : IDeviceCommunicationObject
     {
         new string Name { get; set; }
+        // The setters below are what JaldeLor's CommunicationObjectFunctions.apply_properties writes.
+        new string Description { get; set; }
+        new short CommunicationObjectLength { get; set; }
+        new bool CommunicationEnabled { get; set; }
+        new bool ReadEnabled { get; set; }
+        new bool WriteEnabled { get; set; }
+        new bool TransmissionEnabled { get; set; }
+        new bool UpdateEnabled { get; set; }
+        new EtecTransmissionPriority TransmissionPriority { get; set; }
+        /// <summary>Datapoint type main number (EibDataType.ID); 0 when none is set.</summary>
+        short DataType { get; set; }
+        /// <summary>Datapoint type sub number (EibDataSubtype.ID).</summary>
+        short DataSubtype { get; set; }
     }
 
     public interface IDeviceCommunicationObjects : IEnumerable
@@ -114,6 +127,10 @@ namespace EIBA.Interop.EtecDOM
 
     public interface Associations : IAssociations
     {
+        /// <summary>Links the object with a group address given as text in the project's group address style (e.g. "1/2/3").</summary>
+        void Add(string groupAddress);
+        /// <summary>Removes every link of the object.</summary>
+        void Clear();
     }
 
     /// <summary>The link of a communication object with a group address.</summary>

@@ -296,6 +296,9 @@ namespace Ets
                 ComObjects.Select(c => new XElement("ComObjectValue",
                     new XAttribute("UniqueNumber", c.CommunicationObject.UniqueNumber),
                     new XAttribute("Name", c.Name),
+                    new XAttribute("Description", c.Description),
+                    new XAttribute("Length", c.CommunicationObjectLength),
+                    new XAttribute("Flags", Flags(c)),
                     new XAttribute("Priority", c.TransmissionPriority),
                     new XAttribute("DataType", c.DataType),
                     new XAttribute("DataSubtype", c.DataSubtype),
@@ -337,6 +340,14 @@ namespace Ets
             {
                 DeviceComObject comObject = device.ComObjects.First(c => c.CommunicationObject.UniqueNumber == (int)e.Attribute("UniqueNumber"));
                 comObject.Name = (string)e.Attribute("Name");
+                comObject.Description = (string)e.Attribute("Description");
+                comObject.CommunicationObjectLength = (short)(int)e.Attribute("Length");
+                string flags = (string)e.Attribute("Flags");
+                comObject.CommunicationEnabled = flags.Contains('C');
+                comObject.ReadEnabled = flags.Contains('R');
+                comObject.WriteEnabled = flags.Contains('W');
+                comObject.TransmissionEnabled = flags.Contains('T');
+                comObject.UpdateEnabled = flags.Contains('U');
                 comObject.TransmissionPriority = (EtecTransmissionPriority)Enum.Parse(typeof(EtecTransmissionPriority), (string)e.Attribute("Priority"));
                 comObject.DataType = (short)(int)e.Attribute("DataType");
                 comObject.DataSubtype = (short)(int)e.Attribute("DataSubtype");
@@ -349,8 +360,17 @@ namespace Ets
 
         private static string Flags(ProgramComObject c)
         {
-            return (c.CommunicationEnabled ? "C" : "") + (c.ReadEnabled ? "R" : "") + (c.WriteEnabled ? "W" : "")
-                + (c.TransmissionEnabled ? "T" : "") + (c.UpdateEnabled ? "U" : "");
+            return Flags(c.CommunicationEnabled, c.ReadEnabled, c.WriteEnabled, c.TransmissionEnabled, c.UpdateEnabled);
+        }
+
+        private static string Flags(IDeviceCommunicationObject c)
+        {
+            return Flags(c.CommunicationEnabled, c.ReadEnabled, c.WriteEnabled, c.TransmissionEnabled, c.UpdateEnabled);
+        }
+
+        private static string Flags(bool communication, bool read, bool write, bool transmission, bool update)
+        {
+            return (communication ? "C" : "") + (read ? "R" : "") + (write ? "W" : "") + (transmission ? "T" : "") + (update ? "U" : "");
         }
 
         #endregion
@@ -367,18 +387,26 @@ namespace Ets
             _device = device;
             _definition = definition;
             Name = definition.Name;
+            Description = definition.Description;
+            CommunicationObjectLength = definition.Length;
+            CommunicationEnabled = definition.CommunicationEnabled;
+            ReadEnabled = definition.ReadEnabled;
+            WriteEnabled = definition.WriteEnabled;
+            TransmissionEnabled = definition.TransmissionEnabled;
+            UpdateEnabled = definition.UpdateEnabled;
             TransmissionPriority = EtecTransmissionPriority.ETS_PRIO_LOW;
         }
 
+        // The device's own values, first those of the program's definition.
         public string Name { get; set; }
-        public string Description { get { return _definition.Description; } }
+        public string Description { get; set; }
         public short CommunicationObjectNumber { get { return _definition.Number; } }
-        public short CommunicationObjectLength { get { return _definition.Length; } }
-        public bool CommunicationEnabled { get { return _definition.CommunicationEnabled; } }
-        public bool ReadEnabled { get { return _definition.ReadEnabled; } }
-        public bool WriteEnabled { get { return _definition.WriteEnabled; } }
-        public bool TransmissionEnabled { get { return _definition.TransmissionEnabled; } }
-        public bool UpdateEnabled { get { return _definition.UpdateEnabled; } }
+        public short CommunicationObjectLength { get; set; }
+        public bool CommunicationEnabled { get; set; }
+        public bool ReadEnabled { get; set; }
+        public bool WriteEnabled { get; set; }
+        public bool TransmissionEnabled { get; set; }
+        public bool UpdateEnabled { get; set; }
         public EtecTransmissionPriority TransmissionPriority { get; set; }
         /// <summary>Datapoint type main and sub number; 0 when none is set.</summary>
         public short DataType { get; set; }
@@ -430,11 +458,33 @@ namespace Ets
         public short ID { get; private set; }
     }
 
-    public class AssociationList : List<IAssociation>, Associations
+    /// <summary>The links of one object, over its list of group addresses.</summary>
+    public class AssociationList : Associations
     {
-        public AssociationList(IEnumerable<int> groupAddresses)
+        private readonly List<int> _groupAddresses;
+
+        public AssociationList(List<int> groupAddresses)
         {
-            AddRange(groupAddresses.Select(g => (IAssociation)new Association(g)));
+            _groupAddresses = groupAddresses;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _groupAddresses.Select(g => (IAssociation)new Association(g)).ToList().GetEnumerator();
+        }
+
+        /// <summary>Links a group address written main/middle/sub (or main/sub in two-level style).</summary>
+        public void Add(string groupAddress)
+        {
+            int[] parts = groupAddress.Split('/').Select(t => int.Parse(t, CultureInfo.InvariantCulture)).ToArray();
+            int address = parts.Length == 3 ? (parts[0] << 11) | (parts[1] << 8) | parts[2] : (parts[0] << 11) | parts[1];
+            if (!_groupAddresses.Contains(address))
+                _groupAddresses.Add(address);
+        }
+
+        public void Clear()
+        {
+            _groupAddresses.Clear();
         }
     }
 

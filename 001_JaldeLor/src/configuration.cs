@@ -378,6 +378,8 @@ namespace JaldeLor
                 run_RunningDialog(Resources.text73, RunningDialog.RunningDialogMode.SAVE_SETTING_IN_DB_AND_UPDATE_ETS, false, true);
             }
             CustomTreeNodes.update_treeView(this, Constants.settings, treeView1, ts, Constants.settings.hideDisabledKNXobjects);
+            // Mono keeps a node of the cleared tree selected (e.g. of a deleted device): nothing is selected then
+            if (treeView1.SelectedNode != null && treeView1.SelectedNode.TreeView != treeView1) treeView1.SelectedNode = null;
             update_controlsPanels(treeView1.SelectedNode, true, true);
         }
 

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using EIBA.DownloadImageHelper;
 using EIBA.Interop.EtecDOM;
+using Ets;
 
 namespace EIBA.Interop.EtecHawk
 {
@@ -95,7 +96,7 @@ namespace EIBA.Interop.EtecHawk
             object deviceRef = null;
             if (pDeviceData != null) pDeviceData.get_DeviceRef(out deviceRef);
             IDevice device = deviceRef as IDevice;
-            if (device == null) throw new ArgumentException("No device to create the image for.", "pDeviceData");
+            if (device == null) throw HResultCodes.Exception(HResultCodes.ETECDOM_E_NO_DEVICE, "The download names no device of the project.");
 
             // Communication object table: count, then per visible object its number, its flags and its length code.
             byte[] memory = new byte[MemoryLength];

@@ -64,7 +64,7 @@ namespace EIBA.Hawk.Utils
         public const string NoDeviceMessage = "No device answers on the bus.";
         public const string NotConnectedMessage = "The device is not connected.";
         /// <summary>HRESULT of a CompareProperty whose value differs; its message contains the code.</summary>
-        public const int E_COMPARE_FAILED = unchecked((int)0xC0042B09);
+        public const int E_COMPARE_FAILED = HResultCodes.HAWK_E_COMPARE_FAILED;
         public const int E_FAIL = unchecked((int)0x80004005);
 
         private readonly IDevice device;

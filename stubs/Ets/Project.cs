@@ -45,6 +45,7 @@ namespace Ets
         {
             Project project = new Project();
             project.Devices.Add(AlarmPanel.Create());
+            project.Devices.Add(GatewayDevice.Create());
             return project;
         }
 
@@ -83,6 +84,57 @@ namespace Ets
                 program.ComObjects.Add(new ProgramComObject(n, (short)(n - 1), name, "", length, true, true, write, true, false, parameter, 1));
             }
             return new Device("Alarm panel, ground floor", program);
+        }
+    }
+
+    /// <summary>
+    /// The KNX-EnOcean gateway device that the 001 plug-in configures: 253 communication objects
+    /// (numbers 0-252), each shown or hidden by its own parameter, and the simulated gateway on the
+    /// bus (Gateway.Install).
+    /// </summary>
+    public static class GatewayDevice
+    {
+        public const string ProgramName = "KNX-EnOcean gateway";
+        public const int ManufacturerId = 0x00C5;
+        public const int DeviceType = 0x0001;
+        /// <summary>2.8: above the catalogue's minimum firmware (1.0, packed 0x10); from 0x27 on the device info reads its radio's versions too.</summary>
+        public const short Version = 0x28;
+        public const int ObjectCount = 253;
+        /// <summary>Parameter 1000+n+1 shows object n (value 1) or hides it (value 0); the object's UniqueNumber is n+1.</summary>
+        public const int ParameterBase = 1000;
+
+        /// <summary>A new gateway: every object hidden and unnamed until the plug-in shows it.</summary>
+        public static Device Create()
+        {
+            ApplicationProgram program = new ApplicationProgram(ProgramName, ManufacturerId, DeviceType, Version);
+            ParameterType visibility = new ParameterType(EtecBaseType.eBTnumber, new ParameterEnumValue(0, "hidden"), new ParameterEnumValue(1, "shown"));
+            for (int n = 0; n < ObjectCount; n++)
+            {
+                ProgramParameter parameter = new ProgramParameter(ParameterBase + n + 1, "Object" + n.ToString("000") + "Visible", visibility, 0);
+                program.Parameters.Add(parameter);
+                program.ComObjects.Add(new ProgramComObject(n + 1, (short)n, "Object " + n, "", 0, true, false, true, true, false, parameter, 1));
+            }
+            Device device = new Device("KNX-EnOcean gateway", program);
+            Gateway.Install(device);
+            return device;
+        }
+
+        /// <summary>
+        /// What the host does when a device is copied: a new device of the same program with the
+        /// source's parameter values, object names and flags, no links, no plug-in data, and a
+        /// gateway of its own on the bus.
+        /// </summary>
+        public static Device Copy(Device source, string name)
+        {
+            XElement x = source.ToXml();
+            x.Elements("ExtData").Remove();
+            x.Elements("Gateway").Remove();
+            x.Descendants("Association").Remove();
+            x.SetAttributeValue("Name", name);
+            x.SetAttributeValue("ParametersLoaded", 0);
+            Device copy = Device.FromXml(x);
+            Gateway.Install(copy);
+            return copy;
         }
     }
 
@@ -303,7 +355,8 @@ namespace Ets
                     new XAttribute("DataType", c.DataType),
                     new XAttribute("DataSubtype", c.DataSubtype),
                     c.GroupAddresses.Select(g => new XElement("Association", new XAttribute("GroupAddress", g))))),
-                _extData.Select(e => new XElement("ExtData", new XAttribute("Creator", e.Key), Convert.ToBase64String(e.Value))));
+                _extData.Select(e => new XElement("ExtData", new XAttribute("Creator", e.Key), Convert.ToBase64String(e.Value))),
+                Gateway.ToXml(this));
         }
 
         internal static Device FromXml(XElement x)
@@ -355,6 +408,7 @@ namespace Ets
             }
             foreach (XElement e in x.Elements("ExtData"))
                 device._extData[(string)e.Attribute("Creator")] = Convert.FromBase64String(e.Value);
+            Gateway.FromXml(device, x.Element("Gateway"));
             return device;
         }
 

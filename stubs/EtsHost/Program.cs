@@ -16,6 +16,10 @@ namespace EtsHost
             {
                 { "menu", Tuple.Create<string, Func<Project, string[], int>>("[N]  context menu of the alarm panel; N chooses entry N without the popup", ContextMenuHost.Run) },
                 { "show", Tuple.Create<string, Func<Project, string[], int>>("     prints the devices' objects and parameters", Show) },
+                { "parameters", Tuple.Create<string, Func<Project, string[], int>>("[NAME]  parameter dialog of the gateway (the first, or the one named)", ParameterDialogHost.RunParameters) },
+                { "copy", Tuple.Create<string, Func<Project, string[], int>>("[NAME]  copies the gateway; the plug-in copies its settings (OnAddDevice)", ParameterDialogHost.RunCopy) },
+                { "download", Tuple.Create<string, Func<Project, string[], int>>("[parameters]  downloads the gateway (with parameters: its configuration tables too)", DownloadHost.RunDownload) },
+                { "info", Tuple.Create<string, Func<Project, string[], int>>("     reads the gateway's device info", DownloadHost.RunInfo) },
             };
 
         [STAThread]

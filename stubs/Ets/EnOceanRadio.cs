@@ -1,0 +1,115 @@
+// Stand-in for the EnOcean radio traffic around the simulated gateway (Gateway.cs): the telegrams its
+// radio module receives when someone presses a button or a sensor sends, read in order from a text
+// file, and the telegrams the gateway sends itself (teach-in). Written from what the plug-in reads
+// (LearnTeach: the layout of the spontaneous telegram); no radio is involved.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace Ets
+{
+    /// <summary>
+    /// The EnOcean telegrams that reach a gateway, one after the other, and those it sends.
+    /// <para>
+    /// A telegram is written as its bytes in hex, in the layout the gateway reports it (property
+    /// 206): the RORG, the data bytes, the sender ID (4 bytes) and the status byte. RPS (F6) and 1BS
+    /// (D5) telegrams have one data byte (7 bytes in all), 4BS (A5) telegrams four, DB3..DB0 (10
+    /// bytes). In a file: one telegram a line, spaces between bytes allowed, at most 10 bytes;
+    /// everything after '#' and empty lines are left out. For example
+    /// <code>
+    /// F6 30 01 8A 4C 21 30          # rocker A pressed, sender 018A4C21
+    /// D5 08 01 93 77 05 00          # window contact, learn button
+    /// A5 08 28 0D 80 01 82 D3 10 00 # thermometer A5-02-05, teach-in, manufacturer 0x00D
+    /// </code>
+    /// </para>
+    /// </summary>
+    public class EnOceanRadio
+    {
+        /// <summary>Bytes of the gateway's spontaneous telegram property (206).</summary>
+        public const int MaxTelegramLength = 10;
+
+        private readonly Queue<byte[]> received = new Queue<byte[]>();
+
+        /// <summary>The telegrams the gateway sent, in order.</summary>
+        public readonly List<byte[]> Sent = new List<byte[]>();
+
+        /// <summary>Telegrams that will reach the gateway, in this order.</summary>
+        public EnOceanRadio(IEnumerable<byte[]> telegrams)
+        {
+            foreach (byte[] telegram in telegrams)
+                received.Enqueue(Check(telegram, "telegram"));
+        }
+
+        public EnOceanRadio() : this(new byte[0][])
+        {
+        }
+
+        /// <summary>The telegrams of a text file (see the class); a FormatException names the file and line of a wrong one.</summary>
+        public static EnOceanRadio FromFile(string path)
+        {
+            List<byte[]> telegrams = new List<byte[]>();
+            string[] lines = File.ReadAllLines(path);
+            for (int i = 0; i < lines.Length; i++)
+            {
+                byte[] telegram = Parse(lines[i], path + ":" + (i + 1));
+                if (telegram != null) telegrams.Add(telegram);
+            }
+            return new EnOceanRadio(telegrams);
+        }
+
+        /// <summary>The telegram of one line, or null when the line holds none.</summary>
+        public static byte[] Parse(string line, string where)
+        {
+            int comment = line.IndexOf('#');
+            string hex = (comment < 0 ? line : line.Substring(0, comment)).Replace(" ", "").Replace("\t", "");
+            if (hex.Length == 0)
+                return null;
+            if (hex.Length % 2 != 0 || !hex.All(Uri.IsHexDigit))
+                throw new FormatException(where + ": \"" + line.Trim() + "\" is not a telegram in hex bytes.");
+            byte[] telegram = new byte[hex.Length / 2];
+            for (int i = 0; i < telegram.Length; i++)
+                telegram[i] = byte.Parse(hex.Substring(2 * i, 2), NumberStyles.HexNumber);
+            return Check(telegram, where);
+        }
+
+        private static byte[] Check(byte[] telegram, string where)
+        {
+            if (telegram.Length == 0 || telegram.Length > MaxTelegramLength)
+                throw new FormatException(where + ": a telegram has 1 to " + MaxTelegramLength + " bytes, not " + telegram.Length + ".");
+            return telegram;
+        }
+
+        /// <summary>The telegrams that have not reached the gateway yet.</summary>
+        public int Waiting { get { return received.Count; } }
+
+        /// <summary>The next telegram that reaches the gateway, or null when no more come.</summary>
+        public byte[] Receive()
+        {
+            return received.Count == 0 ? null : received.Dequeue();
+        }
+
+        /// <summary>A telegram the gateway sends.</summary>
+        public void Send(byte[] telegram)
+        {
+            Sent.Add((byte[])telegram.Clone());
+        }
+
+        /// <summary>The telegram in the file's notation, e.g. "F6 30 01 8A 4C 21 30".</summary>
+        public static string Format(byte[] telegram)
+        {
+            return string.Join(" ", telegram.Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>Makes this the radio traffic of every gateway of the devices (all hear the same telegrams).</summary>
+        public void Reach(IEnumerable<object> devices)
+        {
+            foreach (object device in devices)
+            {
+                Gateway gateway = Gateway.Of(device);
+                if (gateway != null) gateway.Radio = this;
+            }
+        }
+    }
+}

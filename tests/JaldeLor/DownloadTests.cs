@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using EIBA.DownloadImageHelper;
+using Ets;
+using EtsHost;
+using JaldeLor;
+using Xunit;
+
+namespace Tests.JaldeLor
+{
+    /// <summary>
+    /// The download through the host (J13), the device info (J14) and the download error handler
+    /// (J15): the plug-in's MultiPassPlugInAdapter called pass by pass by the stand-in host's
+    /// DownloadHost, each pass run on the simulated gateway.
+    /// </summary>
+    public class DownloadTests
+    {
+        private const int VisibleObjects = 12;
+
+        private readonly Device _device;
+        private readonly Gateway _gateway;
+
+        public DownloadTests()
+        {
+            // The project's gateway device, its first objects shown by their parameters.
+            _device = GatewayDevice.Create();
+            foreach (DeviceParameterValue shown in _device.Parameters.Take(VisibleObjects))
+                shown.Value = 1;
+            _gateway = Gateway.Of(_device);
+        }
+
+        [Fact]
+        public void DownloadWritesTheStandardPartThenAllTablesThenTheChanges()
+        {
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(false));
+            Assert.Equal(VisibleObjects, _gateway.ReadMemory(0x510 + 0x410, 1)[0]);
+            Assert.Empty(_gateway.ReadResource(0, 0));
+
+            using (GatewaySession session = new GatewaySession())
+            {
+                session.AddDevice("Generic: Rocker switch (F6-02-01)");
+                session.Dialog.save_settings_in_DB(_device, session.Settings);
+
+                // No last download yet: every table is written, made for a gateway of unknown content.
+                Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+                Settings_v2 stored = Stored();
+                Assert.Equal(0x00, _gateway.ReadResource(0, 0)[3]);
+                Assert.True(GatewayHolds(stored));
+                Assert.True(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
+
+                // One change: the tables are made as an update of the gateway's last download.
+                stored.ListOfDevices_v2.Values[0].waitForIntegrity ^= true;
+                session.Dialog.save_settings_in_DB(_device, stored);
+                Assert.False(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
+                Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+                Assert.Equal(0x01, _gateway.ReadResource(0, 0)[3]);
+                Assert.True(GatewayHolds(Stored()));
+                Assert.True(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
+            }
+        }
+
+        [Fact]
+        public void DeviceInfoShowsWhatTheGatewayHolds()
+        {
+            _gateway.ChipId = 0x0194C3A1;
+            _gateway.BaseId = 0xFF8C2E80;
+            _gateway.AppVersion = new byte[] { 2, 11, 1, 0 };
+            _gateway.ApiVersion = new byte[] { 2, 9, 0, 4 };
+            _gateway.StepCode = 0xCA;
+            _gateway.Frequency = 0x20;
+
+            List<KeyValuePair<string, string>> info = new DownloadHost(_device, TextWriter.Null).ReadDeviceInfo();
+
+            Assert.Equal(new[]
+            {
+                "TCM chip ID =0194C3A1", "TCM base ID range =FF8C2E80 to FF8C2E9F", "TCM APP version =2.11.1.0",
+                "TCM API version =2.9.0.4", "TCM StepCode =CA", "TCM frequency =2.4 Ghz",
+            }, info.Select(row => row.Key + "=" + row.Value));
+        }
+
+        [Fact]
+        public void FailedPassGivesTheTextOfItsCodeAndAborts()
+        {
+            StoreSettings();
+            _gateway.Failure = new GatewayFailure(Gateway.DiagnosisModeCommand, GatewayFailure.Kind.Refuse, -1);
+            DownloadHost host = new DownloadHost(_device, TextWriter.Null);
+
+            Assert.Equal(HResults.E_ABORT, host.Download(true));
+            Assert.Equal("The device refused the access: the property or memory does not exist in the device, cannot be\r\n"
+                + "written, or the device cannot carry out the request now.", host.Message);
+        }
+
+        [Fact]
+        public void BusyStatusIsReadAgainUntilDone()
+        {
+            StoreSettings();
+            _gateway.Failure = new GatewayFailure(Gateway.WriteResourceCommand, GatewayFailure.Kind.Busy, 3);
+
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+            Assert.Equal(0, _gateway.Failure.Times);
+            Assert.True(GatewayHolds(Stored()));
+        }
+
+        [Fact]
+        public void ErrorStatusEndsTheDownloadWithoutLastFlush()
+        {
+            StoreSettings();
+            _gateway.Failure = new GatewayFailure(Gateway.WriteResourceCommand, GatewayFailure.Kind.Error, -1);
+
+            Assert.Equal(HResults.E_ABORT, Download(true));
+            Assert.Null(Stored().lastFlush);
+            Assert.False(_gateway.DiagnosisMode);
+        }
+
+        [Fact]
+        public void OtherTimeStampInTheGatewaySendsEverything()
+        {
+            StoreSettings();
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+            Settings_v2 firstDownloaded = Stored();
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+            Assert.Equal(0x01, _gateway.ReadResource(0, 0)[3]);
+
+            // The project is back at the first download, the gateway holds the second.
+            new UiPlugInAdapter().saveSettingsToDatabase(_device, firstDownloaded);
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+            Assert.Equal(0x00, _gateway.ReadResource(0, 0)[3]);
+            Assert.True(GatewayHolds(Stored()));
+        }
+
+        private int Download(bool parameters)
+        {
+            return new DownloadHost(_device, TextWriter.Null).Download(parameters);
+        }
+
+        /// <summary>The settings stored in the device, read as the download reads them.</summary>
+        private Settings_v2 Stored()
+        {
+            return new UiPlugInAdapter().getSettingsFromDatabase(_device, _device);
+        }
+
+        private void StoreSettings()
+        {
+            using (GatewaySession session = new GatewaySession())
+            {
+                session.AddDevice("Generic: Rocker switch (F6-02-01)");
+                session.Dialog.save_settings_in_DB(_device, session.Settings);
+            }
+        }
+
+        /// <summary>The gateway's tables, read in the shape of those made from the settings, equal them.</summary>
+        private bool GatewayHolds(Settings_v2 settings)
+        {
+            DeviceConfigurationTables.ConfigurationTable[] tables = DeviceConfigurationTables.generateTables(settings, false);
+            BinaryFormatter formatter = new BinaryFormatter();
+            MemoryStream copy = new MemoryStream();
+            formatter.Serialize(copy, tables);
+            copy.Position = 0;
+            DeviceConfigurationTables.ConfigurationTable[] held = (DeviceConfigurationTables.ConfigurationTable[])formatter.Deserialize(copy);
+            foreach (DeviceConfigurationTables.ConfigurationTable table in held)
+                for (int row = 0; row < table.rows.Length; row++)
+                    table.rows[row].dataBytes = _gateway.ReadResource(table.resourceIndex, (byte)row);
+            return DeviceConfigurationTables.configurationTablesAreEqual(tables, held);
+        }
+    }
+}

@@ -20,20 +20,32 @@ namespace EtsHost
                 { "copy", Tuple.Create<string, Func<Project, string[], int>>("[NAME]  copies the gateway; the plug-in copies its settings (OnAddDevice)", ParameterDialogHost.RunCopy) },
                 { "download", Tuple.Create<string, Func<Project, string[], int>>("[parameters]  downloads the gateway (with parameters: its configuration tables too)", DownloadHost.RunDownload) },
                 { "info", Tuple.Create<string, Func<Project, string[], int>>("     reads the gateway's device info", DownloadHost.RunInfo) },
+                { "uninstall", Tuple.Create<string, Func<Project, string[], int>>("[ASSEMBLY]  runs the plug-in's installer Uninstall, as installutil /u does", InstallerHost.RunUninstall) },
             };
 
         [STAThread]
         public static int Main(string[] args)
         {
+            // --telegrams FILE: the EnOcean telegrams that reach the gateways' radio, in order (EnOceanRadio)
+            EnOceanRadio radio = null;
+            if (args.Length > 2 && args[1] == "--telegrams")
+            {
+                radio = EnOceanRadio.FromFile(args[2]);
+                args = args.Take(1).Concat(args.Skip(3)).ToArray();
+            }
             if (args.Length < 2 || !Commands.ContainsKey(args[1]))
             {
-                Console.Error.WriteLine("usage: EtsHost.exe PROJECT COMMAND...  (the project file is created when missing)");
+                Console.Error.WriteLine("usage: EtsHost.exe PROJECT [--telegrams FILE] COMMAND...  (the project file is created when missing)");
                 foreach (var command in Commands)
                     Console.Error.WriteLine("  " + command.Key + " " + command.Value.Item1);
                 return 2;
             }
             Project project = Project.Open(args[0]);
+            if (radio != null) radio.Reach(project.Devices);
             int result = Commands[args[1]].Item2(project, args.Skip(2).ToArray());
+            if (radio != null)
+                foreach (byte[] telegram in radio.Sent)
+                    Console.WriteLine("Sent by the gateway: " + EnOceanRadio.Format(telegram));
             project.Save(args[0]);
             return result;
         }

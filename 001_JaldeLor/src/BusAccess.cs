@@ -112,6 +112,7 @@ namespace JaldeLor
                     {
                         // A failing compare ends up here. Only this code gets its own dialog, and
                         // every path disconnects and returns false.
+                        deviceManagementIsConnected = false;
                         if (exc.Message.ToString().Contains("0xC0042B09"))
                         {
                             String error = Resources.text1;

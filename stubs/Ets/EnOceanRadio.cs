@@ -24,11 +24,20 @@ namespace Ets
     /// A5 08 28 0D 80 01 82 D3 10 00 # thermometer A5-02-05, teach-in, manufacturer 0x00D
     /// </code>
     /// </para>
+    /// <para>
+    /// The gateway hears the telegrams only while it listens (diagnosis or learn mode). A line
+    /// "--" ends one such period: the telegrams after it come in the next one. When the gateway
+    /// stops listening, the rest of the current period is not heard; without any "--" line every
+    /// telegram waits for its turn.
+    /// </para>
     /// </summary>
     public class EnOceanRadio
     {
         /// <summary>Bytes of the gateway's spontaneous telegram property (206).</summary>
         public const int MaxTelegramLength = 10;
+
+        /// <summary>The "--" line in the queue of telegrams.</summary>
+        private static readonly byte[] EndOfPeriod = new byte[0];
 
         private readonly Queue<byte[]> received = new Queue<byte[]>();
 
@@ -39,22 +48,27 @@ namespace Ets
         public EnOceanRadio(IEnumerable<byte[]> telegrams)
         {
             foreach (byte[] telegram in telegrams)
-                received.Enqueue(Check(telegram, "telegram"));
+                received.Enqueue(telegram == null ? EndOfPeriod : Check(telegram, "telegram"));
         }
 
         public EnOceanRadio() : this(new byte[0][])
         {
         }
 
-        /// <summary>The telegrams of a text file (see the class); a FormatException names the file and line of a wrong one.</summary>
+        /// <summary>The telegrams of a text file (see the class; null for "--"); a FormatException names the file and line of a wrong one.</summary>
         public static EnOceanRadio FromFile(string path)
         {
             List<byte[]> telegrams = new List<byte[]>();
             string[] lines = File.ReadAllLines(path);
             for (int i = 0; i < lines.Length; i++)
             {
-                byte[] telegram = Parse(lines[i], path + ":" + (i + 1));
-                if (telegram != null) telegrams.Add(telegram);
+                if (lines[i].Split('#')[0].Trim() == "--")
+                    telegrams.Add(null);
+                else
+                {
+                    byte[] telegram = Parse(lines[i], path + ":" + (i + 1));
+                    if (telegram != null) telegrams.Add(telegram);
+                }
             }
             return new EnOceanRadio(telegrams);
         }
@@ -82,12 +96,22 @@ namespace Ets
         }
 
         /// <summary>The telegrams that have not reached the gateway yet.</summary>
-        public int Waiting { get { return received.Count; } }
+        public int Waiting { get { return received.Count(t => t != EndOfPeriod); } }
 
-        /// <summary>The next telegram that reaches the gateway, or null when no more come.</summary>
+        /// <summary>The next telegram that reaches the gateway, or null when no more come in this period.</summary>
         public byte[] Receive()
         {
-            return received.Count == 0 ? null : received.Dequeue();
+            return received.Count == 0 || received.Peek() == EndOfPeriod ? null : received.Dequeue();
+        }
+
+        /// <summary>The gateway stops listening: the rest of this period is not heard (nothing when there are no periods).</summary>
+        public void StopListening()
+        {
+            if (!received.Contains(EndOfPeriod))
+                return;
+            while (received.Dequeue() != EndOfPeriod)
+            {
+            }
         }
 
         /// <summary>A telegram the gateway sends.</summary>

@@ -45,8 +45,8 @@ namespace Ets
     /// </list>
     /// Any other command ends with the error status.
     /// <para>
-    /// Spontaneous telegrams (206-208): in diagnosis or learn mode the gateway reports the telegrams
-    /// its radio receives (Radio) one by one: when the host reads the status (207) and none is
+    /// Spontaneous telegrams (206-208): in diagnosis or learn mode the gateway listens and reports the
+    /// telegrams its radio receives (Radio) one by one: when the host reads the status (207) and none is
     /// pending, the next telegram goes into 206 (zero-padded to 10 bytes) and 207 becomes 0x01; the
     /// host acknowledges it by writing 0x01 to 208, which sets 207 back to 0x00.
     /// </para>
@@ -227,6 +227,7 @@ namespace Ets
         /// <summary>Runs the command in 201 with the parameters in 202; sets status (204) and response (205).</summary>
         private void RunCommand()
         {
+            bool listening = DiagnosisMode || learnChannel >= 0;
             byte command = Value(4, 201)[0];
             byte[] parameters = Value(4, 202);
             byte[] response = new byte[10];
@@ -279,6 +280,8 @@ namespace Ets
             }
             DefineProperty(4, 204, new byte[] { (byte)((done ? state : StatusError) | (command & 0x3F)) });
             DefineProperty(4, 205, done ? response : new byte[10]);
+            if (listening && !DiagnosisMode && learnChannel < 0)
+                Radio.StopListening();
         }
 
         /// <summary>The next telegram the radio received goes to 206/207 when none is pending (diagnosis or learn mode only).</summary>

@@ -18,20 +18,11 @@ namespace JaldeLor
         /// </summary>
         public static void unlink_allAssociations(configuration dialog)
         {
-            if (Constants._theDevice == null)
+            foreach (IDeviceCommunicationObject co in Constants._theDevice.DeviceCommunicationObjects)
             {
-                write_stdout_line(dialog, "No ETS device: the associations could not be removed.");
-                return;
+                co.Associations.Clear();
             }
-            int unlinked = 0;
-            foreach (DeviceCommunicationObject co in Constants._theDevice.DeviceCommunicationObjects)
-            {
-                if (unlink_associations(co))
-                {
-                    unlinked++;
-                }
-            }
-            write_stdout_line(dialog, "Group addresses removed from " + unlinked.ToString() + " communication objects.");
+            write_stdout_line(dialog, "The group addresses of all communication objects have been removed.");
         }
 
         /// <summary>
@@ -158,24 +149,6 @@ namespace JaldeLor
                 }
             }
             return -1;
-        }
-
-        /// <summary>
-        /// Removes the links of one object; true if it had any.
-        /// </summary>
-        private static bool unlink_associations(IDeviceCommunicationObject co)
-        {
-            Associations associations = co.Associations;
-            if (associations == null)
-            {
-                return false;
-            }
-            bool hadLinks = associations.GetEnumerator().MoveNext();
-            if (hadLinks)
-            {
-                associations.Clear();
-            }
-            return hadLinks;
         }
 
         /// <summary>

@@ -103,7 +103,6 @@ namespace JaldeLor
         /// Ticks of the last time stamp given, so that two generations never share one.
         /// </summary>
         private static long lastTimeStampTicks = 0;
-        private static readonly object timeStampLock = new object();
 
         #endregion
 
@@ -213,15 +212,15 @@ namespace JaldeLor
         }
 
         /// <summary>
-        /// New: rows for all 253 objects (the last row holds 13).
+        /// Rows for the given number of objects (the last row may hold fewer than 16).
         /// </summary>
         [Serializable]
         public class periodicKNXactionTable : ConfigurationTable
         {
-            public periodicKNXactionTable()
+            public periodicKNXactionTable(int objects)
                 : base(PERIODICKNXACTIONS_RESOURCE, "periodicKNXactions.bin", 0, 0)
             {
-                rows = periodicRows(Constants.CO_AMOUNT);
+                rows = periodicRows(objects);
             }
         }
 
@@ -267,7 +266,6 @@ namespace JaldeLor
                     {
                         int c = rx.absolutIndex;
                         rxTable.rows[c].dataBytes = rxConfigBytes(dev, eep, rx);
-                        rxTable.rxConfigRows[c] = rxConfigRow(dev, rx);
                         chipsTable.rows[c].dataBytes = chipIDsBytes(rx);
                         rxInUse[c / 8] |= (byte)(1 << (c % 8));
                     }
@@ -303,8 +301,7 @@ namespace JaldeLor
             }
 
             ConfigurationTable comObjectsTable = new ConfigurationTable(COMOBJECTS_RESOURCE, "comObjects.bin", comObjRows, 0);
-            periodicKNXactionTable periodicTable = new periodicKNXactionTable();
-            periodicTable.rows = periodicRows(comObjRows);
+            periodicKNXactionTable periodicTable = new periodicKNXactionTable(comObjRows);
             for (int n = 0; n < comObjRows; n++)
             {
                 if (comObjs[n] == null)
@@ -317,12 +314,8 @@ namespace JaldeLor
                 periodicRow[2 * (n % PERIODIC_OBJECTS_PER_ROW) + 1] = comObjs[n].get_periodicKNXaction_currVal_in10SecondTics();
             }
 
-            long now;
-            lock (timeStampLock)
-            {
-                now = Math.Max(DateTime.Now.Ticks, lastTimeStampTicks + 1);
-                lastTimeStampTicks = now;
-            }
+            long now = Math.Max(DateTime.Now.Ticks, lastTimeStampTicks + 1);
+            lastTimeStampTicks = now;
             DeviceInfoTable firstInfo = deviceInfo(settings, comObjRows, deviceIsSyncWithLastFlush, MODE_DOWNLOADING, now, rxInUse, txInUse);
             DeviceInfoTable lastInfo = deviceInfo(settings, comObjRows, deviceIsSyncWithLastFlush, MODE_APP, now, rxInUse, txInUse);
 
@@ -559,9 +552,8 @@ namespace JaldeLor
 
             if (!isOk)
             {
-                string msg = "The configuration could not be downloaded to the gateway!";
-                dialog.write_stdout_line(msg);
-                throw new MyExceptions.MyErrorException(msg);
+                // the RunningDialog keeps it and its caller reports it
+                throw new MyExceptions.MyErrorException("The configuration could not be downloaded to the gateway!");
             }
             dialog.write_stdout_line("The configuration has been downloaded to the gateway.");
         }
@@ -642,22 +634,6 @@ namespace JaldeLor
                 if (rx.chipIDs[c] != null && rx.chipIDs[c].Used) data[9] |= (byte)(0x10 >> c);
             }
             return data;
-        }
-
-        private static RxConfigRow rxConfigRow(SettingDevice_v2 dev, SettingChannel_v2 rx)
-        {
-            RxConfigRow row = new RxConfigRow();
-            for (int i = 0; dev.rpsInvertedFlags != null && i < dev.rpsInvertedFlags.Length && i < row.rpsInvertedFlags.Length; i++)
-            {
-                row.rpsInvertedFlags[i] = dev.rpsInvertedFlags[i];
-            }
-            for (int c = 0; c < rx.chipIDs.Length && c < row.chipIDs.Length; c++)
-            {
-                if (rx.chipIDs[c] == null) continue;
-                row.chipIDs[c].Used = rx.chipIDs[c].Used;
-                row.chipIDs[c].Bytes = (byte[])rx.chipIDs[c].Bytes.Clone();
-            }
-            return row;
         }
 
         private static byte[] chipIDsBytes(SettingChannel_v2 rx)

@@ -28,8 +28,8 @@ namespace JaldeLor
         #region fields
 
         /// <summary>
-        /// The bus session to the gateway. LearnTeach, BusProcessesInterpreter and BusAccess create
-        /// it on first use when it is still null.
+        /// The bus session to the gateway. LearnTeach and the dialog's bus jobs create it on first
+        /// use when it is still null.
         /// </summary>
         public BusAccess ba;
 
@@ -192,23 +192,11 @@ namespace JaldeLor
             return exc;
         }
 
-        /// <summary>
-        /// The bus jobs run through dialog.ba.
-        /// </summary>
-        private void ensure_busAccess()
-        {
-            if (ba == null)
-            {
-                ba = new BusAccess(this.Handle, this);
-            }
-        }
-
         private void waitKNXENOreset_Tick(object sender, EventArgs e)
         {
             // The gateway has had its time to restart after the diagnosis mode: BusAccess.connect
             // waits for this flag.
             waitKNXENOreset.Stop();
-            waitKNXENOreset.Enabled = false;
             if (ba != null)
             {
                 ba.waitForKNXENOreseting = false;
@@ -257,10 +245,6 @@ namespace JaldeLor
             EibPropertyDataTypes[] interfaceObjectTypes = { Constants.CommandDataType, Constants.StartDataType, Constants.StatusDataType,
                                                             Constants.ParametersDataType, Constants.ResponseDataType };
             foreach (EibPropertyDataTypes dataType in interfaceObjectTypes)
-            {
-                if (PropertyDescription.GetByteCountOfPropertyDataType(dataType) == byteCount) return dataType;
-            }
-            foreach (EibPropertyDataTypes dataType in Enum.GetValues(typeof(EibPropertyDataTypes)))
             {
                 if (PropertyDescription.GetByteCountOfPropertyDataType(dataType) == byteCount) return dataType;
             }
@@ -673,7 +657,6 @@ namespace JaldeLor
                     ts.selectedDeviceIndex = dev.index;
                     ts.selectedRxChannelGroup = false;
                     ts.selectedTxChannelGroup = false;
-                    ts.selectedComObjIndex = CustomTreeNodes.TreeStatus.noSelected;
                     if (!ts.expandedDevices.ContainsKey(dev.index)) ts.expandedDevices.Add(dev.index, dev.index);
                     update_ETSdevice_treeView_and_controlsPanel(ts, true);
                     RefreshChipsGrid(-1, false);
@@ -705,9 +688,6 @@ namespace JaldeLor
             // the devices after the deleted one move down by one
             ts.shift_expandedDevices((short)(deletedIndex + 1), -1);
             ts.selectedDeviceIndex = CustomTreeNodes.TreeStatus.noSelected;
-            ts.selectedRxChannelGroup = false;
-            ts.selectedTxChannelGroup = false;
-            ts.selectedComObjIndex = CustomTreeNodes.TreeStatus.noSelected;
             update_ETSdevice_treeView_and_controlsPanel(ts, true);
             RefreshChipsGrid(-1, false);
         }
@@ -971,7 +951,6 @@ namespace JaldeLor
         private void buttonReadChips_Click(object sender, EventArgs e)
         {
             if (MessageBox.Show(this, Resources.text78, Resources.text44, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
-            ensure_busAccess();
             run_RunningDialog(Resources.text71, RunningDialog.RunningDialogMode.OFFER_IMPORT_CHIPIDS, false, true);
             RefreshChipsGrid(-1, false);
             update_labels();
@@ -983,7 +962,6 @@ namespace JaldeLor
         private void buttonWriteChips_Click(object sender, EventArgs e)
         {
             if (MessageBox.Show(this, Resources.text79, Resources.text45, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
-            ensure_busAccess();
             run_RunningDialog(Resources.text72, RunningDialog.RunningDialogMode.OFFER_EXPORT_CHIPIDS, false, true);
             RefreshChipsGrid(-1, false);
             update_labels();
@@ -995,28 +973,7 @@ namespace JaldeLor
         /// </summary>
         public void offer_import_chipIDs(RunningDialog rd)
         {
-            ensure_busAccess();
-            UploadChipIDsFSM uploadChipIDsFSM = new UploadChipIDsFSM();
-            ImageHelper helper = new ImageHelper();
-            bool isOk = false;
-            string errMsg = "";
-            bool hasEnded = false;
-            while (!hasEnded)
-            {
-                string stepErrMsg;
-                int progressPercent;
-                hasEnded = uploadChipIDsFSM.doFSM(false, helper, this, Constants.settings, out isOk, out stepErrMsg, out progressPercent);
-                // each step starts with an empty message: the last one given is kept
-                if (!String.IsNullOrEmpty(stepErrMsg)) errMsg = stepErrMsg;
-                if (rd != null) rd.setProgressPercent(progressPercent);
-                Application.DoEvents();
-            }
-            if (!isOk)
-            {
-                // the RunningDialog keeps it and its caller reports it
-                throw new MyExceptions.MyErrorException(Resources.text68 + " " + errMsg);
-            }
-            write_stdout_line(Resources.text67);
+            run_chipIDsFSM(new UploadChipIDsFSM().doFSM, rd, Resources.text67, Resources.text68);
         }
 
         /// <summary>
@@ -1025,8 +982,25 @@ namespace JaldeLor
         /// </summary>
         public void offer_export_chipIDs(RunningDialog rd)
         {
-            ensure_busAccess();
-            DownloadChipIDsFSM downloadChipIDsFSM = new DownloadChipIDsFSM();
+            run_chipIDsFSM(new DownloadChipIDsFSM().doFSM, rd, Resources.text69, Resources.text70);
+        }
+
+        /// <summary>
+        /// One step of UploadChipIDsFSM or DownloadChipIDsFSM; true when the FSM has ended.
+        /// </summary>
+        private delegate bool ChipIDsFSMstep(bool isCalledByHawkPlugIn, ImageHelper helper, configuration dialog, Settings_v2 settings,
+                                             out bool isOk, out string errMsg, out int progressPercent);
+
+        /// <summary>
+        /// Runs the chip IDs FSM over dialog.ba step by step; throws with failedText when it
+        /// fails.
+        /// </summary>
+        private void run_chipIDsFSM(ChipIDsFSMstep doFSM, RunningDialog rd, string doneText, string failedText)
+        {
+            if (ba == null)
+            {
+                ba = new BusAccess(this.Handle, this);
+            }
             ImageHelper helper = new ImageHelper();
             bool isOk = false;
             string errMsg = "";
@@ -1035,7 +1009,8 @@ namespace JaldeLor
             {
                 string stepErrMsg;
                 int progressPercent;
-                hasEnded = downloadChipIDsFSM.doFSM(false, helper, this, Constants.settings, out isOk, out stepErrMsg, out progressPercent);
+                hasEnded = doFSM(false, helper, this, Constants.settings, out isOk, out stepErrMsg, out progressPercent);
+                // each step starts with an empty message: the last one given is kept
                 if (!String.IsNullOrEmpty(stepErrMsg)) errMsg = stepErrMsg;
                 if (rd != null) rd.setProgressPercent(progressPercent);
                 Application.DoEvents();
@@ -1043,9 +1018,9 @@ namespace JaldeLor
             if (!isOk)
             {
                 // the RunningDialog keeps it and its caller reports it
-                throw new MyExceptions.MyErrorException(Resources.text70 + " " + errMsg);
+                throw new MyExceptions.MyErrorException(failedText + " " + errMsg);
             }
-            write_stdout_line(Resources.text69);
+            write_stdout_line(doneText);
         }
 
         #endregion
@@ -1069,7 +1044,6 @@ namespace JaldeLor
         /// </summary>
         private void download_configuration(bool partialDownload)
         {
-            ensure_busAccess();
             run_RunningDialog(Resources.text74, RunningDialog.RunningDialogMode.FLUSH_CONFIGURATIONTABLES_TO_DEVICE, partialDownload, true);
             RefreshChipsGrid(-1, false);
             update_labels();

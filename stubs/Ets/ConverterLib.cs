@@ -27,16 +27,16 @@ namespace DeviceConfigurationConverterLib
         public bool AlwaysCopyAssociations { get; set; }
 
         /// <summary>
-        /// Without a target device, or without a source device chosen, there is nothing to convert:
-        /// the converter cancels with E_ABORT. Otherwise it records and reports the conversion.
+        /// Without a target device there is nothing to convert: the converter cancels with E_ABORT.
+        /// Otherwise it records and reports the conversion (the plug-in leaves the source device to
+        /// the selection UI).
         /// </summary>
         public void ConvertInto(IDevice target, object sourceDevice, object options, object reserved)
         {
             if (target == null)
                 throw new COMException("No target device to convert into.", E_ABORT);
-            string source = sourceDevice is IDevice ? ((IDevice)sourceDevice).Name : "(source device to be selected)";
-            string report = "Convert device data: " + source + " -> " + target.Name
-                + " (" + (target.ApplicationProgram != null ? target.ApplicationProgram.Name : "") + ")"
+            string report = "Convert device data: (source device to be selected) -> " + target.Name
+                + " (" + target.ApplicationProgram.Name + ")"
                 + (AlwaysCopyAssociations ? ", associations always copied" : "");
             Conversions.Add(report);
             Console.WriteLine(report);

@@ -5,7 +5,6 @@
 // come back from them through Attach in the next pass.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using EIBA.Interop.EtecHawk;
@@ -81,8 +80,6 @@ namespace EIBA.DownloadImageHelper
 
         private ImageSegment(ResourceLocation location, byte[] data, byte[] mask)
         {
-            if (location == null) throw new ArgumentNullException("location");
-            if (data == null) throw new ArgumentNullException("data");
             ResourceLocation = location;
             Data = data;
             Mask = mask ?? new byte[data.Length];
@@ -267,8 +264,6 @@ namespace EIBA.DownloadImageHelper
         /// <summary>Replaces segments and procedures by those in the image and stream (a null stream: none).</summary>
         public void Attach(IMAGE_SEGMENTS segments, IStream procedureStream)
         {
-            if (procedureStream != null && !(procedureStream is ProcedureStream))
-                throw new ArgumentException("Not a procedure stream of this helper.", "procedureStream");
             this.segments.Clear();
             this.procedures.Clear();
             if (segments.Serialized != null)
@@ -279,13 +274,11 @@ namespace EIBA.DownloadImageHelper
 
         public void AddProcedure(Procedure procedure)
         {
-            if (procedure == null) throw new ArgumentNullException("procedure");
             procedures.Add(procedure);
         }
 
         public void AddImageSegment(ImageSegment segment)
         {
-            if (segment == null) throw new ArgumentNullException("segment");
             segments.Add(segment);
         }
 

@@ -4,7 +4,6 @@
 // (LearnTeach: the layout of the spontaneous telegram); no radio is involved.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -44,55 +43,33 @@ namespace Ets
         /// <summary>The telegrams the gateway sent, in order.</summary>
         public readonly List<byte[]> Sent = new List<byte[]>();
 
-        /// <summary>Telegrams that will reach the gateway, in this order.</summary>
-        public EnOceanRadio(IEnumerable<byte[]> telegrams)
-        {
-            foreach (byte[] telegram in telegrams)
-                received.Enqueue(telegram == null ? EndOfPeriod : Check(telegram, "telegram"));
-        }
-
-        public EnOceanRadio() : this(new byte[0][])
-        {
-        }
-
-        /// <summary>The telegrams of a text file (see the class; null for "--"); a FormatException names the file and line of a wrong one.</summary>
+        /// <summary>The telegrams of a text file (see the class); a FormatException names the file and line of a wrong one.</summary>
         public static EnOceanRadio FromFile(string path)
         {
-            List<byte[]> telegrams = new List<byte[]>();
+            EnOceanRadio radio = new EnOceanRadio();
             string[] lines = File.ReadAllLines(path);
             for (int i = 0; i < lines.Length; i++)
             {
-                if (lines[i].Split('#')[0].Trim() == "--")
-                    telegrams.Add(null);
-                else
-                {
-                    byte[] telegram = Parse(lines[i], path + ":" + (i + 1));
-                    if (telegram != null) telegrams.Add(telegram);
-                }
+                byte[] telegram = Parse(lines[i], path + ":" + (i + 1));
+                if (telegram != null) radio.received.Enqueue(telegram);
             }
-            return new EnOceanRadio(telegrams);
+            return radio;
         }
 
-        /// <summary>The telegram of one line, or null when the line holds none.</summary>
-        public static byte[] Parse(string line, string where)
+        /// <summary>The telegram of one line, EndOfPeriod for "--", or null when the line holds none.</summary>
+        private static byte[] Parse(string line, string where)
         {
             int comment = line.IndexOf('#');
             string hex = (comment < 0 ? line : line.Substring(0, comment)).Replace(" ", "").Replace("\t", "");
+            if (hex == "--")
+                return EndOfPeriod;
             if (hex.Length == 0)
                 return null;
             if (hex.Length % 2 != 0 || !hex.All(Uri.IsHexDigit))
                 throw new FormatException(where + ": \"" + line.Trim() + "\" is not a telegram in hex bytes.");
-            byte[] telegram = new byte[hex.Length / 2];
-            for (int i = 0; i < telegram.Length; i++)
-                telegram[i] = byte.Parse(hex.Substring(2 * i, 2), NumberStyles.HexNumber);
-            return Check(telegram, where);
-        }
-
-        private static byte[] Check(byte[] telegram, string where)
-        {
-            if (telegram.Length == 0 || telegram.Length > MaxTelegramLength)
-                throw new FormatException(where + ": a telegram has 1 to " + MaxTelegramLength + " bytes, not " + telegram.Length + ".");
-            return telegram;
+            if (hex.Length > 2 * MaxTelegramLength)
+                throw new FormatException(where + ": a telegram has at most " + MaxTelegramLength + " bytes, not " + hex.Length / 2 + ".");
+            return Gateway.Bytes(hex);
         }
 
         /// <summary>The telegrams that have not reached the gateway yet.</summary>

@@ -3,7 +3,6 @@
 // their callers; no COM import. The simulated project that implements them is in Project.cs.
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
 
 namespace EIBA.Interop.EtecDOM
 {
@@ -15,7 +14,7 @@ namespace EIBA.Interop.EtecDOM
     /// <summary>A device of the project.</summary>
     public interface IDevice
     {
-        string Name { get; set; }
+        string Name { get; }
         IApplicationProgram ApplicationProgram { get; }
         IDeviceParameters DeviceParameters { get; }
         DeviceCommunicationObjects DeviceCommunicationObjects { get; }
@@ -149,8 +148,6 @@ namespace EIBA.Interop.EtecDOM
     {
         USE_PARAM_SETTING = -1,
         ETS_PRIO_LOW = 3,
-        EtecTransmissionPriorityLow = ETS_PRIO_LOW,
-        etecTransmissionPriorityLow = ETS_PRIO_LOW,
     }
 
     #endregion
@@ -199,13 +196,11 @@ namespace EIBA.Interop.EtecDOM
     {
         eBTnumber = 0,
         eBTstring = 2,
-        ebtEtecBTString = eBTstring,
     }
 
     #endregion
 
     /// <summary>Ends the host's bulk update of the project view.</summary>
-    [Guid("5B1B7C36-7E5A-4C51-9E1F-2C0C6F3D8A10")]
     public interface IDomBulkOperationUIHint
     {
         void EndBulkOperation();
@@ -237,18 +232,15 @@ namespace EIBA.Interop.EtecDOM
 
     #endregion
 
-    /// <summary>A counted array of GUIDs (property page ids).</summary>
+    /// <summary>A counted array of GUIDs (property page ids); the plug-ins only count them.</summary>
     public struct tagCAUUID
     {
         public uint cElems;
-        public IntPtr pElems;
     }
 
-    /// <summary>A window handle as the host passes it.</summary>
+    /// <summary>A window handle as the host passes it (the plug-ins do not read it).</summary>
     public struct _RemotableHandle
     {
-        public int fContext;
-        public int u;
     }
 }
 

@@ -53,33 +53,23 @@ namespace EIBA.Interop.EtecFwk
     /// <summary>The stand-in host runs in English (United States).</summary>
     public class LocaliseClass : ILocalise
     {
-        public const uint HostLCID = 1033;
-
         public void GetDefaultLCID(out uint lcid)
         {
-            lcid = HostLCID;
+            lcid = 1033;
         }
     }
 
     /// <summary>Formats values as the host shows them.</summary>
     public class FormatterParserClass
     {
-        /// <summary>Group addresses are shown in three levels, main/middle/sub.</summary>
-        public static bool TwoLevelGroupAddresses = false;
-
         /// <summary>
-        /// Formats a value of the named type; the stand-in knows the type "eteC.GroupAddress", a
-        /// 16-bit group address: main group 5 bits, middle group 3 bits, sub group 8 bits (two-level
-        /// style: main group and 11-bit sub group).
+        /// Formats a value of the named type; the plug-ins and the stand-in ask only for
+        /// "eteC.GroupAddress", a 16-bit group address shown in three levels: main group 5 bits,
+        /// middle group 3 bits, sub group 8 bits.
         /// </summary>
         public string Format(int value, string typeName, int flags)
         {
-            if (typeName != "eteC.GroupAddress")
-                throw new ArgumentException("unknown type " + typeName, "typeName");
-            int main = (value >> 11) & 0x1F;
-            if (TwoLevelGroupAddresses)
-                return main + "/" + (value & 0x7FF);
-            return main + "/" + ((value >> 8) & 0x07) + "/" + (value & 0xFF);
+            return ((value >> 11) & 0x1F) + "/" + ((value >> 8) & 0x07) + "/" + (value & 0xFF);
         }
     }
 }

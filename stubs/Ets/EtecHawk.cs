@@ -93,36 +93,25 @@ namespace EIBA.Interop.EtecHawk
 
         public void CreateImage(IDeviceData pDeviceData, IDeviceDescriptor pTarget, DEVICE_ACCESS_TYPE eDeviceAccess, HawkProgressGear pCallback, uint dwOptions, out IMAGE_SEGMENTS pImageOut, out IStream ppProcedureStream)
         {
-            object deviceRef = null;
-            if (pDeviceData != null) pDeviceData.get_DeviceRef(out deviceRef);
+            object deviceRef;
+            pDeviceData.get_DeviceRef(out deviceRef);
             IDevice device = deviceRef as IDevice;
             if (device == null) throw HResultCodes.Exception(HResultCodes.ETECDOM_E_NO_DEVICE, "The download names no device of the project.");
 
             // Communication object table: count, then per visible object its number, its flags and its length code.
             byte[] memory = new byte[MemoryLength];
             int n = 0;
-            IEnumerable visible = device.VisibleDeviceCommunicationObjects as IEnumerable;
-            if (visible != null)
+            foreach (IDeviceCommunicationObject co in (IEnumerable)device.VisibleDeviceCommunicationObjects)
             {
-                foreach (IDeviceCommunicationObject co in visible)
-                {
-                    if (n == ComObjectTableEntries) break;
-                    int entry = ComObjectTableOffset + 2 + n * 3;
-                    memory[entry] = (byte)co.CommunicationObjectNumber;
-                    memory[entry + 1] = (byte)((co.CommunicationEnabled ? 0x04 : 0) | (co.ReadEnabled ? 0x08 : 0) | (co.WriteEnabled ? 0x10 : 0)
-                                             | (co.TransmissionEnabled ? 0x40 : 0) | (co.UpdateEnabled ? 0x80 : 0) | ((int)co.TransmissionPriority & 0x03));
-                    memory[entry + 2] = (byte)co.CommunicationObjectLength;
-                    n++;
-                }
+                if (n == ComObjectTableEntries) break;
+                int entry = ComObjectTableOffset + 2 + n * 3;
+                memory[entry] = (byte)co.CommunicationObjectNumber;
+                memory[entry + 1] = (byte)((co.CommunicationEnabled ? 0x04 : 0) | (co.ReadEnabled ? 0x08 : 0) | (co.WriteEnabled ? 0x10 : 0)
+                                         | (co.TransmissionEnabled ? 0x40 : 0) | (co.UpdateEnabled ? 0x80 : 0) | ((int)co.TransmissionPriority & 0x03));
+                memory[entry + 2] = (byte)co.CommunicationObjectLength;
+                n++;
             }
             memory[ComObjectTableOffset] = (byte)n;
-
-            // Application program id: manufacturer, device type, version (as the device reports it in object 3, property 13).
-            IApplicationProgram ap = device.ApplicationProgram;
-            int manufacturer = ap != null && ap.Manufacturer != null ? ap.Manufacturer.ID : 0;
-            int deviceType = ap != null ? ap.DeviceType : 0;
-            int version = ap != null ? ap.Version : 0;
-            byte[] programId = { (byte)(manufacturer >> 8), (byte)manufacturer, (byte)(deviceType >> 8), (byte)deviceType, (byte)version };
 
             ImageHelper helper = new ImageHelper();
             helper.AddImageSegment(new ImageSegment(new ResourceLocation(ADDRESS_SPACE.ADDRESS_SPACE_MEMORY_SELF, MemoryStart), memory));
@@ -130,11 +119,17 @@ namespace EIBA.Interop.EtecHawk
             helper.AddProcedure(Procedure.CreateConnectProcedure());
             helper.AddProcedure(Procedure.CreatePropWriteVerifyDirectProcedure(3, 5, 1, new byte[] { LoadStateLoading }, 1));
             helper.AddProcedure(Procedure.CreateWriteMemoryProcedure(MemoryStart));
-            helper.AddProcedure(Procedure.CreatePropWriteVerifyDirectProcedure(3, 13, 1, programId, 1));
+            helper.AddProcedure(Procedure.CreatePropWriteVerifyDirectProcedure(3, 13, 1, ProgramId(device.ApplicationProgram), 1));
             helper.AddProcedure(Procedure.CreatePropWriteVerifyDirectProcedure(3, 5, 1, new byte[] { LoadStateLoaded }, 1));
             helper.AddProcedure(Procedure.CreateDisconnectProcedure());
             pImageOut = helper.CreateNativeSegments();
             ppProcedureStream = helper.CreateProcedureStream();
+        }
+
+        /// <summary>Application program id: manufacturer, device type, version (as the device reports it in object 3, property 13).</summary>
+        internal static byte[] ProgramId(IApplicationProgram ap)
+        {
+            return new byte[] { (byte)(ap.Manufacturer.ID >> 8), (byte)ap.Manufacturer.ID, (byte)(ap.DeviceType >> 8), (byte)ap.DeviceType, (byte)ap.Version };
         }
     }
 

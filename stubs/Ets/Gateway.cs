@@ -9,6 +9,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using EIBA.Interop.EtecDOM;
+using EIBA.Interop.EtecHawk;
 
 namespace Ets
 {
@@ -78,7 +79,7 @@ namespace Ets
         /// <summary>While in diagnosis mode the runtime stops and the tables can be written and read.</summary>
         public bool DiagnosisMode { get; set; }
 
-        // What the gateway tells of its radio module (commands 0x27 and 0x28).
+        // What the gateway tells of its radio module (commands 0x27 and 0x28); not kept in the project file.
         public uint ChipId { get; set; }
         public uint BaseId { get; set; }
         public byte[] AppVersion { get; set; }
@@ -128,11 +129,9 @@ namespace Ets
         /// </summary>
         public static Gateway Install(IDevice device)
         {
-            IApplicationProgram program = device.ApplicationProgram;
-            Gateway gateway = new Gateway(program.Manufacturer.ID);
-            gateway.DefineProperty(3, 5, new byte[] { 0x01 });
-            gateway.DefineProperty(3, 13, new byte[] { (byte)(program.Manufacturer.ID >> 8), (byte)program.Manufacturer.ID,
-                (byte)(program.DeviceType >> 8), (byte)program.DeviceType, (byte)program.Version });
+            Gateway gateway = new Gateway(device.ApplicationProgram.Manufacturer.ID);
+            gateway.DefineProperty(3, 5, new byte[] { StdDeviceCreateImageClass.LoadStateLoaded });
+            gateway.DefineProperty(3, 13, StdDeviceCreateImageClass.ProgramId(device.ApplicationProgram));
             Attach(device, gateway);
             return gateway;
         }
@@ -433,12 +432,6 @@ namespace Ets
             if (g == null)
                 return null;
             return new XElement("Gateway",
-                new XAttribute("ChipId", g.ChipId.ToString("X8")),
-                new XAttribute("BaseId", g.BaseId.ToString("X8")),
-                new XAttribute("AppVersion", string.Join(".", g.AppVersion)),
-                new XAttribute("ApiVersion", string.Join(".", g.ApiVersion)),
-                new XAttribute("StepCode", g.StepCode.ToString("X2")),
-                new XAttribute("Frequency", g.Frequency.ToString("X2")),
                 new XAttribute("DiagnosisMode", g.DiagnosisMode),
                 g.properties.Select(p => new XElement("Property", new XAttribute("Object", p.Key >> 8), new XAttribute("Id", p.Key & 0xFF), Hex(p.Value))),
                 g.resources.Select(r => new XElement("Row", new XAttribute("Resource", r.Key >> 8), new XAttribute("Index", r.Key & 0xFF), Hex(r.Value))),
@@ -453,12 +446,6 @@ namespace Ets
             if (x == null)
                 return;
             Gateway g = new Gateway(0);
-            g.ChipId = uint.Parse((string)x.Attribute("ChipId"), NumberStyles.HexNumber);
-            g.BaseId = uint.Parse((string)x.Attribute("BaseId"), NumberStyles.HexNumber);
-            g.AppVersion = ((string)x.Attribute("AppVersion")).Split('.').Select(byte.Parse).ToArray();
-            g.ApiVersion = ((string)x.Attribute("ApiVersion")).Split('.').Select(byte.Parse).ToArray();
-            g.StepCode = byte.Parse((string)x.Attribute("StepCode"), NumberStyles.HexNumber);
-            g.Frequency = byte.Parse((string)x.Attribute("Frequency"), NumberStyles.HexNumber);
             g.DiagnosisMode = (bool)x.Attribute("DiagnosisMode");
             foreach (XElement p in x.Elements("Property"))
                 g.DefineProperty((byte)(int)p.Attribute("Object"), (byte)(int)p.Attribute("Id"), Bytes(p.Value));
@@ -479,7 +466,7 @@ namespace Ets
             return string.Concat(bytes.Select(b => b.ToString("X2")));
         }
 
-        private static byte[] Bytes(string hex)
+        internal static byte[] Bytes(string hex)
         {
             hex = hex.Trim();
             byte[] bytes = new byte[hex.Length / 2];

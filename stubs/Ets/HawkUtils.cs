@@ -63,8 +63,6 @@ namespace EIBA.Hawk.Utils
         public const string AlreadyConnectedMessage = "The device is already connected.";
         public const string NoDeviceMessage = "No device answers on the bus.";
         public const string NotConnectedMessage = "The device is not connected.";
-        /// <summary>HRESULT of a CompareProperty whose value differs; its message contains the code.</summary>
-        public const int E_COMPARE_FAILED = HResultCodes.HAWK_E_COMPARE_FAILED;
         public const int E_FAIL = unchecked((int)0x80004005);
 
         private readonly IDevice device;
@@ -89,23 +87,23 @@ namespace EIBA.Hawk.Utils
             if (gateway != null) gateway.Connection = null;
         }
 
-        /// <summary>Closes the connection if this DeviceManagement opened it and it is still open.</summary>
+        /// <summary>Releases the connection, as Disconnect does.</summary>
         public void Dispose()
         {
-            Gateway gateway = Gateway.Of(device);
-            if (gateway != null && gateway.Connection == this) gateway.Connection = null;
+            Disconnect();
         }
 
-        /// <summary>Throws E_COMPARE_FAILED when a bit the mask selects differs from the expected value.</summary>
+        /// <summary>
+        /// Throws HAWK_E_COMPARE_FAILED (the message ends with the code) when a bit the mask selects
+        /// differs from the expected value.
+        /// </summary>
         public void CompareProperty(byte objectIndex, byte propertyId, EibPropertyDataTypes type, ushort start, ushort count, byte[] expected, byte[] mask)
         {
             byte[] actual = ReadProperty(objectIndex, propertyId, type, start, count, PropertyDescription.GetByteCountOfPropertyDataType(type));
             for (int i = 0; i < actual.Length; i++)
             {
-                byte m = mask != null && i < mask.Length ? mask[i] : (byte)0xFF;
-                byte e = i < expected.Length ? expected[i] : (byte)0;
-                if (((actual[i] ^ e) & m) != 0)
-                    throw new COMException("Property " + propertyId + " of object " + objectIndex + " differs from the expected value (0xC0042B09).", E_COMPARE_FAILED);
+                if (((actual[i] ^ expected[i]) & mask[i]) != 0)
+                    throw HResultCodes.Exception(HResultCodes.HAWK_E_COMPARE_FAILED, "Property " + propertyId + " of object " + objectIndex + " differs from the expected value.");
             }
         }
 

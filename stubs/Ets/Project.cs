@@ -19,11 +19,6 @@ namespace Ets
     {
         public readonly List<Device> Devices = new List<Device>();
 
-        public Device FindDevice(string applicationProgramName)
-        {
-            return Devices.FirstOrDefault(d => d.ApplicationProgram.Name == applicationProgramName);
-        }
-
         /// <summary>Loads the project file; a missing file gives a new project with its devices.</summary>
         public static Project Open(string path)
         {
@@ -527,11 +522,11 @@ namespace Ets
             return _groupAddresses.Select(g => (IAssociation)new Association(g)).ToList().GetEnumerator();
         }
 
-        /// <summary>Links a group address written main/middle/sub (or main/sub in two-level style).</summary>
+        /// <summary>Links a group address written main/middle/sub, as Association.Format gives it.</summary>
         public void Add(string groupAddress)
         {
             int[] parts = groupAddress.Split('/').Select(t => int.Parse(t, CultureInfo.InvariantCulture)).ToArray();
-            int address = parts.Length == 3 ? (parts[0] << 11) | (parts[1] << 8) | parts[2] : (parts[0] << 11) | parts[1];
+            int address = (parts[0] << 11) | (parts[1] << 8) | parts[2];
             if (!_groupAddresses.Contains(address))
                 _groupAddresses.Add(address);
         }
@@ -550,7 +545,7 @@ namespace Ets
 
         public IGroupAddress GroupAddress { get { return this; } }
 
-        /// <summary>The address in the project's group address style (the format text is not used).</summary>
+        /// <summary>The address as the host shows it (the format text is not used).</summary>
         public string Format(string format)
         {
             return new FormatterParserClass().Format(_address, "eteC.GroupAddress", 0);

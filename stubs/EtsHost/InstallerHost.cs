@@ -5,7 +5,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.Linq;
-using System.Reflection;
 using Ets;
 
 namespace EtsHost
@@ -13,13 +12,12 @@ namespace EtsHost
     public static class InstallerHost
     {
         /// <summary>
-        /// uninstall [ASSEMBLY]: creates every public installer class marked [RunInstaller(true)] in the
-        /// assembly (the gateway plug-in when none is named) and calls its Uninstall, as installutil /u does.
+        /// uninstall: creates every public installer class marked [RunInstaller(true)] in the gateway
+        /// plug-in's assembly and calls its Uninstall, as installutil /u does.
         /// </summary>
         public static int RunUninstall(Project project, string[] args)
         {
-            Assembly assembly = args.Length > 0 ? Assembly.LoadFrom(args[0]) : typeof(JaldeLor.InstallerPlugin).Assembly;
-            foreach (Type type in assembly.GetExportedTypes().Where(t => typeof(Installer).IsAssignableFrom(t) && !t.IsAbstract
+            foreach (Type type in typeof(JaldeLor.InstallerPlugin).Assembly.GetExportedTypes().Where(t => typeof(Installer).IsAssignableFrom(t) && !t.IsAbstract
                 && t.GetCustomAttributes(typeof(RunInstallerAttribute), false).Cast<RunInstallerAttribute>().Any(a => a.RunInstaller)))
             {
                 Console.WriteLine("Uninstall: {0}", type.FullName);

@@ -20,7 +20,7 @@ namespace EtsHost
                 { "copy", Tuple.Create<string, Func<Project, string[], int>>("[NAME]  copies the gateway; the plug-in copies its settings (OnAddDevice)", ParameterDialogHost.RunCopy) },
                 { "download", Tuple.Create<string, Func<Project, string[], int>>("[parameters]  downloads the gateway (with parameters: its configuration tables too)", DownloadHost.RunDownload) },
                 { "info", Tuple.Create<string, Func<Project, string[], int>>("     reads the gateway's device info", DownloadHost.RunInfo) },
-                { "uninstall", Tuple.Create<string, Func<Project, string[], int>>("[ASSEMBLY]  runs the plug-in's installer Uninstall, as installutil /u does", InstallerHost.RunUninstall) },
+                { "uninstall", Tuple.Create<string, Func<Project, string[], int>>("     runs the gateway plug-in's installer Uninstall, as installutil /u does", InstallerHost.RunUninstall) },
             };
 
         [STAThread]

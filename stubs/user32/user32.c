@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows user32 library, for the plug-ins running under Mono on Linux.
+ * Stand-in for the native user32 library, for the plug-ins running under Mono on Linux.
  * Holds only the calls the plug-ins make (InsertMenu, RegisterWindowMessageA) and the ones the
  * stand-in host uses to make a menu and read it back (CreatePopupMenu, GetMenuItemCount,
  * GetMenuItemID, GetMenuStringA, DestroyMenu). A menu here is a list of (id, text) items kept in
@@ -10,7 +10,6 @@
 #include <string.h>
 #include <strings.h>
 
-#define MF_BYPOSITION 0x00000400u
 #define MAX_MENUS 64
 #define MAX_ITEMS 256
 #define MAX_TEXT 256
@@ -55,22 +54,14 @@ int DestroyMenu(void *hmenu)
     return 1;
 }
 
-/* Inserts an item before the item at position (MF_BYPOSITION) or before the item with the id
- * given as position; a position past the end (or -1) appends. Returns non-zero on success. */
+/* Inserts an item before the item at position (the plug-ins insert by position, MF_BYPOSITION);
+ * a position past the end appends. Returns non-zero on success. */
 int InsertMenu(void *hmenu, unsigned int position, unsigned int flags, uintptr_t id, const char *text)
 {
     menu_t *m = menu_of(hmenu);
     if (!m || m->count >= MAX_ITEMS)
         return 0;
-    int at;
-    if (flags & MF_BYPOSITION) {
-        at = position > (unsigned int)m->count ? m->count : (int)position;
-    } else {
-        for (at = 0; at < m->count && m->ids[at] != position; at++)
-            ;
-        if (at == m->count && position != 0xFFFFFFFFu)
-            return 0;
-    }
+    int at = position > (unsigned int)m->count ? m->count : (int)position;
     for (int i = m->count; i > at; i--) {
         m->ids[i] = m->ids[i - 1];
         memcpy(m->texts[i], m->texts[i - 1], MAX_TEXT);
@@ -96,29 +87,17 @@ unsigned int GetMenuItemID(void *hmenu, int position)
     return m->ids[position];
 }
 
-/* Copies the text of the item at the position (MF_BYPOSITION) or with the id into buffer;
- * returns the number of characters copied, 0 when there is no such item. */
+/* Copies the text of the item at the position (the host reads by position, MF_BYPOSITION) into
+ * buffer; returns the number of characters copied, 0 when there is no such item. */
 int GetMenuStringA(void *hmenu, unsigned int item, char *buffer, int max, unsigned int flags)
 {
     menu_t *m = menu_of(hmenu);
-    if (!m)
+    if (!m || item >= (unsigned int)m->count)
         return 0;
-    int at = -1;
-    if (flags & MF_BYPOSITION) {
-        if (item < (unsigned int)m->count)
-            at = (int)item;
-    } else {
-        for (int i = 0; i < m->count; i++)
-            if (m->ids[i] == item) { at = i; break; }
-    }
-    if (at < 0)
-        return 0;
-    int len = (int)strlen(m->texts[at]);
-    if (!buffer || max <= 0)
-        return len;
+    int len = (int)strlen(m->texts[item]);
     if (len > max - 1)
         len = max - 1;
-    memcpy(buffer, m->texts[at], len);
+    memcpy(buffer, m->texts[item], len);
     buffer[len] = 0;
     return len;
 }

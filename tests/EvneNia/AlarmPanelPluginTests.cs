@@ -20,7 +20,7 @@ namespace Tests.EvneNia
         private string _log;
 
         [Fact]
-        public void ContextMenuHasImportAndConvert()
+        public void E1_ContextMenuHasImportAndConvert()
         {
             List<KeyValuePair<uint, string>> entries = new ContextMenuHost(_device).QueryContextMenu();
 
@@ -32,7 +32,7 @@ namespace Tests.EvneNia
         }
 
         [Fact]
-        public void ImportSetsObjectNamesAndParameters()
+        public void E2_ImportSetsObjectNamesAndParameters()
         {
             ModalWindows windows = Import(
                 "<KNX_COM attrXmlRpc='{{1,{true,true,true,true,true,false,true,true,true,true}}}'/>" +
@@ -63,7 +63,7 @@ namespace Tests.EvneNia
         }
 
         [Fact]
-        public void ConvertAfterConfirmRunsTheConverterOnTheDevice()
+        public void E3_ConvertAfterConfirmRunsTheConverterOnTheDevice()
         {
             int before = SourceDeviceSelectionUIClass.Conversions.Count;
             ModalWindows windows = Invoke(1, w => w.ConfirmConversion = true);
@@ -83,25 +83,16 @@ namespace Tests.EvneNia
         }
 
         [Fact]
-        public void ObjectWithTooShortIdIsSkipped()
+        public void ObjectsWithTooShortIdOrNumberOutOfRangeAreSkipped()
         {
             Import(KnxComAllOn,
                 "<object ID=\"ZN_01\"><Name>Too short</Name><Data>{1,4,true}</Data></object>" +
-                "<object ID=\"ZN_01005\"><Name>Hallway</Name><Data>{1,5,true}</Data></object>");
-
-            Assert.Contains("[log warning] An object ID is too short", _log);
-            Assert.Equal("Alarm panel object 4", Name(4));
-            Assert.Equal("Hallway", Name(5));
-        }
-
-        [Fact]
-        public void ObjectNumberOutOfRangeIsSkipped()
-        {
-            Import(KnxComAllOn,
                 "<object ID=\"ZN_01999\"><Name>Nowhere</Name><Data>{1,999,true}</Data></object>" +
                 "<object ID=\"ZN_01005\"><Name>Hallway</Name><Data>{1,5,true}</Data></object>");
 
+            Assert.Contains("[log warning] An object ID is too short", _log);
             Assert.Contains("[log error] Invalid object number 999", _log);
+            Assert.Equal("Alarm panel object 4", Name(4));
             Assert.Equal("Hallway", Name(5));
             Assert.DoesNotContain(_device.ComObjects, c => c.Name == "Nowhere");
         }

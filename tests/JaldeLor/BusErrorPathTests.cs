@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Ets;
 using JaldeLor;
 using JaldeLor.Model;
 using Xunit;
@@ -13,7 +14,7 @@ namespace Tests.JaldeLor
         [Fact]
         public void GatewayWithAnotherProgramVersionIsRefusedAtEachConnect()
         {
-            Gateway.DefineProperty(3, 13, new byte[] { 0x00, 0xC5, 0x00, 0x01, GatewaySession.ProgramVersion - 1 });
+            Gateway.DefineProperty(3, 13, new byte[] { 0x00, 0xC5, 0x00, 0x01, GatewayDevice.Version - 1 });
             Session.Dialog.ba = new BusAccess(Session.Dialog.Handle, Session.Dialog);
 
             Assert.False(Session.Dialog.ba.connect(Session.Dialog));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -9,6 +8,7 @@ using JaldeLor;
 using JaldeLor.Model;
 using Tests.Support;
 using Xunit;
+using static Tests.JaldeLor.GatewaySession;
 using Tables = JaldeLor.DeviceConfigurationTables;
 
 namespace Tests.JaldeLor
@@ -25,14 +25,22 @@ namespace Tests.JaldeLor
         public readonly GatewaySession Session = new GatewaySession();
         public readonly Gateway Gateway;
         public readonly ModalWindows Windows = new ModalWindows();
+        /// <summary>Set by Learn: the learn is stopped, as the Stop button does, once the radio is silent.</summary>
+        private bool _stopWhenSilent;
+        /// <summary>Stops a learn or discover loop that has not ended after 30 s, so that a fault fails the test instead of hanging it.</summary>
+        private readonly Timer _stop = new Timer { Interval = 100 };
+        private int _ticks;
 
         protected GatewayRadioTests()
         {
-            Gateway = Gateway.Install(Session.Device);
+            Gateway = Gateway.Of(Session.Device);
+            _stop.Tick += (sender, e) => { if (_stopWhenSilent && Gateway.Radio.Waiting == 0 || ++_ticks == 300) LearnTeach.Learning = false; };
+            _stop.Start();
         }
 
         public void Dispose()
         {
+            _stop.Dispose();
             Windows.Dispose();
             Session.Dispose();
         }
@@ -50,35 +58,14 @@ namespace Tests.JaldeLor
         {
             SettingEEP_v2 eep = dev.listOfEEPs_v2.Values.Last(e => e.rxChannel_v2 != null);
             byte[] response = new byte[10];
-            using (Timer stop = new Timer { Interval = 100 })
-            {
-                stop.Tick += (sender, e) => { if (stopWhenSilent && Gateway.Radio.Waiting == 0) LearnTeach.Learning = false; };
-                stop.Start();
-                return LearnTeach.LearnDeviceChipsId(Session.Dialog, eep, dev, dev.index, false, Session.Settings, ref response, new Panel(), null);
-            }
+            _stopWhenSilent = stopWhenSilent;
+            return LearnTeach.LearnDeviceChipsId(Session.Dialog, eep, dev, dev.index, false, Session.Settings, ref response, new Panel(), null);
         }
 
         public static string[] Chips(SettingChannel_v2 rx)
         {
             return rx.chipIDs.Where(c => c.Used).Select(c => string.Concat(c.Bytes.Select(b => b.ToString("X2")))).ToArray();
         }
-
-        public static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child)) yield return grandChild;
-            }
-        }
-
-        /// <summary>The gateway holds the tables of the last download recorded in the settings (of a table written twice, the second).</summary>
-        public bool GatewayHoldsLastFlush()
-        {
-            return Session.Settings.lastFlush.GroupBy(table => table.resourceIndex).Select(written => written.Last()).All(table => table.rows.Select((row, i) => row.dataBytes.Length == 0
-                || row.dataBytes.SequenceEqual(Gateway.ReadResource(table.resourceIndex, (byte)i))).All(same => same));
-        }
-
     }
 
     /// <summary>J2 discover, J7-J10.</summary>
@@ -176,12 +163,12 @@ namespace Tests.JaldeLor
 
             Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, false);
             Assert.Equal(0x00, Gateway.ReadResource(0, 0)[3]);
-            Assert.True(GatewayHoldsLastFlush());
+            Assert.True(GatewaySession.GatewayHolds(Gateway, Session.Settings));
 
             contact.waitForIntegrity ^= true;
             Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, true);
             Assert.Equal(0x01, Gateway.ReadResource(0, 0)[3]);
-            Assert.True(GatewayHoldsLastFlush());
+            Assert.True(GatewaySession.GatewayHolds(Gateway, Session.Settings));
             Assert.True(configuration.deviceIsSync(Session.Dialog, Session.Settings));
             Assert.False(Gateway.DiagnosisMode);
             Assert.Null(Gateway.Connection);

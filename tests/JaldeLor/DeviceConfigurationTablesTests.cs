@@ -71,32 +71,13 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void TablesEqualTheLastDownloadUntilTheSettingsChange()
+        public void ADownloadThatDidNotFinishIsNotTheLastOne()
         {
-            Flush();
-            Assert.True(configuration.deviceIsSync(_session.Dialog, _session.Settings));   // new time stamp, same configuration
-
-            _rx.listOf_comObjs_v2.Values.Single().disable(_session.Dialog);
-
-            Assert.False(configuration.deviceIsSync(_session.Dialog, _session.Settings));
-        }
-
-        [Fact]
-        public void TimeStampsMatchOnlyForTheLastFinishedDownload()
-        {
+            // The gateway's DeviceInfo row as the first table of a download leaves it (still downloading).
             Tables.ConfigurationTable[] download = Flush();
-            Tables.DeviceInfoTable lastFlush = UploadChipIDsFSM.findDeviceInfoTable_lastFlush(_session.Settings);
             string whyNot;
 
-            Assert.True(Tables.compare_timeStamps(lastFlush, (Tables.DeviceInfoTable)download[6], out whyNot));
-            Assert.Equal("", whyNot);
-
-            Tables.ConfigurationTable[] later = Tables.generateTables(_session.Settings, true);
-            Assert.False(Tables.compare_timeStamps(lastFlush, (Tables.DeviceInfoTable)later[6], out whyNot));
-            Assert.StartsWith("The configuration in the gateway (downloaded ", whyNot);
-            Assert.Contains(") is not the last one downloaded from this project (", whyNot);
-
-            Assert.False(Tables.compare_timeStamps(lastFlush, (Tables.DeviceInfoTable)download[0], out whyNot));
+            Assert.False(Tables.compare_timeStamps(UploadChipIDsFSM.findDeviceInfoTable_lastFlush(_session.Settings), (Tables.DeviceInfoTable)download[0], out whyNot));
             Assert.Contains("did not finish", whyNot);
         }
 

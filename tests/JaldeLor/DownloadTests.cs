@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using EIBA.DownloadImageHelper;
 using Ets;
 using EtsHost;
@@ -32,37 +31,32 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void DownloadWritesTheStandardPartThenAllTablesThenTheChanges()
+        public void J13_DownloadWritesTheStandardPartThenAllTablesThenTheChanges()
         {
             Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(false));
             Assert.Equal(VisibleObjects, _gateway.ReadMemory(0x510 + 0x410, 1)[0]);
             Assert.Empty(_gateway.ReadResource(0, 0));
 
-            using (GatewaySession session = new GatewaySession())
-            {
-                session.AddDevice("Generic: Rocker switch (F6-02-01)");
-                session.Dialog.save_settings_in_DB(_device, session.Settings);
+            // No last download yet: every table is written, made for a gateway of unknown content.
+            StoreSettings();
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+            Settings_v2 stored = Stored();
+            Assert.Equal(0x00, _gateway.ReadResource(0, 0)[3]);
+            Assert.True(GatewaySession.GatewayHolds(_gateway, stored));
+            Assert.True(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
 
-                // No last download yet: every table is written, made for a gateway of unknown content.
-                Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
-                Settings_v2 stored = Stored();
-                Assert.Equal(0x00, _gateway.ReadResource(0, 0)[3]);
-                Assert.True(GatewayHolds(stored));
-                Assert.True(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
-
-                // One change: the tables are made as an update of the gateway's last download.
-                stored.ListOfDevices_v2.Values[0].waitForIntegrity ^= true;
-                session.Dialog.save_settings_in_DB(_device, stored);
-                Assert.False(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
-                Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
-                Assert.Equal(0x01, _gateway.ReadResource(0, 0)[3]);
-                Assert.True(GatewayHolds(Stored()));
-                Assert.True(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
-            }
+            // One change: the tables are made as an update of the gateway's last download.
+            stored.ListOfDevices_v2.Values[0].waitForIntegrity ^= true;
+            new UiPlugInAdapter().saveSettingsToDatabase(_device, stored);
+            Assert.False(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
+            Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
+            Assert.Equal(0x01, _gateway.ReadResource(0, 0)[3]);
+            Assert.True(GatewaySession.GatewayHolds(_gateway, Stored()));
+            Assert.True(new UiPlugInAdapter().areParametersDownloaded(_device, _device));
         }
 
         [Fact]
-        public void DeviceInfoShowsWhatTheGatewayHolds()
+        public void J14_DeviceInfoShowsWhatTheGatewayHolds()
         {
             _gateway.ChipId = 0x0194C3A1;
             _gateway.BaseId = 0xFF8C2E80;
@@ -81,7 +75,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void FailedPassGivesTheTextOfItsCodeAndAborts()
+        public void J15_FailedPassGivesTheTextOfItsCodeAndAborts()
         {
             StoreSettings();
             _gateway.Failure = new GatewayFailure(Gateway.DiagnosisModeCommand, GatewayFailure.Kind.Refuse, -1);
@@ -100,7 +94,7 @@ namespace Tests.JaldeLor
 
             Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
             Assert.Equal(0, _gateway.Failure.Times);
-            Assert.True(GatewayHolds(Stored()));
+            Assert.True(GatewaySession.GatewayHolds(_gateway, Stored()));
         }
 
         [Fact]
@@ -127,7 +121,7 @@ namespace Tests.JaldeLor
             new UiPlugInAdapter().saveSettingsToDatabase(_device, firstDownloaded);
             Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(true));
             Assert.Equal(0x00, _gateway.ReadResource(0, 0)[3]);
-            Assert.True(GatewayHolds(Stored()));
+            Assert.True(GatewaySession.GatewayHolds(_gateway, Stored()));
         }
 
         private int Download(bool parameters)
@@ -148,21 +142,6 @@ namespace Tests.JaldeLor
                 session.AddDevice("Generic: Rocker switch (F6-02-01)");
                 session.Dialog.save_settings_in_DB(_device, session.Settings);
             }
-        }
-
-        /// <summary>The gateway's tables, read in the shape of those made from the settings, equal them.</summary>
-        private bool GatewayHolds(Settings_v2 settings)
-        {
-            DeviceConfigurationTables.ConfigurationTable[] tables = DeviceConfigurationTables.generateTables(settings, false);
-            BinaryFormatter formatter = new BinaryFormatter();
-            MemoryStream copy = new MemoryStream();
-            formatter.Serialize(copy, tables);
-            copy.Position = 0;
-            DeviceConfigurationTables.ConfigurationTable[] held = (DeviceConfigurationTables.ConfigurationTable[])formatter.Deserialize(copy);
-            foreach (DeviceConfigurationTables.ConfigurationTable table in held)
-                for (int row = 0; row < table.rows.Length; row++)
-                    table.rows[row].dataBytes = _gateway.ReadResource(table.resourceIndex, (byte)row);
-            return DeviceConfigurationTables.configurationTablesAreEqual(tables, held);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Forms;
 using Ets;
 using JaldeLor;
 using JaldeLor.Model;
@@ -9,17 +11,15 @@ namespace Tests.JaldeLor
 {
     /// <summary>
     /// What the parameter dialog's session sets up before its jobs, without showing the dialog
-    /// (configuration.StartForThisDevice): the gateway device as Constants._theDevice, a dialog the
-    /// code logs into, new settings as Constants.settings, and the catalogue of the store loaded by
-    /// DeviceCatalogue.load_catalogue (the store is 001_JaldeLor/CatalogueStore, copied to the folder
-    /// the code reads, see README). AddDevice adds a catalogue device as the add-device job does.
+    /// (configuration.StartForThisDevice): the project's gateway device (its simulated gateway on the
+    /// bus) as Constants._theDevice, a dialog the code logs into, new settings as Constants.settings,
+    /// and the catalogue of the store loaded by DeviceCatalogue.load_catalogue (the store is
+    /// 001_JaldeLor/CatalogueStore, copied to the folder the code reads, see README). AddDevice adds
+    /// a catalogue device as the add-device job does.
     /// </summary>
     public sealed class GatewaySession : IDisposable
     {
-        /// <summary>Application program version 2.0: above the catalogue's minimum firmware (1.0).</summary>
-        public const short ProgramVersion = 0x20;
-
-        public readonly Device Device = new Device("KNX-EnOcean gateway", new ApplicationProgram("KNX-EnOcean gateway", 0x00C5, 0x0001, ProgramVersion));
+        public readonly Device Device = GatewayDevice.Create();
         public readonly configuration Dialog = new configuration();
         public readonly Settings_v2 Settings;
 
@@ -50,6 +50,26 @@ namespace Tests.JaldeLor
                 }
             }
             throw new ArgumentException("The catalogue has no device \"" + catalogueName + "\".", "catalogueName");
+        }
+
+        /// <summary>The controls of a window, nested ones included.</summary>
+        public static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child)) yield return grandChild;
+            }
+        }
+
+        /// <summary>The gateway's tables, read in the shape of those made from the settings, equal them.</summary>
+        public static bool GatewayHolds(Gateway gateway, Settings_v2 settings)
+        {
+            DeviceConfigurationTables.ConfigurationTable[] held = DeviceConfigurationTables.generateTables(settings, false);
+            foreach (DeviceConfigurationTables.ConfigurationTable table in held)
+                for (int row = 0; row < table.rows.Length; row++)
+                    table.rows[row].dataBytes = gateway.ReadResource(table.resourceIndex, (byte)row);
+            return DeviceConfigurationTables.configurationTablesAreEqual(DeviceConfigurationTables.generateTables(settings, false), held);
         }
 
         public void Dispose()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -10,6 +9,7 @@ using JaldeLor.Dialogs;
 using JaldeLor.Model;
 using Tests.Support;
 using Xunit;
+using static Tests.JaldeLor.GatewaySession;
 
 namespace Tests.JaldeLor
 {
@@ -22,15 +22,6 @@ namespace Tests.JaldeLor
         private const string Store = "/usr/share/Jalvirix/IBOX-KNX-ENO/CatalogueStore";
         private const string Rocker = "Generic: Rocker switch (F6-02-01)";
         private const string VirtualContact = "Generic: Virtual contact (D5-00-01)";
-
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control d in All(c)) yield return d;
-            }
-        }
 
         private static string[] Texts(TreeNodeCollection nodes)
         {
@@ -97,29 +88,26 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J4_RenameAcceptsANameOfFiveToFifteenCharacters()
+        public void J4_RenameTakesANameOfFiveToFifteenCharacters()
         {
             using (GatewaySession session = new GatewaySession())
-            using (StringInputDialog input = new StringInputDialog("Rename", Constants.deviceNameLength_min, Constants.deviceNameLength_max, "Hall rocker"))
+            using (StringInputDialog input = new StringInputDialog("Rename", Constants.deviceNameLength_min, Constants.deviceNameLength_max, "Rocker switch"))
             {
                 SettingDevice_v2 dev = session.AddDevice(Rocker);
                 input.Show();
-                Assert.True(All(input).OfType<Button>().Single(b => b.Text == "OK").Enabled);
-                Assert.False(session.Settings.deviceNameAlreadyExist(session.Dialog, "Hall rocker"));
-                dev.name = "Hall rocker";
+                TextBox text = All(input).OfType<TextBox>().Single();
+                Button ok = All(input).OfType<Button>().Single(b => b.Text == "OK");
+                text.Text = "Rocker switch in the hall";
+                Assert.False(ok.Enabled);
+                Assert.Equal("Enter between 5 and 15 characters.", All(input).OfType<StatusStrip>().Single().Items[0].Text);
+                text.Text = "Hall rocker";
+                ok.PerformClick();
+
+                // what the rename handler does with the name given
+                Assert.False(session.Settings.deviceNameAlreadyExist(session.Dialog, input.introducedText));
+                dev.name = input.introducedText;
                 ShowTree(session);
                 Assert.Equal("N01 : Hall rocker {F6-02-01}", session.Dialog.treeView1.Nodes[0].Nodes[0].Text);
-            }
-        }
-
-        [Fact]
-        public void J4_ANameTooLongIsRefusedWithTheRule()
-        {
-            using (StringInputDialog input = new StringInputDialog("Rename", Constants.deviceNameLength_min, Constants.deviceNameLength_max, "Rocker switch in the hall"))
-            {
-                input.Show();
-                Assert.False(All(input).OfType<Button>().Single(b => b.Text == "OK").Enabled);
-                Assert.Equal("Enter between 5 and 15 characters.", All(input).OfType<StatusStrip>().Single().Items[0].Text);
             }
         }
 
@@ -232,6 +220,7 @@ namespace Tests.JaldeLor
                     Assert.StartsWith("No catalogue file was found in the folder", windows.Messages[0]);
                     Assert.Equal("No valid device catalogue could be loaded. The plug-in will close.", windows.Messages[1]);
                     Assert.False(dialog.Visible);
+                    Assert.Contains("No settings are stored in this device: a new configuration has been created.", dialog.stdout.Text);
                 }
             }
             finally
@@ -248,8 +237,7 @@ namespace Tests.JaldeLor
         {
             using (GatewaySession session = new GatewaySession())
             {
-                Device gateway = GatewayDevice.Create();
-                Constants._theDevice = gateway;
+                Device gateway = session.Device;
                 ((DeviceComObject)gateway.ComObjects.ElementAt(5)).Associations.Add("1/2/3");
                 SettingDevice_v2 rocker = session.AddDevice(Rocker);
                 session.AddDevice(VirtualContact);
@@ -295,9 +283,10 @@ namespace Tests.JaldeLor
         [Fact]
         public void J16_CopyGetsTheGatewaysSettings()
         {
-            Device gateway = GatewayDevice.Create();
+            Device gateway;
             using (GatewaySession session = new GatewaySession())
             {
+                gateway = session.Device;
                 session.AddDevice(Rocker);
                 session.Dialog.save_settings_in_DB(gateway, session.Settings);
             }

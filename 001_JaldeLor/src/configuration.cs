@@ -78,6 +78,20 @@ namespace JaldeLor
         /// <param name="theDevice">the ETS device of the gateway</param>
         public DialogResult StartForThisDevice(IDevice theDevice)
         {
+            if (!OpenSession(theDevice))
+            {
+                return DialogResult.Abort;
+            }
+            DialogResult result = ShowDialog();
+            return result;
+        }
+
+        /// <summary>
+        /// The session up to showing the dialog (see StartForThisDevice); false when the dialog
+        /// closes at once, without actions (no valid catalogue).
+        /// </summary>
+        public bool OpenSession(IDevice theDevice)
+        {
             Constants._theDevice = theDevice;
 
             #region settings
@@ -104,7 +118,7 @@ namespace JaldeLor
             Constants.settings.deviceCatalogue.load_catalogue(this);
             if (closeWithoutActionsRequested)
             {
-                return DialogResult.Abort;
+                return false;
             }
             #endregion
 
@@ -116,8 +130,7 @@ namespace JaldeLor
             #endregion
 
             sessionIsRunning = true;
-            DialogResult result = ShowDialog();
-            return result;
+            return true;
         }
 
         /// <summary>

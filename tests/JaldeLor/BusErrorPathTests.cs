@@ -32,7 +32,7 @@ namespace Tests.JaldeLor
             SettingDevice_v2 thermometer = Session.AddDevice(Thermometer);
             Telegrams("A5 08 08 0D 80 01 82 D3 20 00   # teach-in of A5-02-01", "A5 08 28 0D 80 01 82 D3 21 00");
 
-            Learn(thermometer, false);
+            Learn(thermometer);
 
             Assert.Empty(Chips(thermometer.listOfEEPs_v2.Values.Single().rxChannel_v2));
             Assert.Equal("The received telegram does not match the EEP of this channel.\nExpected EEP: 0xA5-0x02-0x05\nReceived:  0xA5-0x02-0x01", Windows.Messages.Single());
@@ -46,7 +46,7 @@ namespace Tests.JaldeLor
             SettingDevice_v2 contact = Session.AddDevice(Contact);
             Telegrams(Enumerable.Range(1, 6).Select(n => "D5 00 01 93 77 0" + n + " 00").ToArray());
 
-            Learn(contact, false);
+            Learn(contact);
 
             Assert.Equal(new[] { "01937701", "01937702", "01937703", "01937704", "01937705" }, Chips(contact.listOfEEPs_v2.Values.Single().rxChannel_v2));
             Assert.Equal(1, Gateway.Radio.Waiting);

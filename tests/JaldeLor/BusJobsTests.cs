@@ -15,7 +15,7 @@ namespace Tests.JaldeLor
 {
     /// <summary>
     /// The dialog's bus jobs on the simulated gateway, its radio fed from a telegram file as the
-    /// host's --telegrams does, run on the session's dialog without showing it.
+    /// host's --telegrams does, on the session's dialog shown modeless.
     /// </summary>
     public abstract class GatewayRadioTests : IDisposable
     {
@@ -24,24 +24,33 @@ namespace Tests.JaldeLor
 
         public readonly GatewaySession Session = new GatewaySession();
         public readonly Gateway Gateway;
-        public readonly ModalWindows Windows = new ModalWindows();
-        /// <summary>Set by Learn: the learn is stopped, as the Stop button does, once the radio is silent.</summary>
-        private bool _stopWhenSilent;
-        /// <summary>Stops a learn or discover loop that has not ended after 30 s, so that a fault fails the test instead of hanging it.</summary>
+        public readonly ModalWindows Windows;
+        /// <summary>A learn is stopped with the Stop button, as the user does, once the radio is silent.</summary>
+        public bool StopWhenSilent;
+        /// <summary>Stops a learn or discover loop that has not ended after 30 s, noted in Windows.Messages, so that a fault fails the test instead of hanging it.</summary>
         private readonly Timer _stop = new Timer { Interval = 100 };
         private int _ticks;
 
         protected GatewayRadioTests()
         {
             Gateway = Gateway.Of(Session.Device);
-            _stop.Tick += (sender, e) => { if (_stopWhenSilent && Gateway.Radio.Waiting == 0 || ++_ticks == 300) LearnTeach.Learning = false; };
+            Windows = Session.Windows;
+            Button stopButton = All(Session.Dialog).OfType<Button>().Single(b => b.Text == "Stop");
+            _stop.Tick += (sender, e) =>
+            {
+                if (StopWhenSilent && Gateway.Radio.Waiting == 0) stopButton.PerformClick();
+                if (++_ticks == 300 && LearnTeach.Learning)
+                {
+                    Windows.Messages.Add("The learn did not end within 30 s.");
+                    LearnTeach.Learning = false;
+                }
+            };
             _stop.Start();
         }
 
         public void Dispose()
         {
             _stop.Dispose();
-            Windows.Dispose();
             Session.Dispose();
         }
 
@@ -53,18 +62,23 @@ namespace Tests.JaldeLor
             Gateway.Radio = EnOceanRadio.FromFile(file);
         }
 
-        /// <summary>The learn of the chips grid's button for the device, stopped as the Stop button does once the radio is silent.</summary>
-        public SortedList Learn(SettingDevice_v2 dev, bool stopWhenSilent)
+        /// <summary>The learn of the device's chip IDs, run as the chips grid's learn does, until it ends by itself.</summary>
+        public SortedList Learn(SettingDevice_v2 dev)
         {
             SettingEEP_v2 eep = dev.listOfEEPs_v2.Values.Last(e => e.rxChannel_v2 != null);
             byte[] response = new byte[10];
-            _stopWhenSilent = stopWhenSilent;
             return LearnTeach.LearnDeviceChipsId(Session.Dialog, eep, dev, dev.index, false, Session.Settings, ref response, new Panel(), null);
         }
 
         public static string[] Chips(SettingChannel_v2 rx)
         {
             return rx.chipIDs.Where(c => c.Used).Select(c => string.Concat(c.Bytes.Select(b => b.ToString("X2")))).ToArray();
+        }
+
+        /// <summary>The chip ID cells of the chips grid's row.</summary>
+        public static object[] ChipCells(DataGridView grid, int row)
+        {
+            return grid.Rows[row].Cells.Cast<DataGridViewCell>().Skip(1).Take(5).Select(c => c.Value).ToArray();
         }
     }
 
@@ -75,20 +89,18 @@ namespace Tests.JaldeLor
         public void J2_DiscoverFindsTheCatalogueDeviceOfTheTelegramAndItsChipId()
         {
             Telegrams("A5 08 28 0D 80 01 82 D3 10 00   # thermometer A5-02-05 teaches in");
-            Windows.Dispose();  // it would answer the list, which is shown without waiting for it
-            using (AddNewDeviceList list = new AddNewDeviceList(Session.Dialog, Session.Settings, Session.Dialog.treeView1, true, 0, 0))
+            Windows.Answers["AddNewDeviceList"] = list =>
             {
-                list.Show();
                 All(list).OfType<Button>().Single(b => b.Text == "Discover").PerformClick();
                 All(list).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            };
 
-                Assert.Equal(Thermometer, list.deviceNode.get_text(Constants.lang));
-                Assert.True(list.ReadChipId);
-                SettingDevice_v2 dev = Session.Settings.addNew_Device_v2(Session.Dialog, list.deviceNode, Constants.xDoc);
-                SettingEEP_v2 eep = dev.listOfEEPs_v2.Values.Single();
-                Assert.Equal(1, LearnTeach.LearnChipsId(list.Response, eep, dev));
-                Assert.Equal(new[] { "0182D310" }, Chips(eep.rxChannel_v2));
-            }
+            Session.Click("Add device...");
+
+            SettingDevice_v2 dev = Session.Settings.ListOfDevices_v2.Values.Single();
+            Assert.Equal("N01 : Thermometer {A5-02-05}", Session.DeviceNodes[0].Text);
+            Assert.Equal(new[] { "0182D310" }, Chips(dev.listOfEEPs_v2.Values.Single().rxChannel_v2));
+            Assert.Contains("The chip ID of the discovered telegram has been stored.", Session.Dialog.stdout.Text);
             Assert.False(Gateway.DiagnosisMode);
         }
 
@@ -96,31 +108,37 @@ namespace Tests.JaldeLor
         public void J7_LearnStoresTheChipIdsOfTheTelegramsUntilTheUserStops()
         {
             SettingDevice_v2 contact = Session.AddDevice(Contact);
-            Session.Dialog.RefreshChipsGrid(-1, false);
+            DataGridView grid = Session.SelectChipsRow(contact);
             Telegrams("D5 00 01 93 77 05 00", "F6 30 01 8A 4C 21 30   # a rocker: another RORG", "D5 09 01 93 77 05 00   # the first again", "D5 00 01 93 88 12 00");
+            StopWhenSilent = true;
 
-            Assert.NotNull(Learn(contact, true));
+            Session.Click("Learn chip IDs");
 
             SettingChannel_v2 rx = contact.listOfEEPs_v2.Values.Single().rxChannel_v2;
             Assert.Equal(new[] { "01937705", "01938812" }, Chips(rx));
             Assert.True(rx.chipIDsMustBeTransferred);
-            DataGridView grid = All(Session.Dialog).OfType<DataGridView>().Single();
-            Assert.Equal(new object[] { "01937705", "01938812", "" }, grid.Rows[0].Cells.Cast<DataGridViewCell>().Skip(1).Take(3).Select(c => c.Value));
+            Assert.Equal(new object[] { "01937705", "01938812", "", "", "" }, ChipCells(grid, 0));
             Assert.Empty(Windows.Messages);
             Assert.False(Gateway.DiagnosisMode);
             Assert.Null(Gateway.Connection);
         }
 
         [Fact]
-        public void J8_TeachInSendsTheTeachInTelegramOfTheTxChannel()
+        public void J8_TeachInSendsTheChosenNumberOfTeachInTelegramsOfTheTxChannel()
         {
             SettingDevice_v2 rocker = Session.AddDevice(VirtualRocker);
-            SettingEEP_v2 eep = rocker.listOfEEPs_v2.Values.Single();
+            Session.SelectChipsRow(rocker);
+            Windows.Answers["TeachInProcedureDialog"] = teachIn =>
+            {
+                All(teachIn).OfType<ComboBox>().Single().SelectedItem = "2";
+                All(teachIn).OfType<Button>().Single(b => b.Text == "Send teach-in").PerformClick();
+            };
 
-            Assert.True(LearnTeach.TeachDevice(Session.Dialog, eep, rocker, true, false, 2));
+            Session.Click("Teach-in...");
 
-            string sent = "F6 10 FF 9B 4D " + eep.txChannel_v2.absolutIndex.ToString("X2") + " 30";
+            string sent = "F6 10 FF 9B 4D " + rocker.listOfEEPs_v2.Values.Single().txChannel_v2.absolutIndex.ToString("X2") + " 30";
             Assert.Equal(new[] { sent, sent }, Gateway.Radio.Sent.Select(EnOceanRadio.Format));
+            Assert.Contains("Teach-in has been sent to the device.", Session.Dialog.stdout.Text);
             Assert.Null(Gateway.Connection);
         }
 
@@ -128,48 +146,74 @@ namespace Tests.JaldeLor
         public void J8_GatewayLearnsItsOwnDeviceForEachOfItsChannels()
         {
             SettingDevice_v2 sensor = Session.AddDevice(RoomSensor);
+            DataGridView grid = Session.SelectChipsRow(sensor);
             Telegrams("A5 08 28 0D 80 01 82 D3 30 00   # another make", "A5 08 28 19 80 05 1A 2B 40 00   # its own make");
 
-            Assert.True(LearnTeach.LearnDeviceJalvirixChipsId(Session.Dialog, LearnTeach.GetDeviceEEPsArray(sensor.index, Session.Settings), new Panel()));
+            Session.Click("Learn chip IDs");
 
             Assert.Equal(new[] { "051A2B40", "051A2B41" }, sensor.listOfEEPs_v2.Values.SelectMany(e => Chips(e.rxChannel_v2)));
+            Assert.Equal("051A2B41", ChipCells(grid, 0)[0]);
             Assert.Empty(Windows.Messages);
             Assert.False(Gateway.DiagnosisMode);
         }
 
+        /// <summary>J7 add by hand and delete, J9 write and read, after a download (J10's first step).</summary>
         [Fact]
-        public void J9_ChipIdsAreWrittenToTheGatewayAndReadBack()
+        public void J9_ChipIdAddedByHandIsWrittenToTheGatewayDeletedAndReadBack()
         {
-            SettingChannel_v2 rx = Session.AddDevice(Contact).listOfEEPs_v2.Values.Single().rxChannel_v2;
-            Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, false);
-            rx.chipIDs[0].Bytes = new byte[] { 0x01, 0x93, 0x77, 0x05 };
-            rx.chipIDs[0].Used = true;
-            rx.chipIDsMustBeTransferred = true;
+            SettingDevice_v2 contact = Session.AddDevice(Contact);
+            SettingChannel_v2 rx = contact.listOfEEPs_v2.Values.Single().rxChannel_v2;
+            Session.Click("Download configuration");
+            DataGridView grid = Session.SelectChipsRow(contact);
+            Windows.Answers["AddChipIdDialog"] = add =>
+            {
+                All(add).OfType<TextBox>().Single().Text = "01937705";
+                All(add).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            };
+            Session.Click("Add chip ID...");
+            Assert.Equal(new object[] { "01937705", "", "", "", "" }, ChipCells(grid, 0));
+            Assert.True(rx.chipIDsMustBeTransferred);
 
-            Session.Dialog.offer_export_chipIDs(null);
+            Windows.Yes = true;
+            Session.Click("Write chip IDs to the gateway");
             Assert.Equal(new byte[] { 0x01, 0x93, 0x77, 0x05 }, Gateway.ReadResource(2, (byte)rx.absolutIndex).Take(4));
 
-            rx.chipIDs[0].Used = false;
-            Session.Dialog.offer_import_chipIDs(null);
+            Session.SelectChipsRow(contact);
+            Windows.Answers["DeleteChipDialog"] = delete =>
+            {
+                TextBox chip = All(delete).OfType<TextBox>().Single(t => t.Text == "01937705");
+                All(delete).OfType<Button>().Single(b => b.Text == "Clear" && Math.Abs(b.Top - chip.Top) < chip.Height).PerformClick();
+                All(delete).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            };
+            Session.Click("Delete chip IDs...");
+            Assert.Empty(Chips(rx));
+            Assert.Equal(new object[] { "", "", "", "", "" }, ChipCells(grid, 0));
+
+            Session.Click("Read chip IDs from the gateway");
             Assert.Equal(new[] { "01937705" }, Chips(rx));
+            Assert.Equal(new object[] { "01937705", "", "", "", "" }, ChipCells(grid, 0));
             Assert.False(rx.chipIDsMustBeTransferred);
-            Assert.True(configuration.deviceIsSync(Session.Dialog, Session.Settings));
+            Assert.Equal(new[] { "Write the chip IDs of this configuration into the gateway?",
+                "Read the chip IDs stored in the gateway? They replace the chip IDs of this configuration." }, Windows.Messages);
+            Assert.Contains("The chip IDs have been read from the gateway.", Session.Dialog.stdout.Text);
         }
 
         [Fact]
         public void J10_DialogDownloadsTheWholeConfigurationThenTheChanges()
         {
-            SettingDevice_v2 contact = Session.AddDevice(Contact);
+            Session.AddDevice(Contact);
 
-            Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, false);
+            Session.Click("Download configuration");
             Assert.Equal(0x00, Gateway.ReadResource(0, 0)[3]);
             Assert.True(GatewaySession.GatewayHolds(Gateway, Session.Settings));
 
-            contact.waitForIntegrity ^= true;
-            Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, true);
+            Session.AddDevice(VirtualRocker);
+            Assert.False(GatewaySession.GatewayHolds(Gateway, Session.Settings));
+            Session.Click("Download changes");
             Assert.Equal(0x01, Gateway.ReadResource(0, 0)[3]);
             Assert.True(GatewaySession.GatewayHolds(Gateway, Session.Settings));
-            Assert.True(configuration.deviceIsSync(Session.Dialog, Session.Settings));
+            Assert.Equal("The gateway holds this configuration.", All(Session.Dialog).OfType<Label>().Single(l => l.Name == "lblSyncState").Text);
+            Assert.Empty(Windows.Messages);
             Assert.False(Gateway.DiagnosisMode);
             Assert.Null(Gateway.Connection);
         }

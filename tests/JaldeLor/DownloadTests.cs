@@ -33,8 +33,8 @@ namespace Tests.JaldeLor
         [Fact]
         public void J13_DownloadWritesTheStandardPartThenAllTablesThenTheChanges()
         {
+            // Without parameters the tables are not written.
             Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(false));
-            Assert.Equal(VisibleObjects, _gateway.ReadMemory(0x510 + 0x410, 1)[0]);
             Assert.Empty(_gateway.ReadResource(0, 0));
 
             // No last download yet: every table is written, made for a gateway of unknown content.

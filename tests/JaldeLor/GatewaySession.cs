@@ -1,6 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Ets;
 using JaldeLor;
@@ -10,43 +10,93 @@ using Tests.Support;
 namespace Tests.JaldeLor
 {
     /// <summary>
-    /// What the parameter dialog's session sets up before its jobs, without showing the dialog
-    /// (configuration.StartForThisDevice): the project's gateway device (its simulated gateway on the
-    /// bus) as Constants._theDevice, a dialog the code logs into, new settings as Constants.settings,
-    /// and the catalogue of the store loaded by DeviceCatalogue.load_catalogue (the store is
-    /// 001_JaldeLor/CatalogueStore, copied to the folder the code reads, see README). AddDevice adds
-    /// a catalogue device as the add-device job does.
+    /// The parameter dialog's session on a gateway device of the project (its simulated gateway on
+    /// the bus), opened as the plug-in opens it (configuration.OpenSession: the settings stored in
+    /// the device or new ones, the catalogue of the store, the tree) and shown modeless, so that a
+    /// test clicks its buttons and menus as the user does. Windows answers the windows they open.
+    /// The catalogue store is 001_JaldeLor/CatalogueStore, copied to the folder the code reads (see
+    /// README).
     /// </summary>
     public sealed class GatewaySession : IDisposable
     {
-        public readonly Device Device = GatewayDevice.Create();
+        public readonly Device Device;
         public readonly configuration Dialog = new configuration();
         public readonly Settings_v2 Settings;
+        public readonly ModalWindows Windows = new ModalWindows();
 
-        public GatewaySession()
+        /// <param name="device">the gateway device; a new one when null</param>
+        public GatewaySession(Device device = null)
         {
-            Constants._theDevice = Device;
-            Settings = Constants.settings = new Settings_v2(Dialog, Device.Name);
+            Device = device ?? GatewayDevice.Create();
             // On failure load_catalogue shows a message box; it is closed and the session fails.
-            using (ModalWindows windows = new ModalWindows())
-            {
-                Settings.deviceCatalogue.load_catalogue(Dialog);
-                if (windows.Messages.Count > 0 || Constants.xDoc == null)
-                    throw new InvalidOperationException("The catalogue did not load: " + string.Join(" / ", windows.Messages) + "\n" + Dialog.stdout.Text);
-            }
+            if (!Dialog.OpenSession(Device) || Windows.Messages.Count > 0)
+                throw new InvalidOperationException("The catalogue did not load: " + string.Join(" / ", Windows.Messages) + "\n" + Dialog.stdout.Text);
+            Settings = Constants.settings;
+            Dialog.Show();
         }
 
-        /// <summary>The catalogue device of that name (either role) added to the settings, as AddNewDeviceList hands it over.</summary>
+        /// <summary>Clicks the dialog's button of that text, on its tab page, as the user does.</summary>
+        public void Click(string text)
+        {
+            Button button = All(Dialog).OfType<Button>().Single(b => b.Text == text);
+            TabPage page = All(Dialog).OfType<TabPage>().SingleOrDefault(p => p.Contains(button));
+            if (page != null)
+                ((TabControl)page.Parent).SelectedTab = page;
+            button.PerformClick();
+        }
+
+        /// <summary>Clicks the item of that text in the tree node's context menu.</summary>
+        public static void Click(TreeNode node, string text)
+        {
+            node.ContextMenu.MenuItems.Cast<MenuItem>().Single(m => m.Text == text).PerformClick();
+        }
+
+        /// <summary>The device nodes of the tree.</summary>
+        public TreeNodeCollection DeviceNodes
+        {
+            get { return Dialog.treeView1.Nodes[0].Nodes; }
+        }
+
+        /// <summary>The chips grid with the row of the device (by its index) selected, as the user selects it.</summary>
+        public DataGridView SelectChipsRow(SettingDevice_v2 dev)
+        {
+            DataGridView grid = All(Dialog).OfType<DataGridView>().Single();
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((ImportedDeviceChips)r.Tag).DeviceId == dev.index).Cells[0];
+            return grid;
+        }
+
+        /// <summary>
+        /// "Add device..." with the catalogue device of that name chosen in AddNewDeviceList (either
+        /// role, any group); the device added.
+        /// </summary>
         public SettingDevice_v2 AddDevice(string catalogueName)
         {
-            foreach (bool toBeIntegrated in new[] { true, false })
+            int count = Settings.ListOfDevices_v2.Count;
+            Windows.Answers["AddNewDeviceList"] = list => Choose(list, catalogueName);
+            Click("Add device...");
+            SettingDevice_v2 dev = Settings.ListOfDevices_v2.Values.LastOrDefault();
+            if (Settings.ListOfDevices_v2.Count == count)
+                throw new ArgumentException("The catalogue device \"" + catalogueName + "\" was not added: " + string.Join(" / ", Windows.Messages), "catalogueName");
+            return dev;
+        }
+
+        /// <summary>In AddNewDeviceList: each role, each group, until the device is listed; it is chosen with OK.</summary>
+        private static void Choose(Form list, string catalogueName)
+        {
+            List<Control> controls = All(list).ToList();
+            ListBox groups = (ListBox)controls.Single(c => c.Name == "listBox1"), devices = (ListBox)controls.Single(c => c.Name == "listBox2");
+            foreach (RadioButton role in controls.OfType<RadioButton>())
             {
-                SortedList groups = Settings.deviceCatalogue.getListOfDeviceGroupNodes(Dialog, toBeIntegrated, Constants.xDoc);
-                foreach (DeviceGroupNode group in groups.Values)
+                role.PerformClick();
+                for (int g = 0; g < groups.Items.Count; g++)
                 {
-                    DeviceNode node = (DeviceNode)group.ListOfDeviceNodes[catalogueName];
-                    if (node != null)
-                        return Settings.addNew_Device_v2(Dialog, node, Constants.xDoc);
+                    groups.SelectedIndex = g;
+                    int d = devices.Items.Cast<string>().ToList().FindIndex(t => t.StartsWith(catalogueName + " {"));
+                    if (d < 0)
+                        continue;
+                    devices.SelectedIndex = d;
+                    controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                    return;
                 }
             }
             throw new ArgumentException("The catalogue has no device \"" + catalogueName + "\".", "catalogueName");
@@ -74,7 +124,9 @@ namespace Tests.JaldeLor
 
         public void Dispose()
         {
+            Dialog.closeWithoutActions();
             Dialog.Dispose();
+            Windows.Dispose();
             Constants.settings = null;
             Constants._theDevice = null;
         }

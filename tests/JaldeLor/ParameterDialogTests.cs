@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using EIBA.Interop.EtecDOM;
 using Ets;
@@ -14,8 +15,8 @@ using static Tests.JaldeLor.GatewaySession;
 namespace Tests.JaldeLor
 {
     /// <summary>
-    /// The parameter dialog's jobs (J1-J6, J11, J12, J16) on a dialog that is never shown, through the
-    /// calls its handlers make, and the error paths the code checks.
+    /// The parameter dialog's jobs (J1-J6, J11, J12, J16) on the session's dialog shown modeless: its
+    /// buttons and tree menus clicked, the windows they open answered; and the error paths the code checks.
     /// </summary>
     public class ParameterDialogTests
     {
@@ -28,59 +29,49 @@ namespace Tests.JaldeLor
             return nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
         }
 
-        private static void ShowTree(GatewaySession session)
-        {
-            CustomTreeNodes.load_imageList(session.Dialog.treeView1);
-            CustomTreeNodes.update_treeView(session.Dialog, session.Settings, session.Dialog.treeView1, new CustomTreeNodes.TreeStatus(), false);
-        }
-
         [Fact]
-        public void J1_OpenLogsTheCatalogueAndShowsTreeAndPanel()
+        public void J1_OpenLogsTheCatalogueAndShowsAnEmptyTree()
         {
             using (GatewaySession session = new GatewaySession())
             {
-                session.AddDevice(Rocker);
-                ShowTree(session);
-
+                Assert.Contains("No settings are stored in this device: a new configuration has been created.", session.Dialog.stdout.Text);
                 Assert.Matches("Catalogue has been loaded\\. Release date: .*\\. Version: 1\\.0\\.0", session.Dialog.stdout.Text);
-                TreeNode device = session.Dialog.treeView1.Nodes[0].Nodes[0];
-                Assert.Equal("N01 : Rocker switch {F6-02-01}", device.Text);
-                Assert.Equal(new[] { "0 : Switch A", "1 : Switch B" }, Texts(device.Nodes[0].Nodes));
-                session.Dialog.update_controlsPanels(device, true, true);
-                Assert.Equal(new[] { "DeviceHeaderContainer", "DeviceConfigContainer", "ComObjectContainer", "ComObjectContainer" },
+                Assert.Empty(session.DeviceNodes);
+                Assert.Empty(session.Dialog.userControlsPanel.Controls);
+            }
+        }
+
+        [Fact]
+        public void J2_AddDeviceShowsTheChosenDeviceSelectedWithItsPanel()
+        {
+            using (GatewaySession session = new GatewaySession())
+            {
+                SettingDevice_v2 dev = session.AddDevice(VirtualContact);
+
+                Assert.Equal("Virtual contact", dev.name);
+                Assert.Equal("Contact", dev.listOfEEPs_v2.Values.Single().txChannel_v2.listOf_comObjs_v2.Values.Single().get_name());
+                Assert.Equal(new[] { "N01 : Virtual contact {D5-00-01}" }, Texts(session.DeviceNodes));
+                Assert.Same(session.DeviceNodes[0], session.Dialog.treeView1.SelectedNode);
+                Assert.Equal(new[] { "DeviceHeaderContainer", "DeviceConfigContainer", "ComObjectContainer" },
                     session.Dialog.userControlsPanel.Controls.Cast<Control>().Select(c => c.GetType().Name));
             }
         }
 
         [Fact]
-        public void J2_AddNewDeviceListHandsOverTheChosenDevice()
-        {
-            using (GatewaySession session = new GatewaySession())
-            using (AddNewDeviceList list = new AddNewDeviceList(session.Dialog, session.Settings, session.Dialog.treeView1, false, 0, 0))
-            {
-                list.Show();    // its Load lists the emulated devices; the first one is selected
-                All(list).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
-
-                Assert.Equal(DialogResult.OK, list.DialogResult);
-                SettingDevice_v2 dev = session.Settings.addNew_Device_v2(session.Dialog, list.deviceNode, Constants.xDoc);
-                Assert.Equal("Virtual contact", dev.name);
-                Assert.Equal("Contact", dev.listOfEEPs_v2.Values.Single().txChannel_v2.listOf_comObjs_v2.Values.Single().get_name());
-            }
-        }
-
-        [Fact]
-        public void J3_DeleteMovesTheNextDeviceDown()
+        public void J3_DeleteAsksThenMovesTheNextDeviceDown()
         {
             using (GatewaySession session = new GatewaySession())
             {
                 session.AddDevice(Rocker);
                 session.AddDevice(VirtualContact);
-                ShowTree(session);
-                session.Dialog.treeView1.SelectedNode = session.Dialog.treeView1.Nodes[0].Nodes[0];
-                session.Settings.delete_device(session.Dialog, 0);
-                session.Dialog.update_ETSdevice_treeView_and_controlsPanel(new CustomTreeNodes.TreeStatus(), true);
+                session.Dialog.treeView1.SelectedNode = session.DeviceNodes[0];
+                session.Windows.Yes = true;
 
-                Assert.Equal(new[] { "N01 : Virtual contact {D5-00-01}" }, Texts(session.Dialog.treeView1.Nodes[0].Nodes));
+                session.Click("Delete device");
+
+                Assert.StartsWith("N01 : Rocker switch\r\n\r\nDelete this device", session.Windows.Messages.Single());
+                Assert.Equal(new[] { "N01 : Virtual contact {D5-00-01}" }, Texts(session.DeviceNodes));
+                Assert.Equal(new[] { "Virtual contact" }, session.Settings.ListOfDevices_v2.Values.Select(d => d.name));
                 Assert.Null(session.Dialog.treeView1.SelectedNode);     // the deleted device's node is gone, its panel too
                 Assert.Empty(session.Dialog.userControlsPanel.Controls);
                 Assert.Equal(1, session.Settings.get_used_COs());
@@ -91,23 +82,28 @@ namespace Tests.JaldeLor
         public void J4_RenameTakesANameOfFiveToFifteenCharacters()
         {
             using (GatewaySession session = new GatewaySession())
-            using (StringInputDialog input = new StringInputDialog("Rename", Constants.deviceNameLength_min, Constants.deviceNameLength_max, "Rocker switch"))
             {
                 SettingDevice_v2 dev = session.AddDevice(Rocker);
-                input.Show();
-                TextBox text = All(input).OfType<TextBox>().Single();
-                Button ok = All(input).OfType<Button>().Single(b => b.Text == "OK");
-                text.Text = "Rocker switch in the hall";
-                Assert.False(ok.Enabled);
-                Assert.Equal("Enter between 5 and 15 characters.", All(input).OfType<StatusStrip>().Single().Items[0].Text);
-                text.Text = "Hall rocker";
-                ok.PerformClick();
+                bool okForALongName = true;
+                string hint = null;
+                session.Windows.Answers["StringInputDialog"] = input =>
+                {
+                    TextBox text = All(input).OfType<TextBox>().Single();
+                    Button ok = All(input).OfType<Button>().Single(b => b.Text == "OK");
+                    text.Text = "Rocker switch in the hall";
+                    okForALongName = ok.Enabled;
+                    hint = All(input).OfType<StatusStrip>().Single().Items[0].Text;
+                    text.Text = "Hall rocker";
+                    ok.PerformClick();
+                };
 
-                // what the rename handler does with the name given
-                Assert.False(session.Settings.deviceNameAlreadyExist(session.Dialog, input.introducedText));
-                dev.name = input.introducedText;
-                ShowTree(session);
-                Assert.Equal("N01 : Hall rocker {F6-02-01}", session.Dialog.treeView1.Nodes[0].Nodes[0].Text);
+                Click(session.DeviceNodes[0], "Rename");
+
+                Assert.False(okForALongName);
+                Assert.Equal("Enter between 5 and 15 characters.", hint);
+                Assert.Equal("Hall rocker", dev.name);
+                Assert.Equal(new[] { "N01 : Hall rocker {F6-02-01}" }, Texts(session.DeviceNodes));
+                Assert.Contains("The device has been renamed: \"Hall rocker\"", session.Dialog.stdout.Text);
             }
         }
 
@@ -117,17 +113,14 @@ namespace Tests.JaldeLor
             using (GatewaySession session = new GatewaySession())
             {
                 session.AddDevice(Rocker);
-                ShowTree(session);
-                SettingComObj_v2 switchB = ((CustomTreeNodes.ComObjTreeNode)session.Dialog.treeView1.Nodes[0].Nodes[0].Nodes[0].Nodes[1]).co;
 
-                switchB.disable(session.Dialog);
-                session.Dialog.update_ETSdevice_treeView_and_controlsPanel(new CustomTreeNodes.TreeStatus(session.Dialog.treeView1), true);
-                Assert.Equal(new[] { "0 : Switch A", "## : Switch B" }, Texts(session.Dialog.treeView1.Nodes[0].Nodes[0].Nodes[0].Nodes));
+                Click(session.DeviceNodes[0].Nodes[0].Nodes[1], "Disable");
+                Assert.Equal(new[] { "0 : Switch A", "## : Switch B" }, Texts(session.DeviceNodes[0].Nodes[0].Nodes));
                 Assert.Equal(1, session.Settings.get_used_COs());
 
-                switchB.enable(session.Dialog);
-                session.Dialog.update_ETSdevice_treeView_and_controlsPanel(new CustomTreeNodes.TreeStatus(session.Dialog.treeView1), true);
-                Assert.Equal(new[] { "0 : Switch A", "1 : Switch B" }, Texts(session.Dialog.treeView1.Nodes[0].Nodes[0].Nodes[0].Nodes));
+                Click(session.DeviceNodes[0].Nodes[0].Nodes[1], "Enable");
+                Assert.Equal(new[] { "0 : Switch A", "1 : Switch B" }, Texts(session.DeviceNodes[0].Nodes[0].Nodes));
+                Assert.Equal(2, session.Settings.get_used_COs());
             }
         }
 
@@ -138,24 +131,34 @@ namespace Tests.JaldeLor
             {
                 SettingDevice_v2 rocker = session.AddDevice(Rocker);
                 SettingDevice_v2 contact = session.AddDevice(VirtualContact);
-                ShowTree(session);
-                session.Dialog.update_controlsPanels(session.Dialog.get_relatedTreeNode(rocker), true, true);
+                session.Dialog.treeView1.SelectedNode = session.DeviceNodes[0];
                 All(session.Dialog.userControlsPanel).OfType<CheckBox>().First(c => c.GetType().Name == "ReportOnChangeOfValueCheckBox").Checked = true;
                 Assert.True(rocker.listOfEEPs_v2.Values.Single().rxChannel_v2.listOf_comObjs_v2.Values.First().get_reportOnlyIfEnoceanValueHasChanged());
 
-                // The contact field (the last one) set as its Leave handler does; the dialog opened again shows it.
-                using (TxChannelDefaultData initialData = new TxChannelDefaultData(contact))
+                // The contact field (the last one) typed in, then the window closed; opened again it shows the value.
+                session.Dialog.treeView1.SelectedNode = session.DeviceNodes[1];
+                string shown = null;
+                session.Windows.Answers["TxChannelDefaultData"] = initialData =>
                 {
-                    initialData.Show();
-                    All(initialData).OfType<TxChannelDefaultData.FieldsDataContainer.FieldDataTextBox>().Last().setTargetVal(1);
-                }
+                    TextBox field = All(initialData).OfType<TxChannelDefaultData.FieldsDataContainer.FieldDataTextBox>().Last();
+                    shown = field.Text;
+                    field.Focus();
+                    field.Text = "1";
+                    initialData.Close();
+                };
+                EditInitialData(session);
+                Assert.Equal("0", shown);
                 Assert.Equal(0x01, contact.listOfEEPs_v2.Values.Single().txChannel_v2.TXchannelData.data[0]);
-                using (TxChannelDefaultData initialData = new TxChannelDefaultData(contact))
-                {
-                    initialData.Show();
-                    Assert.Equal("1", All(initialData).OfType<TxChannelDefaultData.FieldsDataContainer.FieldDataTextBox>().Last().Text);
-                }
+                EditInitialData(session);
+                Assert.Equal("1", shown);
             }
+        }
+
+        /// <summary>A click on the panel's "edit initial data" link (a label: its Click raised as a click does).</summary>
+        private static void EditInitialData(GatewaySession session)
+        {
+            Label link = All(session.Dialog.userControlsPanel).OfType<Label>().Single(l => l.GetType().Name == "DeviceDataIntegrityLabel");
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { EventArgs.Empty });
         }
 
         [Fact]
@@ -166,10 +169,10 @@ namespace Tests.JaldeLor
             try
             {
                 using (GatewaySession session = new GatewaySession())
-                using (ModalWindows windows = new ModalWindows { FileToOpen = file })
                 {
-                    Assert.True(session.Settings.deviceCatalogue.import_catalogue(session.Dialog));
-                    Assert.Empty(windows.Messages);
+                    session.Windows.FileToOpen = file;
+                    session.Click("Import catalogue...");
+                    Assert.Empty(session.Windows.Messages);
                     Assert.True(File.Exists(Path.Combine(Store, "imported-catalogue-test.xml")));
                 }
             }
@@ -188,10 +191,10 @@ namespace Tests.JaldeLor
             try
             {
                 using (GatewaySession session = new GatewaySession())
-                using (ModalWindows windows = new ModalWindows { FileToOpen = file })
                 {
-                    Assert.False(session.Settings.deviceCatalogue.import_catalogue(session.Dialog));
-                    Assert.Equal(new[] { "Wrong catalogue file!" }, windows.Messages);
+                    session.Windows.FileToOpen = file;
+                    session.Click("Import catalogue...");
+                    Assert.Equal(new[] { "Wrong catalogue file!" }, session.Windows.Messages);
                     Assert.Contains("Catalogue is not consistent!", session.Dialog.stdout.Text);
                     Assert.False(File.Exists(Path.Combine(Store, "wrong-catalogue-test.xml")));
                 }
@@ -233,29 +236,35 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J12_CloseSavesTheSettingsAndUpdatesTheEtsDevice()
+        public void J12_DoneSavesTheSettingsAndUpdatesTheEtsDevice()
         {
-            using (GatewaySession session = new GatewaySession())
+            Device gateway = GatewayDevice.Create();
+            ((DeviceComObject)gateway.ComObjects.ElementAt(5)).Associations.Add("1/2/3");
+            using (GatewaySession session = new GatewaySession(gateway))
             {
-                Device gateway = session.Device;
-                ((DeviceComObject)gateway.ComObjects.ElementAt(5)).Associations.Add("1/2/3");
-                SettingDevice_v2 rocker = session.AddDevice(Rocker);
+                session.AddDevice(Rocker);
                 session.AddDevice(VirtualContact);
-                rocker.listOfEEPs_v2.Values.Single().rxChannel_v2.listOf_comObjs_v2.Values.Last().disable(session.Dialog);
+                Click(session.DeviceNodes[0].Nodes[0].Nodes[1], "Disable");
 
-                // what the RunningDialog of the close does
-                session.Dialog.save_settings_in_DB(gateway, session.Settings);
-                session.Dialog.update_ETSdevice(null);
+                session.Click("Done");
 
-                DeviceComObject[] objects = gateway.ComObjects.ToArray();
-                Assert.Equal("N01 In_ Switch A", objects[0].Name);
-                Assert.True(objects[0].Visible && objects[0].CommunicationEnabled && objects[0].TransmissionEnabled);
-                Assert.Equal("N02 Out_ Contact", objects[1].Name);
-                Assert.True(objects[1].Visible && objects[1].WriteEnabled);
-                Assert.All(objects.Skip(2), o => Assert.False(o.Visible));
-                Assert.Empty(objects[5].GroupAddresses);
-                Assert.Equal(0, gateway.ParametersLoaded);
-                Assert.Equal(new[] { "Rocker switch", "Virtual contact" }, session.Dialog.get_settings_from_DB(gateway).ListOfDevices_v2.Values.Select(d => d.name));
+                Assert.False(session.Dialog.Visible);
+                Assert.Empty(session.Windows.Messages);
+            }
+            DeviceComObject[] objects = gateway.ComObjects.ToArray();
+            Assert.Equal("N01 In_ Switch A", objects[0].Name);
+            Assert.True(objects[0].Visible && objects[0].CommunicationEnabled && objects[0].TransmissionEnabled);
+            Assert.Equal("N02 Out_ Contact", objects[1].Name);
+            Assert.True(objects[1].Visible && objects[1].WriteEnabled);
+            Assert.All(objects.Skip(2), o => Assert.False(o.Visible));
+            Assert.Empty(objects[5].GroupAddresses);
+            Assert.Equal(0, gateway.ParametersLoaded);
+
+            // J1 on a device that holds settings: the dialog opens with them.
+            using (GatewaySession session = new GatewaySession(gateway))
+            {
+                Assert.DoesNotContain("a new configuration has been created", session.Dialog.stdout.Text);
+                Assert.Equal(new[] { "N01 : Rocker switch {F6-02-01}", "N02 : Virtual contact {D5-00-01}" }, Texts(session.DeviceNodes));
             }
         }
 
@@ -263,8 +272,8 @@ namespace Tests.JaldeLor
         public void J12_ObjectsBeyond253AreDisabledWithTheMessage()
         {
             using (GatewaySession session = new GatewaySession())
-            using (ModalWindows windows = new ModalWindows())
             {
+                ModalWindows windows = session.Windows;
                 SettingChannel_v2 channel = session.AddDevice(Rocker).listOfEEPs_v2.Values.Single().rxChannel_v2;
                 SettingComObj_v2 first = channel.listOf_comObjs_v2.Values.First();
                 for (short i = 2; i < 256; i++)

@@ -79,7 +79,7 @@ namespace Ets
         /// <summary>While in diagnosis mode the runtime stops and the tables can be written and read.</summary>
         public bool DiagnosisMode { get; set; }
 
-        // What the gateway tells of its radio module (commands 0x27 and 0x28); not kept in the project file.
+        // What the gateway tells of its radio module (commands 0x27 and 0x28); kept in the project file.
         public uint ChipId { get; set; }
         public uint BaseId { get; set; }
         public byte[] AppVersion { get; set; }
@@ -433,6 +433,9 @@ namespace Ets
                 return null;
             return new XElement("Gateway",
                 new XAttribute("DiagnosisMode", g.DiagnosisMode),
+                new XAttribute("ChipId", g.ChipId.ToString("X8")), new XAttribute("BaseId", g.BaseId.ToString("X8")),
+                new XAttribute("AppVersion", string.Join(".", g.AppVersion)), new XAttribute("ApiVersion", string.Join(".", g.ApiVersion)),
+                new XAttribute("StepCode", g.StepCode.ToString("X2")), new XAttribute("Frequency", g.Frequency.ToString("X2")),
                 g.properties.Select(p => new XElement("Property", new XAttribute("Object", p.Key >> 8), new XAttribute("Id", p.Key & 0xFF), Hex(p.Value))),
                 g.resources.Select(r => new XElement("Row", new XAttribute("Resource", r.Key >> 8), new XAttribute("Index", r.Key & 0xFF), Hex(r.Value))),
                 Runs(g.memory).Select(m => new XElement("Memory", new XAttribute("Address", m.Key.ToString("X4")), Hex(m.Value))),
@@ -447,6 +450,16 @@ namespace Ets
                 return;
             Gateway g = new Gateway(0);
             g.DiagnosisMode = (bool)x.Attribute("DiagnosisMode");
+            // a project file written before these were kept gives the gateway its first values
+            if (x.Attribute("ChipId") != null)
+            {
+                g.ChipId = uint.Parse((string)x.Attribute("ChipId"), NumberStyles.HexNumber);
+                g.BaseId = uint.Parse((string)x.Attribute("BaseId"), NumberStyles.HexNumber);
+                g.AppVersion = ((string)x.Attribute("AppVersion")).Split('.').Select(byte.Parse).ToArray();
+                g.ApiVersion = ((string)x.Attribute("ApiVersion")).Split('.').Select(byte.Parse).ToArray();
+                g.StepCode = byte.Parse((string)x.Attribute("StepCode"), NumberStyles.HexNumber);
+                g.Frequency = byte.Parse((string)x.Attribute("Frequency"), NumberStyles.HexNumber);
+            }
             foreach (XElement p in x.Elements("Property"))
                 g.DefineProperty((byte)(int)p.Attribute("Object"), (byte)(int)p.Attribute("Id"), Bytes(p.Value));
             foreach (XElement r in x.Elements("Row"))

@@ -450,16 +450,12 @@ namespace Ets
                 return;
             Gateway g = new Gateway(0);
             g.DiagnosisMode = (bool)x.Attribute("DiagnosisMode");
-            // a project file written before these were kept gives the gateway its first values
-            if (x.Attribute("ChipId") != null)
-            {
-                g.ChipId = uint.Parse((string)x.Attribute("ChipId"), NumberStyles.HexNumber);
-                g.BaseId = uint.Parse((string)x.Attribute("BaseId"), NumberStyles.HexNumber);
-                g.AppVersion = ((string)x.Attribute("AppVersion")).Split('.').Select(byte.Parse).ToArray();
-                g.ApiVersion = ((string)x.Attribute("ApiVersion")).Split('.').Select(byte.Parse).ToArray();
-                g.StepCode = byte.Parse((string)x.Attribute("StepCode"), NumberStyles.HexNumber);
-                g.Frequency = byte.Parse((string)x.Attribute("Frequency"), NumberStyles.HexNumber);
-            }
+            g.ChipId = uint.Parse((string)x.Attribute("ChipId"), NumberStyles.HexNumber);
+            g.BaseId = uint.Parse((string)x.Attribute("BaseId"), NumberStyles.HexNumber);
+            g.AppVersion = ((string)x.Attribute("AppVersion")).Split('.').Select(byte.Parse).ToArray();
+            g.ApiVersion = ((string)x.Attribute("ApiVersion")).Split('.').Select(byte.Parse).ToArray();
+            g.StepCode = byte.Parse((string)x.Attribute("StepCode"), NumberStyles.HexNumber);
+            g.Frequency = byte.Parse((string)x.Attribute("Frequency"), NumberStyles.HexNumber);
             foreach (XElement p in x.Elements("Property"))
                 g.DefineProperty((byte)(int)p.Attribute("Object"), (byte)(int)p.Attribute("Id"), Bytes(p.Value));
             foreach (XElement r in x.Elements("Row"))

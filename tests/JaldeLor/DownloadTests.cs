@@ -16,17 +16,12 @@ namespace Tests.JaldeLor
     /// </summary>
     public class DownloadTests
     {
-        private const int VisibleObjects = 12;
-
         private readonly Device _device;
         private readonly Gateway _gateway;
 
         public DownloadTests()
         {
-            // The project's gateway device, its first objects shown by their parameters.
             _device = GatewayDevice.Create();
-            foreach (DeviceParameterValue shown in _device.Parameters.Take(VisibleObjects))
-                shown.Value = 1;
             _gateway = Gateway.Of(_device);
         }
 

@@ -164,13 +164,7 @@ namespace Tests.JaldeLor
             SettingDevice_v2 contact = Session.AddDevice(Contact);
             SettingChannel_v2 rx = contact.listOfEEPs_v2.Values.Single().rxChannel_v2;
             Session.Click("Download configuration");
-            DataGridView grid = Session.SelectChipsRow(contact);
-            Windows.Answers["AddChipIdDialog"] = add =>
-            {
-                All(add).OfType<TextBox>().Single().Text = "01937705";
-                All(add).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
-            };
-            Session.Click("Add chip ID...");
+            DataGridView grid = Session.AddChipId(contact, "01937705");
             Assert.Equal(new object[] { "01937705", "", "", "", "" }, ChipCells(grid, 0));
             Assert.True(rx.chipIDsMustBeTransferred);
 

@@ -54,7 +54,7 @@ namespace Tests.JaldeLor
         public void DiffMaskMarksOnlyWhatChangedSinceTheLastDownload()
         {
             Flush();
-            AddChipId(0x0180A1B2);
+            _session.AddChipId(_contact, "0180A1B2");
 
             Tables.ConfigurationTable[] tables = Tables.generateTables(_session.Dialog, _session.Settings, true);
             Tables.ConfigurationTable[] masks = Tables.generateDiffMaskTables(tables, _session.Settings.lastFlush);
@@ -87,14 +87,6 @@ namespace Tests.JaldeLor
             Tables.ConfigurationTable[] tables = Tables.generateTables(_session.Settings, false);
             Tables.updateSettingsAfterFlush(_session.Settings, tables, true);
             return tables;
-        }
-
-        /// <summary>A chip ID in the contact's first slot, as the add-chip job stores it.</summary>
-        private void AddChipId(uint id)
-        {
-            _rx.chipIDs[0].Bytes = new[] { (byte)(id >> 24), (byte)(id >> 16), (byte)(id >> 8), (byte)id };
-            _rx.chipIDs[0].Used = true;
-            _rx.chipIDsMustBeTransferred = true;
         }
 
         /// <summary>(table, row, byte) of every byte a mask marks for writing.</summary>

@@ -65,6 +65,19 @@ namespace Tests.JaldeLor
             return grid;
         }
 
+        /// <summary>"Add chip ID..." on the device's row of the chips grid, the chip ID typed in AddChipIdDialog and OK clicked; the grid.</summary>
+        public DataGridView AddChipId(SettingDevice_v2 dev, string chipId)
+        {
+            DataGridView grid = SelectChipsRow(dev);
+            Windows.Answers["AddChipIdDialog"] = add =>
+            {
+                All(add).OfType<TextBox>().Single().Text = chipId;
+                All(add).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            };
+            Click("Add chip ID...");
+            return grid;
+        }
+
         /// <summary>
         /// "Add device..." with the catalogue device of that name chosen in AddNewDeviceList (either
         /// role, any group); the device added.

@@ -174,6 +174,11 @@ namespace JaldeLor
 			    label1.Text =
 			        JaldeLor.Properties.Resources.ResourceManager.GetString("text85");
 			}
+            if (listBox1.SelectedIndex < 0)
+            {
+                this.listBox2.Items.Clear();
+                return;
+            }
             currentListOfDeviceNodes = get_currentGroupNode().ListOfDeviceNodes;
 		    this.listBox2.Items.Clear();
 			int j = 0;

@@ -183,6 +183,10 @@ namespace JaldeLor
 			
 			// Needs a selected group whose caption is a key of currentListOfGroupNodes; otherwise
 			// GetByIndex(-1) throws.
+			if (listBox1.SelectedIndex < 0) {
+				listBox2.Items.Clear();
+				return;
+			}
 			currentListOfDeviceNodes = get_currentGroupNode().ListOfDeviceNodes;
 
 			listBox2.Items.Clear();

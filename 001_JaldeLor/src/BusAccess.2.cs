@@ -108,6 +108,7 @@ namespace JaldeLor
                     }
                     catch (Exception ex)
                     {
+                        deviceManagementIsConnected = false;
                         // This specific code in the exception text gets its own message; every
                         // other failure disconnects without a dialog.
                         if (ex.Message.ToString().Contains("0xC0042B09"))

@@ -107,9 +107,9 @@ namespace JaldeLor.BusProcesses
                                                         /// get the StatusSegment, if it exists; add one if unavailable
                                                         ImageSegment segment;
                                                         // segment comes from the out parameter; when the
-                                                        // status segment is added here, it still holds the
-                                                        // value that StatusSegmentExist returned.
-                                                        if (!BusProcesses.StatusSegmentExist(helper, out segment)) BusProcesses.addStatusSegment(helper);
+                                                        // status segment is added here, it is looked up
+                                                        // again so that it refers to the added segment.
+                                                        if (!BusProcesses.StatusSegmentExist(helper, out segment)) { BusProcesses.addStatusSegment(helper); BusProcesses.StatusSegmentExist(helper, out segment); }
                                                         segment.Data[0] = status;
                                                         ret = true;
                                                     }
@@ -124,7 +124,7 @@ namespace JaldeLor.BusProcesses
                                                     {
                                                         /// get the ResponseSegment, if it exists; add one if unavailable
                                                         ImageSegment segment;
-                                                        if (!BusProcesses.ResponseSegmentExist(helper, out segment)) BusProcesses.addResponseSegment(helper);
+                                                        if (!BusProcesses.ResponseSegmentExist(helper, out segment)) { BusProcesses.addResponseSegment(helper); BusProcesses.ResponseSegmentExist(helper, out segment); }
                                                         // The copy is limited by the smaller of the segment
                                                         // size and the 10-byte response, so a short segment
                                                         // takes only its first bytes.

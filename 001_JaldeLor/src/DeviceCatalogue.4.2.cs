@@ -813,7 +813,7 @@ namespace JaldeLor
                 dialog.write_stdout_line("There is not only one \"" + requiredChildListName + "\" element in \"" + path + "\"!");
                 return false;
             }
-            if (check_format(mainNumber_s, 1, 1, 2) == false)
+            if (check_format(sizeInBits_s, 1, 1, 2) == false)
             {
                 dialog.write_stdout_line("Format of \"" + requiredChildListName + "\" is invalid in \"" + path + "\"!");
                 return false;

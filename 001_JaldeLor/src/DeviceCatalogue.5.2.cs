@@ -511,7 +511,7 @@ namespace JaldeLor
                 // exactly as in the LUT.
                 string LUT_number_str = checkAndGet_onlyOneDirectChildWithTagName(ref LUT_xml_temp, "number");
 
-                if (LUT_number_str.Equals(relatedLUT_xml))
+                if (LUT_number_str != null && LUT_number_str.Equals(relatedLUT_xml))
                 {
                     found = true;
                     break;

@@ -398,7 +398,7 @@ namespace JaldeLor {
                 number = checkAndGet_onlyOneDirectChildWithTagName(ref LUT_item, "number");
                 // This is ordinal, case-sensitive string equality, so a relatedLUT of "1" does not
                 // match a LUT numbered "01". The first match ends the search.
-                if (number.Equals(relatedLUT_xml)) {
+                if (number != null && number.Equals(relatedLUT_xml)) {
                     isFound = true;
                     break;
                 }

@@ -435,7 +435,17 @@ namespace JaldeLor
         {
             XmlElement map = checkAndGet_onlyOneDirectChildWithTagNameElement(ref xDoc, "EEPtoDPTs_map");
             XmlElement deviceMap = checkAndGet_onlyOneDirectChildWithTagNameElement(ref map, "deviceToEEPs_map");
-            return getDirectChildsWithTagName(deviceMap, "device");
+            XmlElement parent = checkAndGet_onlyOneDirectChildWithTagNameElement(ref deviceMap, "toBeIntegrated");
+            SortedList devices = new SortedList();
+            int index = 0;
+            foreach (XmlElement group in getDirectChildsWithTagName(parent, "group").Values)
+            {
+                foreach (XmlElement device in getDirectChildsWithTagName(group, "device").Values)
+                {
+                    devices.Add(index++, device);
+                }
+            }
+            return devices;
         }
 
         public SortedList getListOfDeviceNamesToBeIntegrated(configuration dialog, XmlDocument xDoc)
@@ -577,7 +587,7 @@ namespace JaldeLor
             // itself is ENO-Active with the flag set to "1".
             if (hasRxChannel(dialog, devEepImpl, xDoc) && hasTxChannel(dialog, devEepImpl, xDoc))
             {
-                if (devEepImpl.DeviceIsEnoActive && retriggerText.Equals("1"))
+                if (devEepImpl.DeviceIsEnoActive && "1".Equals(retriggerText))
                 {
                     retrigger = true;
                 }

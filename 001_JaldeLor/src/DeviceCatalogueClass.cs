@@ -492,7 +492,13 @@ namespace JaldeLor
             XmlElement EEPtoDPTs_map = checkAndGet_onlyOneDirectChildWithTagNameElement(ref xDoc, "EEPtoDPTs_map");
             XmlElement deviceToEEPs_map = checkAndGet_onlyOneDirectChildWithTagNameElement(ref EEPtoDPTs_map, "deviceToEEPs_map");
 
-            listOfDevices_xml = getDirectChildsWithTagName(deviceToEEPs_map, "device");
+            XmlElement toBeIntegrated_xml = checkAndGet_onlyOneDirectChildWithTagNameElement(ref deviceToEEPs_map, "toBeIntegrated");
+            int i = 0;
+            foreach (XmlElement group_xml in getDirectChildsWithTagName(toBeIntegrated_xml, "group").Values)
+            {
+                foreach (XmlElement device_xml in getDirectChildsWithTagName(group_xml, "device").Values)
+                { listOfDevices_xml.Add(i++, device_xml); }
+            }
 
             return listOfDevices_xml;
         }

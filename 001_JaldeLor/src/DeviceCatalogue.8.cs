@@ -204,11 +204,10 @@ namespace JaldeLor{
                                 SortedList<int, string> candidate_catalogue_filenames = new SortedList<int, string>();
                                 for(int i=0; i<fileEntries.Length; i++){
                                     originalXmlDocument_chosenCatalogue = new XmlDocument();
-                                    // The document is loaded before pre_check_catalogue runs, so a
-                                    // file that cannot be loaded throws here and the outer catch
-                                    // ends the whole load.
-                                    originalXmlDocument_chosenCatalogue = loadIKEFile(fileEntries[i]);
+                                    // The document is loaded only after pre_check_catalogue accepts
+                                    // the file, so a file that cannot be loaded is skipped.
                                     if (pre_check_catalogue(dialog,fileEntries[i])){
+                                    originalXmlDocument_chosenCatalogue = loadIKEFile(fileEntries[i]);
                                       if(check_minFWversion_VS_currentETSFWversion(dialog, originalXmlDocument_chosenCatalogue))
                                     {
                                         XmlElement EEPtoDPTs_map = checkAndGet_onlyOneDirectChildWithTagNameElement(ref originalXmlDocument_chosenCatalogue, "EEPtoDPTs_map");
@@ -271,19 +270,9 @@ namespace JaldeLor{
                                         errorMsg = Properties.Resources.error22;
                                     }
                                     else{
-                                        // This checks the document last loaded in the candidate
-                                        // loop, not the file that was just imported, and on
-                                        // success the method ends with finalChosenCatalogueFN
-                                        // still null.
-                                        if(check_minFWversion_VS_currentETSFWversion(dialog, originalXmlDocument_chosenCatalogue)){
-                                            result = true;
-                                            exitLoop = true;
-                                        }
-                                        else{
-                                            result=false;
-                                            exitLoop = true;
-                                            errorMsg = Properties.Resources.error22;
-                                        }                                            
+                                        // The store is listed again so that the imported file
+                                        // goes through the same checks and gets loaded.
+                                        state = FSM_loadCatalogue.CHOOSE_CATALOGUE;
                                     }
                                 }
                                 else

@@ -179,9 +179,9 @@ namespace JaldeLor
                                 for (int catalogueCount = 0; catalogueCount < totalNumberOfCatalogues; catalogueCount++)
                                 {
                                     xDoc = new XmlDocument();
-                                    xDoc = loadIKEFile(catalogueFileNames[catalogueCount]);
                                     if (pre_check_catalogue(dialog, catalogueFileNames[catalogueCount]))
                                     {
+                                        xDoc = loadIKEFile(catalogueFileNames[catalogueCount]);
                                         fileName = catalogueFileNames[catalogueCount];
                                         // fileName is set before the firmware check so the log
                                         // line in that check names this candidate.
@@ -259,17 +259,9 @@ namespace JaldeLor
                                     }
                                     else
                                     {
-                                        if (check_minFWversion_VS_currentETSFWversion(dialog, xDoc))
-                                        {
-                                            catalogueOK = true;
-                                            done = true;
-                                        }
-                                        else
-                                        {
-                                            catalogueOK = false;
-                                            done = true;
-                                            ErrorMsgToPop = Properties.Resources.error22;
-                                        }
+                                        // import_catalogue has already checked the imported file's
+                                        // firmware requirement; rescan the store to select it.
+                                        FSM_currentState = FSM_loadCatalogue.CHOOSE_CATALOGUE;
                                     }
                                 }
                                 else

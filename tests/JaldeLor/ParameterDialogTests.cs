@@ -236,6 +236,50 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
+        public void J1_AnUnreadableFileInTheStoreIsPassedOver()
+        {
+            string broken = Path.Combine(Store, "unreadable-test.xml");
+            File.WriteAllText(broken, "not a catalogue");
+            try
+            {
+                using (GatewaySession session = new GatewaySession())
+                    Assert.Matches("Catalogue has been loaded\\. Release date: .*\\. Version: 1\\.0\\.0", session.Dialog.stdout.Text);
+            }
+            finally
+            {
+                File.Delete(broken);
+            }
+        }
+
+        [Fact]
+        public void J1_WhenNoStoredCatalogueIsValidTheImportedOneIsLoaded()
+        {
+            string catalogue = Path.Combine(Store, "catalogue.xml");
+            string good = File.ReadAllText(catalogue);
+            string file = Path.Combine(Path.GetTempPath(), "newer-catalogue-test.xml");
+            File.WriteAllText(file, good.Replace("<subSubNumber>0x00</subSubNumber>", "<subSubNumber>0x01</subSubNumber>"));
+            File.WriteAllText(catalogue, good.Replace("<dataSizeInBits>8</dataSizeInBits>", "<dataSizeInBits>eight</dataSizeInBits>"));
+            try
+            {
+                using (configuration dialog = new configuration())
+                using (ModalWindows windows = new ModalWindows())
+                {
+                    windows.FileToOpen = file;
+                    Assert.True(dialog.OpenSession(GatewayDevice.Create()));
+                    Assert.Matches("Catalogue has been loaded\\. Release date: .*\\. Version: 1\\.0\\.1", dialog.stdout.Text);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(catalogue, good);
+                File.Delete(Path.Combine(Store, "newer-catalogue-test.xml"));
+                File.Delete(file);
+                Constants.settings = null;
+                Constants._theDevice = null;
+            }
+        }
+
+        [Fact]
         public void J12_DoneSavesTheSettingsAndUpdatesTheEtsDevice()
         {
             Device gateway = GatewayDevice.Create();

@@ -347,7 +347,7 @@ namespace JaldeLor.FSMs.BusFSMs
                                 errMsg = "'" + deviceInfoTable_bin_inDevice.name + "' table could not be imported!";
                                 // Once diagnosis mode has been entered, failures go through
                                 // STOPDIAGMODE so the device leaves diagnosis mode. The timestamp
-                                // failure goes straight to END and skips this.
+                                // failure takes the same path.
                                 fsmStep = FSMsteps.STOPDIAGMODE_INIT; //Go to STOPDIAGMODE
                             }
                         }
@@ -368,7 +368,7 @@ namespace JaldeLor.FSMs.BusFSMs
                         else
                         {
                             isOk = false;
-                            fsmStep = FSMsteps.END; //Go to final state
+                            fsmStep = FSMsteps.STOPDIAGMODE_INIT; //Go to STOPDIAGMODE
                         }
                         break;
 
@@ -388,7 +388,7 @@ namespace JaldeLor.FSMs.BusFSMs
                             confTables[3] != null))
                         {
                             isOk = false;
-                            fsmStep = FSMsteps.END; //Go to final state
+                            fsmStep = FSMsteps.STOPDIAGMODE_INIT; //Go to STOPDIAGMODE
                             errMsg = "Configuration tables to be downloaded has not been properly generated!";
                         }
                         else
@@ -413,7 +413,7 @@ namespace JaldeLor.FSMs.BusFSMs
                             if (stepOk)
                             {
                                 // isOk is set after each table. A later failure resets it to false
-                                // before stop diagnosis, which can set it true again if stopping
+                                // before stop diagnosis, which keeps it false even if stopping
                                 // succeeds.
                                 isOk = true;
                                 currentConfTable++;
@@ -486,7 +486,6 @@ namespace JaldeLor.FSMs.BusFSMs
                         {
                             if (stepOk)
                             {
-                                isOk = true;
                                 fsmStep = FSMsteps.END; //Go to final state
                             }
                             else

@@ -376,7 +376,7 @@ namespace JaldeLor.FSMs.BusFSMs
 
                 case FSMsteps.CHECK_TIMESTAMP:
                     // On a mismatch, errMsg is filled by compare_timeStamps and the process goes
-                    // to END.
+                    // through STOPDIAGMODE_INIT.
                     if (DeviceConfigurationTables.compare_timeStamps(
                             this.deviceInfoTable_lastFlush, this.deviceInfoTable_bin_inDevice, out errMsg))
                     {
@@ -385,7 +385,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     else
                     {
                         isOk = false;
-                        this.fsmStep = FSMsteps.END;
+                        this.fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                     }
                     break;
 
@@ -418,7 +418,7 @@ namespace JaldeLor.FSMs.BusFSMs
                             //assign fail values
 
                             this.isOk = false;
-                            this.fsmStep = FSMsteps.END;
+                            this.fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                             errMsg = "Configuration tables to be downloaded has not been properly generated!";
                         }
                     }
@@ -519,7 +519,6 @@ namespace JaldeLor.FSMs.BusFSMs
                     {
                         if (stopDiagMode_isOk)
                         {
-                            this.isOk = true;
                             this.fsmStep = FSMsteps.END;
                         }
                         else

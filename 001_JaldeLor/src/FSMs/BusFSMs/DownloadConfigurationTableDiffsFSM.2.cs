@@ -259,7 +259,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     // The write command is queued only once per run, before the first parameters.
                     writeCommand = true;
 
-                    bool hasNext = nextPoint(true);
+                    bool hasNext = nextPoint(false);
                     if (hasNext)
                     {
                         writeParamtersAndStart = true;

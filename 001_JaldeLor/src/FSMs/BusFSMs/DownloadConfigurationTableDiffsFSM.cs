@@ -260,7 +260,7 @@ namespace JaldeLor.FSMs.BusFSMs
 
                         // The write command is queued only once, ahead of the first parameters.
                         writeCommand = true;
-                        bool thereIsMore = nextPoint(true);
+                        bool thereIsMore = nextPoint(false);
 
                         if (thereIsMore)
                         {

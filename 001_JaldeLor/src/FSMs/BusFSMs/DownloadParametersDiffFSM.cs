@@ -181,7 +181,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     if ((this.confTables == null) || (this.confTables.Length == 0) || (this.diffMaskTables == null) || (this.diffMaskTables.Length == 0))
                     {
                         this.isOk = false;
-                        this.fsmStep = FSMsteps.END;
+                        this.fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                     }
                     else
                     {
@@ -231,7 +231,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     if ((this.confTables == null) || (this.confTables.Length == 0))
                     {
                         this.isOk = false;
-                        this.fsmStep = FSMsteps.END;
+                        this.fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                         break;
                     }
                     else
@@ -327,7 +327,7 @@ namespace JaldeLor.FSMs.BusFSMs
             if (fsmStep == FSMsteps.DOWNCONFTABLE_FSM || fsmStep == FSMsteps.DOWNCONFTABLE_DIFFS_FSM)
             {
                 // Reached only with confTables holding at least one entry, because both prepare
-                // steps end the FSM on an empty array.
+                // steps skip the downloads on an empty array.
                 int stepProgressRanges = 100 / confTables.Length;
                 int currConfTableMinPercentage = currentConfTable * stepProgressRanges;
                 int currConfTableMaxPercentage = currConfTableMinPercentage + stepProgressRanges;

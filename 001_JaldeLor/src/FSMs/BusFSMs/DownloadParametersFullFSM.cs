@@ -206,12 +206,12 @@ namespace JaldeLor.FSMs.BusFSMs
                         settings,
                         deviceIsSyncWithLastFlush);
 
-                    // A null or empty table set ends the run as failed.
+                    // A null or empty table set ends the run as failed, after diagnosis mode is stopped.
                     if (confTables == null
                         || confTables.Length.Equals(0))
                     {
                         isOk = false;
-                        fsmStep = FSMsteps.END;
+                        fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                     }
                     else
                     {

@@ -54,7 +54,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void ChipIdsAreNotReadFromAGatewayThatHoldsAnotherDownload()
+        public void ChipIdsAreNeitherReadFromNorWrittenToAGatewayThatHoldsAnotherDownload()
         {
             SettingChannel_v2 rx = Session.AddDevice(Contact).listOfEEPs_v2.Values.Single().rxChannel_v2;
             Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, false);
@@ -65,7 +65,23 @@ namespace Tests.JaldeLor
             Exception refused = Assert.ThrowsAny<Exception>(() => Session.Dialog.offer_import_chipIDs(null));
 
             Assert.StartsWith("The chip IDs could not be read from the gateway: The configuration in the gateway (downloaded ", refused.Message);
+            Assert.False(Gateway.DiagnosisMode);
+            refused = Assert.ThrowsAny<Exception>(() => Session.Dialog.offer_export_chipIDs(null));
+            Assert.StartsWith("The chip IDs could not be written to the gateway: The configuration in the gateway (downloaded ", refused.Message);
+            Assert.False(Gateway.DiagnosisMode);
             Assert.Same(firstDownload, Session.Settings.lastFlush);
+        }
+
+        [Fact]
+        public void AFailedReadOfTheGatewaysTablesFailsTheChipIdJobs()
+        {
+            Session.AddDevice(Contact);
+            Tables.flushConfigurationTablesToDevice(Session.Dialog, Session.Settings, null, false);
+            Gateway.Failure = new GatewayFailure(Gateway.ReadResourceCommand, GatewayFailure.Kind.Error, -1);
+
+            Assert.StartsWith("The chip IDs could not be read from the gateway:", Assert.ThrowsAny<Exception>(() => Session.Dialog.offer_import_chipIDs(null)).Message);
+            Assert.StartsWith("The chip IDs could not be written to the gateway:", Assert.ThrowsAny<Exception>(() => Session.Dialog.offer_export_chipIDs(null)).Message);
+            Assert.False(Gateway.DiagnosisMode);
         }
     }
 }

@@ -212,8 +212,8 @@ namespace JaldeLor.FSMs.BusFSMs
                     }
                     break;
                 case FSMsteps.CHECK_TIMESTAMP:
-                    // A mismatch ends the run without stopping diagnosis mode; compare_timeStamps
-                    // fills errMsg.
+                    // A mismatch goes through the stop steps, so diagnosis mode is left before the
+                    // run ends; compare_timeStamps fills errMsg.
                     if (DeviceConfigurationTables.compare_timeStamps(deviceInfoTable_lastFlush, deviceInfoTable_bin_inDevice, out errMsg))
                     {
                         fsmStep = FSMsteps.IMPORT_RXCONFIG_INIT;
@@ -221,7 +221,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     else
                     {
                         isOk = false;
-                        fsmStep = FSMsteps.END;
+                        fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                     }
                     break;
 
@@ -327,7 +327,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     bool stopDiagModeFSMisFinished;
                     if (stopDiagModeFSM.doFSM(helper, settings, out stopDiagModeFSMisFinished, out stepProgressPercent))
                     {
-                        if (stopDiagModeFSMisFinished) { isOk = true; fsmStep = FSMsteps.END; }
+                        if (stopDiagModeFSMisFinished) { fsmStep = FSMsteps.END; }
                         else { isOk = false; fsmStep = FSMsteps.END; }
                     }
                     break;

@@ -275,7 +275,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     else
                     {
                         this.isOk = false;
-                        fsmStep = FSMsteps.END;
+                        fsmStep = FSMsteps.STOPDIAGMODE_INIT;
                     }
                     break;
                 case FSMsteps.IMPORT_RXCONFIG_INIT:
@@ -376,7 +376,6 @@ namespace JaldeLor.FSMs.BusFSMs
                     {
                         if (stopDiagModeIsOK_out)
                         {
-                            isOk = true;
                             fsmStep = FSMsteps.END;
                         }
                         else

@@ -243,7 +243,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     writeCommand = true;
                     // Nothing is queued here. The first CHECK_WRITE_LOAD pass sends the write
                     // command and the first request.
-                    if (nextPoint(true))
+                    if (nextPoint(false))
                     {
                         writeParamtersAndStart = true;
                         fsmStep = FSMsteps.CHECK_WRITE_LOAD;

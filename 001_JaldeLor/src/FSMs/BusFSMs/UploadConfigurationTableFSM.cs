@@ -59,6 +59,7 @@ namespace JaldeLor.FSMs.BusFSMs
             currRow = 0;
             currOffset = 0;
             retriesDone = 0;
+            pars_header[3] = 0x00;
 
             checkStatusAndResponse = false;
             writeCommand = false;

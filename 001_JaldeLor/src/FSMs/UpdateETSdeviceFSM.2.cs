@@ -68,8 +68,8 @@ namespace JaldeLor.FSMs
         
         /// <summary>
         /// Performs one step and returns true only once a call lands past END. progressPercent is
-        /// rescaled into the current step's band, and isOk_out is copied from isOk, which stays
-        /// false in every state shown.
+        /// rescaled into the current step's band, and isOk_out is copied from isOk, which becomes
+        /// true once SAVE has completed.
         /// </summary>
         public bool doFSM(configuration dialog, Settings_v2 settings, out bool isOk_out, out int progressPercent)
         {
@@ -98,6 +98,7 @@ namespace JaldeLor.FSMs
                     currEep = null;
                     currCh = null;
                     currCo = null;
+                    lastCo_idx = -1;
                     fsmStep = FSMsteps.SHOW_COMOBJECTS_LOOP;
                     break;
 
@@ -148,6 +149,7 @@ namespace JaldeLor.FSMs
 
                     dialog.write_stdout_line(Properties.Resources.ResourceManager.GetString("text60"));
                     dialog.save_settings_in_DB(Constants._theDevice, Constants.settings);
+                    isOk = true;
 
                     fsmStep = FSMsteps.END;
                     break;

@@ -77,6 +77,7 @@ namespace JaldeLor.FSMs
                     currEep = null;
                     currCh = null;
                     currCo = null;
+                    lastCo_idx = -1;
                     fsmStep = FSMsteps.SHOW_COMOBJECTS_LOOP;
                     break;
 
@@ -95,8 +96,8 @@ namespace JaldeLor.FSMs
                 case FSMsteps.HIDE_COMOBJECTS_INIT:
 
                     // Hiding starts one past the highest index shown. If the highest shown index
-                    // is 40, indexes 41 to 252 are hidden. lastCo_idx is not reset by init(), so a
-                    // reused instance starts from the previous run's maximum.
+                    // is 40, indexes 41 to 252 are hidden. lastCo_idx is reset when the show phase
+                    // starts, so a reused instance starts from this run's maximum.
                     hideIdx = (short)(lastCo_idx + 1);
 
                     fsmStep = FSMsteps.HIDE_COMOBJECTS_LOOP;
@@ -131,6 +132,7 @@ namespace JaldeLor.FSMs
 
                     dialog.write_stdout_line(Resources.text60);
                     dialog.save_settings_in_DB(Constants._theDevice, Constants.settings);
+                    isOk = true;
 
                     fsmStep = FSMsteps.END;
                     break;

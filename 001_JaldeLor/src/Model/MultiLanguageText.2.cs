@@ -48,10 +48,15 @@ namespace JaldeLor.Model
                     return true;
                 }
 
-                // SortedList has no value equality, so this compares references. Two instances
-                // with identical texts are unequal unless they share the same list.
-                if (!this.texts.Equals(other.texts))
+                // SortedList has no value equality, so the entries are compared one by one.
+                if (this.texts.Count != other.texts.Count)
                     return false;
+                foreach (KeyValuePair<string, string> pair in this.texts)
+                {
+                    string otherValue;
+                    if (!other.texts.TryGetValue(pair.Key, out otherValue) || !string.Equals(pair.Value, otherValue))
+                        return false;
+                }
 
                 return true;
 

@@ -36,8 +36,14 @@ namespace JaldeLor.Model
                 { return true; }
                 else
                 {
-                    if (!this.texts.Equals(other.texts))
+                    if (this.texts.Count != other.texts.Count)
                     { return false; }
+                    foreach (KeyValuePair<string, string> pair in this.texts)
+                    {
+                        string otherText;
+                        if (!other.texts.TryGetValue(pair.Key, out otherText) || !String.Equals(pair.Value, otherText))
+                        { return false; }
+                    }
                 }
                 return true;
             }

@@ -25,7 +25,7 @@ namespace JaldeLor.Model
             this.postCast = postCast;
         }
         /// <summary>
-        /// Any cast failure, null member or other exception makes this return false rather than
+        /// Any cast failure or other exception makes this return false rather than
         /// throw; dependentFields and defaultFunction are not compared.
         /// </summary>
         public override bool Equals(object obj)
@@ -44,10 +44,10 @@ namespace JaldeLor.Model
                 if (Settings.andNulls(this, otherObj)) return true;
 
                 if (!Settings.compareByteArrayOfArrays(this.relatedLUT, otherObj.relatedLUT)) return false;
-                if (!this.eepField.Equals(otherObj.eepField)) return false;
-                if (!this.function.Equals(otherObj.function)) return false;
-                if (!this.postCast.Equals(otherObj.postCast)) return false;
-                if (!this.preCast.Equals(otherObj.preCast)) return false;
+                if (!object.Equals(this.eepField, otherObj.eepField)) return false;
+                if (!object.Equals(this.function, otherObj.function)) return false;
+                if (!object.Equals(this.postCast, otherObj.postCast)) return false;
+                if (!object.Equals(this.preCast, otherObj.preCast)) return false;
 
                 return true;
             }

@@ -66,19 +66,19 @@ namespace JaldeLor.Model
                 {
                     return false;
                 }
-                if (!this.eepField.Equals(castObj.eepField))
+                if (!object.Equals(this.eepField, castObj.eepField))
                 {
                     return false;
                 }
-                if (!this.function.Equals(castObj.function))
+                if (!object.Equals(this.function, castObj.function))
                 {
                     return false;
                 }
-                if (!this.postCast.Equals(castObj.postCast))
+                if (!object.Equals(this.postCast, castObj.postCast))
                 {
                     return false;
                 }
-                if (!this.preCast.Equals(castObj.preCast))
+                if (!object.Equals(this.preCast, castObj.preCast))
                 {
                     return false;
                 }

@@ -110,7 +110,7 @@ namespace JaldeLor.Model
 			
 			// This shift moves the field down to bit 0. For example, offset 4 and size 3 shift
 			// right by 25, returning the original bits 27..25 as a value from 0 to 7.
-			lowLevelValue = functionPars >> (32 - this.target.bitOffset_along_functionPars - this.lowDataSizeInBits);
+			lowLevelValue = (int)((uint)functionPars >> (32 - this.target.bitOffset_along_functionPars - this.lowDataSizeInBits));
 			
 			return lowLevelValue;
 		}
@@ -648,7 +648,7 @@ namespace JaldeLor.Model
 		private void convertAndIncrustGroups_v2(SettingEEP origEep)
 		{
 			convertAndIncrustGroups_v2_byChannel(origEep, true);
-			convertAndIncrustGroups_v2_byChannel(origEep, false);
+			if (origEep.txChannel == null) convertAndIncrustGroups_v2_byChannel(origEep, false);
 		}
 
 		private void convertAndIncrustGroups_v2_byChannel(SettingEEP origEep, bool directionKNXtoENO)
@@ -669,7 +669,7 @@ namespace JaldeLor.Model
 
 			if (oldChan == null) return;
 
-			// New groups are keyed by their insertion position, not by the old keys.
+			// New groups are keyed by their group number.
 			foreach (SettingGroup group in origEep.groups.Values)
 			{
 				MultiLanguageText name_MLT = new MultiLanguageText();
@@ -721,7 +721,7 @@ namespace JaldeLor.Model
 
 					group_v2.addSubGroup_v2(subGroup_v2);
 				}
-				this.groups_v2.Add(this.groups_v2.Count, group_v2);
+				this.groups_v2.Add(group.Number, group_v2);
 			}
 
 

@@ -317,9 +317,7 @@ namespace JaldeLor.Model
                     }
                     new_group_v2.addSubGroup_v2(new_sub_group);
                 }
-                // Keys run 0, 1, 2 and so on. getGroup_v2 looks groups up by this key, so a lookup
-                // finds the group with that Number only when Numbers also run 0, 1, 2 in this
-                // order.
+                // Keys run 0, 1, 2 and so on. getGroup_v2 looks groups up by their Number.
                 this.groups_v2.Add(this.groups_v2.Count, new_group_v2);
             }
             // Second pass. References are resolved only after every group is built, so a
@@ -384,10 +382,12 @@ namespace JaldeLor.Model
         }
         public SettingGroup_v2 getGroup_v2(int number)
         {
-            int retrievedIndex = groups_v2.IndexOfKey(number);
-            if (retrievedIndex >= groups_v2.Count || retrievedIndex < 0)
-            { return null; }
-            return groups_v2.Values[retrievedIndex];
+            foreach (SettingGroup_v2 group_v2 in groups_v2.Values)
+            {
+                if (group_v2.Number == number)
+                { return group_v2; }
+            }
+            return null;
         }
         /// <summary>
         /// Returns null while the requested direction has no channel yet.

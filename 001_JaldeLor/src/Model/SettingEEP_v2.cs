@@ -247,8 +247,10 @@ namespace JaldeLor.Model
         }
         private void convertAndIncrustGroups_v2(SettingEEP origEep)
         {
-            this.convertAndIncrustGroups_v2_byChannel(origEep, true);
-            this.convertAndIncrustGroups_v2_byChannel(origEep, false);
+            if (origEep.txChannel != null)
+            { this.convertAndIncrustGroups_v2_byChannel(origEep, true); }
+            else
+            { this.convertAndIncrustGroups_v2_byChannel(origEep, false); }
         }
         /// <summary>
         /// origChannel only decides whether this pass runs. The groups walked always come from the

@@ -70,7 +70,7 @@ namespace JaldeLor.Model
                 int tmp_eva = (int)(0xffffffff >> (target.bitOffset_along_functionPars));
                 tmp_par = tmp_par & tmp_eva;
 
-                ret_val = (tmp_par) >> (32 - target.bitOffset_along_functionPars - lowDataSizeInBits);
+                ret_val = (int)((uint)tmp_par >> (32 - target.bitOffset_along_functionPars - lowDataSizeInBits));
 
                 return ret_val;
             }

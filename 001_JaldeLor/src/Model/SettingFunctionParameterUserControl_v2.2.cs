@@ -281,7 +281,7 @@ namespace JaldeLor.Model
 					else if(lowLevelVal<min)
 						lowLevelVal = min;
 					
-					return (int)(lowLevelVal);
+					return (int)Math.Round(lowLevelVal, 9);
 				}
 			}
 		}

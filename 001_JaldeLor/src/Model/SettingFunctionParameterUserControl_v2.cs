@@ -333,7 +333,7 @@ namespace JaldeLor.Model
                     }
 
                     // The cast truncates toward zero, so 25.7 becomes 25.
-                    return (int)lowLevelVal_converted;
+                    return (int)Math.Round(lowLevelVal_converted, 9);
                 }
             }
         }

@@ -305,7 +305,7 @@ namespace JaldeLor.Model
 
                     // Two's complement over lowDataSizeInBits: with 8 bits, 0xF0 gives 112 - 128 =
                     // -16. Bits above the field are ignored.
-                    bool signed = (lowLevelVal & valStart) > 0;
+                    bool signed = (lowLevelVal & valStart) != 0;
                     int val = lowLevelVal & valEnd;
 
                     if (signed)

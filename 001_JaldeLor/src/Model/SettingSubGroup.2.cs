@@ -184,7 +184,7 @@ namespace JaldeLor.Model
                 indexOfTrue == indexOfFalse
             )
             {
-                return subSubGroups.Values[subSubGroups.IndexOfKey(indexOfTrue)];
+                return subSubGroups.Values[indexOfTrue];
             }
             return null;
         }

@@ -32,12 +32,12 @@ namespace JaldeLor.Model
             return false;
         }
         /// <summary>
-        /// Hash is per-instance, so equal pairs may hash differently and will not match as keys in
+        /// Hash combines type and variant, so equal pairs hash alike and match as keys in
         /// hashed collections.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return type.GetHashCode() * 31 + (variant == null ? 0 : variant.GetHashCode());
         }
 
     }

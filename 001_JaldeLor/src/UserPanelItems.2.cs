@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using System.Globalization;
 using JaldeLor.Model;
 using Device_v2 = JaldeLor.Model.SettingDevice_v2;
 using ComObj_v2 = JaldeLor.Model.SettingComObj_v2;
@@ -223,10 +224,8 @@ namespace JaldeLor
                             break;
                         }
                     }
-                    // This array grows by one slot for every active logic field found. A channel
-                    // with two active fields therefore appears twice. The nested loops below walk
-                    // every field of each entry, so such a channel's active fields are listed
-                    // again for each copy.
+                    // This array grows by one slot for every channel with at least one active
+                    // logic field. The nested loops below walk every field of each entry.
                     JaldeLor.Model.SettingChannel_v2[] logicFieldContainingRxChannels = new JaldeLor.Model.SettingChannel_v2[0];
                     foreach (Eep_v2 eep in dev.listOfEEPs_v2.Values)
                     {
@@ -246,6 +245,7 @@ namespace JaldeLor
                                         // Insertion order follows the dictionary enumeration of
                                         // listOfEEPs_v2.
                                         for (int j = 0; j < arrayIterator.Length; j++) logicFieldContainingRxChannels[j] = arrayIterator[j]; logicFieldContainingRxChannels[logicFieldContainingRxChannels.Length - 1] = _eep.rxChannel_v2;
+                                        break;
                                     }
                                 }
                             }
@@ -2074,9 +2074,9 @@ namespace JaldeLor
                         private void ComObjectTextBoxUserControlTextBox_checkText(ComObjectTextBoxUserControlTextBox textBox1)
                         {
                             double num;
-                            // TryParse uses the current culture. With a comma as the decimal
-                            // separator, "1.5" is read as 15 rather than rejected.
-                            bool isNum = double.TryParse(textBox1.Text, out num);
+                            // TryParse uses the invariant culture, so '.' is always the decimal
+                            // separator, matching the key filter.
+                            bool isNum = double.TryParse(textBox1.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out num);
                             if (isNum)
                             {
                                 // The test compares against the value truncated to an int. For

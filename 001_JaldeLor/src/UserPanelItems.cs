@@ -199,9 +199,7 @@ namespace JaldeLor
                                     if (eep.rxChannel_v2.logicFields_v2[c].active)
                                     {
                                         // Grows the array by one and copies the old entries. The
-                                        // channel is appended once for every active field, so a
-                                        // channel with several active fields appears several
-                                        // times.
+                                        // channel is appended once, at its first active field.
                                         SettingChannel_v2[] logicFieldsUsedChannels_aux = logicFieldsUsedChannels;
                                         logicFieldsUsedChannels = new SettingChannel_v2[logicFieldsUsedChannels_aux.Length + 1];
                                         for (int i = 0; i < logicFieldsUsedChannels_aux.Length; i++)
@@ -209,6 +207,7 @@ namespace JaldeLor
                                             logicFieldsUsedChannels[i] = logicFieldsUsedChannels_aux[i];
                                         }
                                         logicFieldsUsedChannels[logicFieldsUsedChannels.Length - 1] = eep.rxChannel_v2;
+                                        break;
                                     }
                                 }
                             }
@@ -1894,14 +1893,14 @@ namespace JaldeLor
                             }
                         }
                         /// <summary>
-                        /// Commits only text that parses as a double. TryParse uses the current
-                        /// culture, so how '.' is read depends on it. The stored value is compared
-                        /// with the input truncated toward zero: 5.7 against a stored 5 counts as
-                        /// unchanged and nothing is written, while 6.2 against 5 writes 6.2.
+                        /// Commits only text that parses as a double. TryParse uses the invariant
+                        /// culture, so '.' is the decimal separator, as the key filter allows. The
+                        /// stored value is compared with the input truncated toward zero: 5.7 against a
+                        /// stored 5 counts as unchanged and nothing is written, while 6.2 against 5 writes 6.2.
                         /// </summary>
                         private void ComObjectTextBoxUserControlTextBox_checkText(ComObjectTextBoxUserControlContainer.ComObjectTextBoxUserControlTextBox textBox1) {
                             double numero;
-                            if (Double.TryParse(textBox1.Text, out numero)) {
+                            if (Double.TryParse(textBox1.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out numero)) {
                                 if (!textBox1.uc_v2.get_target_highLevelVal().Equals((int)numero)) {
                                     uc_v2.set_target_val(textBox1.comObj, textBox1.uc_v2.target_v2.bitOffset_along_functionPars, numero);
                                     TreeNode relatedTreeNode = this.dialog.get_relatedTreeNode(this.comObj);

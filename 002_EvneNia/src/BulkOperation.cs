@@ -32,13 +32,15 @@ namespace EvneNia
             sp.RemoteQueryService(ref guid, ref guid, out result);
             var em = (IEventManager)result;
             var iid = typeof(IDomBulkOperationUIHint).GUID;
-            // Only the event-interface lookup is guarded; a failure leaves _bulkOperation null so
-            // Dispose does nothing.
+            // Only the event-interface lookup and the start of the bulk operation are guarded; a
+            // failure leaves _bulkOperation null so Dispose does nothing.
             try
             {
                 object unk;
                 em.GetEventInterface(ref iid, out unk);
-                _bulkOperation = (IDomBulkOperationUIHint)unk;
+                var bulkOperation = (IDomBulkOperationUIHint)unk;
+                bulkOperation.StartBulkOperation();
+                _bulkOperation = bulkOperation;
             }
             catch (Exception ex)
             {

@@ -200,9 +200,10 @@ namespace EIBA.Interop.EtecDOM
 
     #endregion
 
-    /// <summary>Ends the host's bulk update of the project view.</summary>
+    /// <summary>Starts and ends the host's bulk update of the project view.</summary>
     public interface IDomBulkOperationUIHint
     {
+        void StartBulkOperation();
         void EndBulkOperation();
     }
 

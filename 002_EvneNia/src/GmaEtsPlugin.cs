@@ -154,6 +154,7 @@ namespace EvneNia
                     {
                         MessageBox.Show(string.Format(Resources.GmaEtsPlugin_ParseProxyobjects_Could_not_load_proxyobjects_xml_));
                         _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, Resources.GmaEtsPlugin_ParseProxyobjects_Could_not_load_proxyobjects_xml_);
+                        return;
                     }
                     else
                     {
@@ -166,6 +167,7 @@ namespace EvneNia
                     {
                         MessageBox.Show(string.Format(Resources.GmaEtsPlugin_ParseProxyobjects_Could_not_load_proxyobjects_xml_));
                         _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, Resources.GmaEtsPlugin_ParseProxyobjects_Could_not_load_proxyobjects_xml_);
+                        return;
                     }
                     else
                     {
@@ -178,10 +180,17 @@ namespace EvneNia
                 {
                     _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, Resources.GmaEtsPlugin_InvokeCommand_Error_loading_import_files);
                     Console.WriteLine(ex.ToString());
+                    return;
+                }
+                catch (XmlException ex)
+                {
+                    _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, Resources.GmaEtsPlugin_InvokeCommand_Error_loading_import_files);
+                    MessageBox.Show(Resources.GmaEtsPlugin_InvokeCommand_Error_loading_import_files);
+                    Console.WriteLine(ex.ToString());
+                    return;
                 }
 
-                // The update runs even when parsing failed or found nothing, so defaults from the
-                // constructor and from earlier runs are written to the device.
+                // The update runs only when the file was loaded and both nodes were found.
                 using (CustomCursor.WaitCursor)
                 {
                     // Writing received values to the COs
@@ -465,7 +474,8 @@ namespace EvneNia
                     }
 
                     //Replace the description with the ETS display group description formatted like 'DisableGroup<number>'
-                    value = value.Replace(tempString, "DisableGroup" + node);
+                    if (tempString.Length > 0)
+                        value = value.Replace(tempString, "DisableGroup" + node);
                     
                     // Write xmlrpc stream into array
                     var oElements = (object[])Converter.ObjectFromXmlRpcText(value);
@@ -673,7 +683,7 @@ namespace EvneNia
                 //decrypt and parse our file
                 try
                 {
-                    stream = new FileStream(xmlFileName, FileMode.Open);
+                    stream = new FileStream(xmlFileName, FileMode.Open, FileAccess.Read);
                     var readBytes = new byte[255];
                     long totalBytesRead = 0;
                     var fileContent = "";
@@ -708,10 +718,10 @@ namespace EvneNia
                 }
                 catch (IOException ex)
                 {
-                    // After an IOException the method still returns true with empty content.
-                    // LoadXml then throws XmlException, which ImportConfiguration does not catch.
+                    // After an IOException the method returns false.
                     MessageBox.Show(Resources.GmaEtsPlugin_InvokeCommand_Error_loading_import_files, Resources.GmaEtsPlugin_OpenImportFiles_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Console.WriteLine(ex.ToString());
+                    return false;
                 }
                 finally
                 {

@@ -119,6 +119,25 @@ namespace Tests.EvneNia
             Assert.Equal(0, Value(160));
         }
 
+        [Fact]
+        public void UnreadableOrIncompleteFileIsReportedAndChangesNothing()
+        {
+            string before = NamesAndValues();
+
+            ModalWindows truncated = ImportXml("<AlarmPanelExport><ApplicationSettings>" + KnxComAllOn);
+            ModalWindows withoutSettings = ImportXml("<AlarmPanelExport><objects>" +
+                "<object ID=\"ZN_01001\"><Name>Hallway</Name><Data>{1,1,true}</Data></object></objects></AlarmPanelExport>");
+
+            Assert.Equal(new[] { "Error loading the import file." }, truncated.Messages);
+            Assert.Equal(new[] { "Could not load the objects of the configuration file." }, withoutSettings.Messages);
+            Assert.Equal(before, NamesAndValues());
+        }
+
+        private string NamesAndValues()
+        {
+            return string.Join("|", _device.ComObjects.Select(c => c.Name).Concat(_device.Parameters.Select(p => p.Value.ToString())));
+        }
+
         private string Name(int uniqueNumber)
         {
             return _device.ComObjects.First(c => c.CommunicationObject.UniqueNumber == uniqueNumber).Name;
@@ -132,8 +151,12 @@ namespace Tests.EvneNia
         /// <summary>Imports a configuration file (XML, every byte XOR 0x01) chosen in the file dialog.</summary>
         private ModalWindows Import(string settings, string objects)
         {
-            string xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<AlarmPanelExport>\n<ApplicationSettings>" + settings +
-                "</ApplicationSettings>\n<objects>" + objects + "</objects>\n</AlarmPanelExport>\n";
+            return ImportXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<AlarmPanelExport>\n<ApplicationSettings>" + settings +
+                "</ApplicationSettings>\n<objects>" + objects + "</objects>\n</AlarmPanelExport>\n");
+        }
+
+        private ModalWindows ImportXml(string xml)
+        {
             string file = Path.Combine(Path.GetTempPath(), "alarmpanel-" + Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllBytes(file, Encoding.ASCII.GetBytes(xml).Select(b => (byte)(b ^ 0x01)).ToArray());
             try

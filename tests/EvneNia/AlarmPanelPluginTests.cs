@@ -20,7 +20,7 @@ namespace Tests.EvneNia
         private string _log;
 
         [Fact]
-        public void E1_ContextMenuHasImportAndConvert()
+        public void ContextMenuHasImportAndConvert()
         {
             List<KeyValuePair<uint, string>> entries = new ContextMenuHost(_device).QueryContextMenu();
 
@@ -32,7 +32,7 @@ namespace Tests.EvneNia
         }
 
         [Fact]
-        public void E2_ImportSetsObjectNamesAndParameters()
+        public void ImportSetsObjectNamesAndParameters()
         {
             ModalWindows windows = Import(
                 "<KNX_COM attrXmlRpc='{{1,{true,true,true,true,true,false,true,true,true,true}}}'/>" +
@@ -63,7 +63,7 @@ namespace Tests.EvneNia
         }
 
         [Fact]
-        public void E3_ConvertAfterConfirmRunsTheConverterOnTheDevice()
+        public void ConvertAfterConfirmRunsTheConverterOnTheDevice()
         {
             int before = SourceDeviceSelectionUIClass.Conversions.Count;
             ModalWindows windows = Invoke(1, w => w.ConfirmConversion = true);

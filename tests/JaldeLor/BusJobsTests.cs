@@ -82,11 +82,11 @@ namespace Tests.JaldeLor
         }
     }
 
-    /// <summary>J2 discover, J7-J10.</summary>
+    /// <summary>The dialog's bus jobs: discover, chip IDs, teach-in, the downloads.</summary>
     public class BusJobsTests : GatewayRadioTests
     {
         [Fact]
-        public void J2_DiscoverFindsTheCatalogueDeviceOfTheTelegramAndItsChipId()
+        public void DiscoverFindsTheCatalogueDeviceOfTheTelegramAndItsChipId()
         {
             Telegrams("A5 08 28 0D 80 01 82 D3 10 00   # thermometer A5-02-05 teaches in");
             Windows.Answers["AddNewDeviceList"] = list =>
@@ -105,7 +105,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J7_LearnStoresTheChipIdsOfTheTelegramsUntilTheUserStops()
+        public void LearnStoresTheChipIdsOfTheTelegramsUntilTheUserStops()
         {
             SettingDevice_v2 contact = Session.AddDevice(Contact);
             DataGridView grid = Session.SelectChipsRow(contact);
@@ -124,7 +124,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J8_TeachInSendsTheChosenNumberOfTeachInTelegramsOfTheTxChannel()
+        public void TeachInSendsTheChosenNumberOfTeachInTelegramsOfTheTxChannel()
         {
             SettingDevice_v2 rocker = Session.AddDevice(VirtualRocker);
             Session.SelectChipsRow(rocker);
@@ -143,7 +143,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J8_GatewayLearnsItsOwnDeviceForEachOfItsChannels()
+        public void GatewayLearnsItsOwnDeviceForEachOfItsChannels()
         {
             SettingDevice_v2 sensor = Session.AddDevice(RoomSensor);
             DataGridView grid = Session.SelectChipsRow(sensor);
@@ -157,9 +157,9 @@ namespace Tests.JaldeLor
             Assert.False(Gateway.DiagnosisMode);
         }
 
-        /// <summary>J7 add by hand and delete, J9 write and read, after a download (J10's first step).</summary>
+        /// <summary>Chip IDs added by hand and deleted, written and read, after a download of the whole configuration.</summary>
         [Fact]
-        public void J9_ChipIdAddedByHandIsWrittenToTheGatewayDeletedAndReadBack()
+        public void ChipIdAddedByHandIsWrittenToTheGatewayDeletedAndReadBack()
         {
             SettingDevice_v2 contact = Session.AddDevice(Contact);
             SettingChannel_v2 rx = contact.listOfEEPs_v2.Values.Single().rxChannel_v2;
@@ -193,7 +193,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J10_DialogDownloadsTheWholeConfigurationThenTheChanges()
+        public void DialogDownloadsTheWholeConfigurationThenTheChanges()
         {
             Session.AddDevice(Contact);
 

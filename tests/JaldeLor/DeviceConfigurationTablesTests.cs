@@ -9,7 +9,7 @@ using Tables = JaldeLor.DeviceConfigurationTables;
 
 namespace Tests.JaldeLor
 {
-    /// <summary>The gateway's configuration tables made from the settings, as the downloads (J10, J13) and the chip ID jobs (J9) use them.</summary>
+    /// <summary>The gateway's configuration tables made from the settings, as the downloads and the chip ID jobs use them.</summary>
     public class DeviceConfigurationTablesTests : IDisposable
     {
         private const string Contact = "Generic: Window contact (D5-00-01)";

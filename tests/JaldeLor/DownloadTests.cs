@@ -10,9 +10,9 @@ using Xunit;
 namespace Tests.JaldeLor
 {
     /// <summary>
-    /// The download through the host (J13), the device info (J14) and the download error handler
-    /// (J15): the plug-in's MultiPassPlugInAdapter called pass by pass by the stand-in host's
-    /// DownloadHost, each pass run on the simulated gateway.
+    /// The download through the host, the device info and the download error handler: the plug-in's
+    /// MultiPassPlugInAdapter called pass by pass by the stand-in host's DownloadHost, each pass run on
+    /// the simulated gateway.
     /// </summary>
     public class DownloadTests
     {
@@ -26,7 +26,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J13_DownloadWritesTheStandardPartThenAllTablesThenTheChanges()
+        public void DownloadWritesTheStandardPartThenAllTablesThenTheChanges()
         {
             // Without parameters the tables are not written.
             Assert.Equal(HResults.HAWK_S_EXECUTE_FINAL, Download(false));
@@ -51,7 +51,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J14_DeviceInfoShowsWhatTheGatewayHolds()
+        public void DeviceInfoShowsWhatTheGatewayHolds()
         {
             _gateway.ChipId = 0x0194C3A1;
             _gateway.BaseId = 0xFF8C2E80;
@@ -70,7 +70,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J15_FailedPassGivesTheTextOfItsCodeAndAborts()
+        public void FailedPassGivesTheTextOfItsCodeAndAborts()
         {
             StoreSettings();
             _gateway.Failure = new GatewayFailure(Gateway.DiagnosisModeCommand, GatewayFailure.Kind.Refuse, -1);

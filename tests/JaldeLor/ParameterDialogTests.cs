@@ -15,8 +15,8 @@ using static Tests.JaldeLor.GatewaySession;
 namespace Tests.JaldeLor
 {
     /// <summary>
-    /// The parameter dialog's jobs (J1-J6, J11, J12, J16) on the session's dialog shown modeless: its
-    /// buttons and tree menus clicked, the windows they open answered; and the error paths the code checks.
+    /// The parameter dialog's jobs on the session's dialog shown modeless: its buttons and tree menus
+    /// clicked, the windows they open answered; and the error paths the code checks.
     /// </summary>
     public class ParameterDialogTests
     {
@@ -30,7 +30,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J1_OpenLogsTheCatalogueAndShowsAnEmptyTree()
+        public void OpenLogsTheCatalogueAndShowsAnEmptyTree()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -42,7 +42,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J2_AddDeviceShowsTheChosenDeviceSelectedWithItsPanel()
+        public void AddDeviceShowsTheChosenDeviceSelectedWithItsPanel()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -58,7 +58,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J3_DeleteAsksThenMovesTheNextDeviceDown()
+        public void DeleteAsksThenMovesTheNextDeviceDown()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -79,7 +79,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J4_RenameTakesANameOfFiveToFifteenCharacters()
+        public void RenameTakesANameOfFiveToFifteenCharacters()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -108,7 +108,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J5_DisableAndEnableAnObject()
+        public void DisableAndEnableAnObject()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -125,7 +125,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J6_PanelOptionAndInitialDataChangeTheSettings()
+        public void PanelOptionAndInitialDataChangeTheSettings()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -162,7 +162,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J11_ImportCopiesAGoodCatalogueIntoTheStore()
+        public void ImportCopiesAGoodCatalogueIntoTheStore()
         {
             string file = Path.Combine(Path.GetTempPath(), "imported-catalogue-test.xml");
             File.Copy(Path.Combine(Store, "catalogue.xml"), file, true);
@@ -184,7 +184,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J11_ACatalogueFailingTheCheckIsNotImported()
+        public void ACatalogueFailingTheCheckIsNotImported()
         {
             string file = Path.Combine(Path.GetTempPath(), "wrong-catalogue-test.xml");
             File.WriteAllText(file, File.ReadAllText(Path.Combine(Store, "catalogue.xml")).Replace("<dataSizeInBits>8</dataSizeInBits>", "<dataSizeInBits>eight</dataSizeInBits>"));
@@ -206,7 +206,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J1_AStoreWithoutCatalogueClosesWithoutActions()
+        public void AStoreWithoutCatalogueClosesWithoutActions()
         {
             Device gateway = GatewayDevice.Create();
             string catalogue = Path.Combine(Store, "catalogue.xml");
@@ -236,7 +236,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J1_AnUnreadableFileInTheStoreIsPassedOver()
+        public void AnUnreadableFileInTheStoreIsPassedOver()
         {
             string broken = Path.Combine(Store, "unreadable-test.xml");
             File.WriteAllText(broken, "not a catalogue");
@@ -252,7 +252,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J1_WhenNoStoredCatalogueIsValidTheImportedOneIsLoaded()
+        public void WhenNoStoredCatalogueIsValidTheImportedOneIsLoaded()
         {
             string catalogue = Path.Combine(Store, "catalogue.xml");
             string good = File.ReadAllText(catalogue);
@@ -280,7 +280,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J12_DoneSavesTheSettingsAndUpdatesTheEtsDevice()
+        public void DoneSavesTheSettingsAndUpdatesTheEtsDevice()
         {
             Device gateway = GatewayDevice.Create();
             ((DeviceComObject)gateway.ComObjects.ElementAt(5)).Associations.Add("1/2/3");
@@ -304,7 +304,7 @@ namespace Tests.JaldeLor
             Assert.Empty(objects[5].GroupAddresses);
             Assert.Equal(0, gateway.ParametersLoaded);
 
-            // J1 on a device that holds settings: the dialog opens with them.
+            // Opened on a device that holds settings: the dialog opens with them.
             using (GatewaySession session = new GatewaySession(gateway))
             {
                 Assert.DoesNotContain("a new configuration has been created", session.Dialog.stdout.Text);
@@ -313,7 +313,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J12_ObjectsBeyond253AreDisabledWithTheMessage()
+        public void ObjectsBeyond253AreDisabledWithTheMessage()
         {
             using (GatewaySession session = new GatewaySession())
             {
@@ -334,7 +334,7 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void J16_CopyGetsTheGatewaysSettings()
+        public void CopyGetsTheGatewaysSettings()
         {
             Device gateway;
             using (GatewaySession session = new GatewaySession())

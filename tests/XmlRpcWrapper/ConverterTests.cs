@@ -6,7 +6,7 @@ namespace Tests.XmlRpcWrapper
     public class ConverterTests
     {
         [Fact]
-        public void E4_ReadsTheShapesOfTheAlarmPanelFile()
+        public void ReadsTheShapesOfTheAlarmPanelFile()
         {
             object[] setting = (object[])Converter.ObjectFromXmlRpcText("{{1,{1,0,false,2.5,\"Door north\"}}}");
             object[] flags = (object[])((object[])setting[0])[1];

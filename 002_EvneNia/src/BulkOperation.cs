@@ -26,7 +26,7 @@ namespace EvneNia
             // The framework manager is asked for the event manager service, which hands out the
             // bulk-operation interface.
             EIBA.Interop.EtecFwk.IServiceProvider sp = new FwkManagerClass();
-            var guid = new Guid("8C87E224-F3FC-11D3-B299-00104B091E6B");
+            var guid = typeof(IEventManager).GUID;
             object result;
             // The same GUID is passed as both service and interface id.
             sp.RemoteQueryService(ref guid, ref guid, out result);

@@ -54,8 +54,8 @@ namespace EvneNia
     [ComImport, Guid("8C87E224-F3FC-11D3-B299-00104B091E6B"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     internal interface IEventManager
     {
-        void RegisterSubscription(ref Guid riid, IntPtr pItf, out uint keks);
-        void RevokeSubscription(uint keks);
+        void RegisterSubscription(ref Guid riid, IntPtr pItf, out uint cookie);
+        void RevokeSubscription(uint cookie);
         void GetEventInterface(ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out Object ppvObject);
     }
 }

@@ -60,8 +60,7 @@ namespace EvneNia
             uint lcid = 1033; //Default to 1033
             // If the call does not change lcid, the 1033 above stays as the fallback.
             iLocalise.GetDefaultLCID(out lcid);
-            var culture = new CultureInfo((int)lcid);
-            Thread.CurrentThread.CurrentUICulture = culture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo((int)lcid);
         }
 
         // Displays context menu in ETS
@@ -255,19 +254,19 @@ namespace EvneNia
 
                 // The foreach casts each node to XmlElement, so a comment or text node here
                 // throws. The outer catch then logs it and stops the parse.
-                foreach (XmlElement setting in objects)
+                foreach (XmlElement objectElement in objects)
                 {
-                    if (setting.HasAttributes)
+                    if (objectElement.HasAttributes)
                     {
-                        if (!setting.HasAttribute("ID"))
+                        if (!objectElement.HasAttribute("ID"))
                         {
                             _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_WARNING, Resources.GmaEtsPlugin_ParseProxyObjects_Attribut_not__ID_);
                             continue;
                         }
 
-                        if (setting.GetAttribute("ID").StartsWith("ZN_"))
+                        if (objectElement.GetAttribute("ID").StartsWith("ZN_"))
                         {
-                            if (setting.GetAttribute("ID").Length < 7)
+                            if (objectElement.GetAttribute("ID").Length < 7)
                             {
                                 _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_WARNING, string.Format(Resources.GmaEtsPlugin_ParseProxyObjects_Attributwert_too_short));
                                 continue;
@@ -278,12 +277,10 @@ namespace EvneNia
                             ProxyObject proxyObject = new ProxyObject(1, false);
 
                             // Parse ProxyObject
-                            var children = setting.ChildNodes;
-
-                            foreach (XmlElement subSetting in children)
+                            foreach (XmlElement child in objectElement.ChildNodes)
                             {
-                                var text = subSetting.InnerText.Trim();
-                                switch (subSetting.Name)
+                                var text = child.InnerText.Trim();
+                                switch (child.Name)
                                 {
                                     case "Name" :
                                         proxyObject.Name = text;
@@ -297,23 +294,23 @@ namespace EvneNia
                                             // InvalidCastException, which this catch does not
                                             // handle; the outer catch then ends the whole object
                                             // loop.
-                                            object[] OElements = (object[])Converter.ObjectFromXmlRpcText(text);
+                                            object[] objectData = (object[])Converter.ObjectFromXmlRpcText(text);
 
                                             // Characters 3 and 4 of the ID follow the "ZN_"
                                             // prefix, which is why the ID must be at least 7
                                             // characters long. IDs whose two characters are "06"
                                             // always get KnxState, whatever the file says.
-                                            if (setting.GetAttribute("ID").Substring(3, 2) != "06")
-                                                proxyObject.DisplayAlarmState = (ProxyObject.KnxStateT)OElements[0];
+                                            if (objectElement.GetAttribute("ID").Substring(3, 2) != "06")
+                                                proxyObject.DisplayAlarmState = (ProxyObject.KnxStateT)objectData[0];
                                             else
                                                 proxyObject.DisplayAlarmState = ProxyObject.KnxStateT.KnxState;
 
-                                            proxyObject.KnxObjectNumber = (int)OElements[1];
-                                            proxyObject.ActivateInput = (bool)OElements[2];
+                                            proxyObject.KnxObjectNumber = (int)objectData[1];
+                                            proxyObject.ActivateInput = (bool)objectData[2];
                                         }
                                         catch (NullReferenceException nullRefEx)
                                         {
-                                            _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, string.Format(Resources.GmaEtsPlugin_ParseProxyObjects_, subSetting.Name, setting.GetAttribute("ID")));
+                                            _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, string.Format(Resources.GmaEtsPlugin_ParseProxyObjects_, child.Name, objectElement.GetAttribute("ID")));
                                             Console.WriteLine(nullRefEx.ToString());
                                         }
                                         break;
@@ -360,8 +357,8 @@ namespace EvneNia
                     MessageBox.Show(string.Format(Resources.GmaEtsPlugin_ParseSettings_Problem_loading_XML_Node__ApplicationSettings_));
                     return;
                 }
-                XmlNodeList objects = settingsRoot.SelectNodes("//ApplicationSettings");
-                if (objects == null)
+                XmlNodeList applicationSettingsNodes = settingsRoot.SelectNodes("//ApplicationSettings");
+                if (applicationSettingsNodes == null)
                 {
                     _logOperation.Log(LOGSEVERITY.LOG_SEVERITY_ERROR, string.Format(Resources.GmaEtsPlugin_ParseSettings_Problem_loading_XML_Node__ApplicationSettings_));
                     MessageBox.Show(string.Format(Resources.GmaEtsPlugin_ParseSettings_Problem_loading_XML_Node__ApplicationSettings_));
@@ -373,7 +370,7 @@ namespace EvneNia
                 // A true result means KNX communication is off and every object is already set to
                 // KnxNone. The area, disable-group and scene checks are skipped because they could
                 // not change anything.
-                if (ProcessNodeKnxCom(objects, out settings))
+                if (ProcessNodeKnxCom(applicationSettingsNodes, out settings))
                 {
                     return;
                 }
@@ -467,9 +464,8 @@ namespace EvneNia
                     else
                     {
                         //Extract the name
-                        var tempName = temp[4];
                         //The display group name is enclosed with ", thus we trim "
-                        tempString = tempName.Trim('"');
+                        tempString = temp[4].Trim('"');
 
                     }
 
@@ -570,11 +566,11 @@ namespace EvneNia
 
         // do all processing and setting of values based on the 
         // information contained in the settings root containing "Application Settings"
-        public bool ProcessNodeKnxCom(XmlNodeList objects, out XmlNodeList appSettings)
+        public bool ProcessNodeKnxCom(XmlNodeList applicationSettingsNodes, out XmlNodeList appSettings)
         {
             // Only the first matching ApplicationSettings node is used. An empty list throws here,
             // and the caller's catch reports it.
-            appSettings = objects[0].ChildNodes;
+            appSettings = applicationSettingsNodes[0].ChildNodes;
 
             foreach (XmlElement setting in appSettings)
             {
@@ -783,9 +779,7 @@ namespace EvneNia
                     // only set names that filled, in the other case location default name.
                     if (s_TargetObjects[i].Name.Length > 0)
                     {
-                        var trimarray = new char[1];
-                        trimarray[0] = '"';
-                        comObj.Name = s_TargetObjects[i].Name.Trim(trimarray);
+                        comObj.Name = s_TargetObjects[i].Name.Trim('"');
                     }
                     else
                         comObj.Name = comObj.CommunicationObject.Name;
@@ -815,10 +809,10 @@ namespace EvneNia
                 {
                     // The parameter for proxy object n has UniqueNumber 1000+n. For example,
                     // object 1 maps to parameter 1001.
-                    var comObj = GetParameterInstanceByUniqueNumber(i + 1 + 1000);
+                    var parameter = GetParameterInstanceByUniqueNumber(i + 1 + 1000);
 
-                    if (comObj != null)
-                        comObj.Value = s_TargetObjects[i].DisplayAlarmState == 0 ? 0 : 1;
+                    if (parameter != null)
+                        parameter.Value = s_TargetObjects[i].DisplayAlarmState == ProxyObject.KnxStateT.KnxNone ? 0 : 1;
                 }
             }
         }

@@ -112,7 +112,7 @@ namespace Ets
             DefineProperty(4, 203, new byte[1]);  // start
             DefineProperty(4, 204, new byte[1]);  // status
             DefineProperty(4, 205, new byte[10]); // response
-            DefineProperty(4, 206, new byte[10]); // spontaneous telegram
+            DefineProperty(4, 206, new byte[EnOceanRadio.MaxTelegramLength]); // spontaneous telegram
             DefineProperty(4, 207, new byte[1]);  // spontaneous telegram status
             DefineProperty(4, 208, new byte[1]);  // spontaneous telegram acknowledge
             ChipId = 0x01A3F2C7;
@@ -291,7 +291,7 @@ namespace Ets
             byte[] telegram = Radio.Receive();
             if (telegram == null)
                 return;
-            byte[] data = new byte[10];
+            byte[] data = new byte[EnOceanRadio.MaxTelegramLength];
             Array.Copy(telegram, data, telegram.Length);
             DefineProperty(4, 206, data);
             DefineProperty(4, 207, new byte[] { 0x01 });

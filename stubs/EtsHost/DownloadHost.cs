@@ -46,17 +46,16 @@ namespace EtsHost
         /// <summary>`download [parameters]`: the gateway's download; with "parameters" its configuration tables too.</summary>
         public static int RunDownload(Project project, string[] args)
         {
-            Device device = GatewayDevice(project);
+            Device device = FindGatewayDevice(project);
             if (device == null)
                 return 2;
-            DownloadHost host = new DownloadHost(device, Console.Out);
-            return host.Download(args.Contains("parameters")) == HResults.HAWK_S_EXECUTE_FINAL ? 0 : 1;
+            return new DownloadHost(device, Console.Out).Download(args.Contains("parameters")) == HResults.HAWK_S_EXECUTE_FINAL ? 0 : 1;
         }
 
         /// <summary>`info`: reads the gateway's device info and prints it.</summary>
         public static int RunInfo(Project project, string[] args)
         {
-            Device device = GatewayDevice(project);
+            Device device = FindGatewayDevice(project);
             if (device == null)
                 return 2;
             List<KeyValuePair<string, string>> info = new DownloadHost(device, Console.Out).ReadDeviceInfo();
@@ -68,7 +67,7 @@ namespace EtsHost
         }
 
         /// <summary>The project's device that a simulated gateway answers for.</summary>
-        private static Device GatewayDevice(Project project)
+        private static Device FindGatewayDevice(Project project)
         {
             Device device = project.Devices.FirstOrDefault(d => Gateway.Of(d) != null);
             if (device == null)

@@ -326,7 +326,7 @@ namespace Tests.JaldeLor
 
                 session.Settings.update_realETSindexs(session.Dialog);
 
-                Assert.Equal(253, session.Settings.get_used_COs());
+                Assert.Equal(Constants.CO_AMOUNT, session.Settings.get_used_COs());
                 Assert.Equal(3, windows.Messages.Count);
                 Assert.False(channel.listOf_comObjs_v2[253].isActive());
                 Assert.Equal(252, channel.listOf_comObjs_v2[252].get_realETSindex());

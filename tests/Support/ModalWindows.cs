@@ -42,9 +42,9 @@ namespace Tests.Support
             {
                 if (!form.Visible || !_answered.Add(form))
                     continue;
-                string type = form.GetType().FullName;
+                string typeName = form.GetType().FullName;
                 Action<Form> answer;
-                if (type.EndsWith("MessageBoxForm"))
+                if (typeName.EndsWith("MessageBoxForm"))
                 {
                     Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
                     List<Control> controls = form.Controls.Cast<Control>().ToList();
@@ -53,7 +53,7 @@ namespace Tests.Support
                     else
                         form.Close();
                 }
-                else if (type.EndsWith("DialogForm"))
+                else if (typeName.EndsWith("DialogForm"))
                 {
                     // The file dialog: type the file name and press Open, as a person would.
                     List<Control> controls = form.Controls.Cast<Control>().ToList();
@@ -65,7 +65,7 @@ namespace Tests.Support
                     controls.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList && c.GetType() == typeof(ComboBox)).Text = FileToOpen;
                     Button(controls, "Open").PerformClick();
                 }
-                else if (type == "EvneNia.UserConfirmDialog")
+                else if (typeName == "EvneNia.UserConfirmDialog")
                 {
                     List<Control> controls = form.Controls.Cast<Control>().ToList();
                     Windows.Add(form.Text + ": " + string.Join(" | ", controls.OfType<Label>().Select(l => l.Text)));

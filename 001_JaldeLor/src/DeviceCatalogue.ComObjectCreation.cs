@@ -311,20 +311,20 @@ namespace JaldeLor
                             // Subsub-group numbers are looked up only among the siblings under the
                             // same sub-group. An equal number under another sub-group is never
                             // matched.
-                            SettingSubSubGroup_v2 sgDis_sg = subGroup.getSubSubGroup_v2(ssgDisNr);
-                            if(sgDis_sg != null) subSubGroup.CausesSubSubGroupDisablements.Add(subSubGroup.CausesSubSubGroupDisablements.Count, (SettingSubSubGroup)sgDis_sg);
+                            SettingSubSubGroup_v2 disabledSubSubGroup = subGroup.getSubSubGroup_v2(ssgDisNr);
+                            if(disabledSubSubGroup != null) subSubGroup.CausesSubSubGroupDisablements.Add(subSubGroup.CausesSubSubGroupDisablements.Count, (SettingSubSubGroup)disabledSubSubGroup);
                         }
                         foreach(int sgDisNr in subSubGroup.SubGroupDisablements_numbers.Values)
                         {
                             // Sub-group numbers resolve only within the enclosing main group.
-                            SettingSubGroup_v2 sgDis_sg = mainGroup.getSubGroup_v2(sgDisNr);
-                            if(sgDis_sg != null) subSubGroup.CausesSubGroupDisablements.Add(subSubGroup.CausesSubGroupDisablements.Count, (SettingSubGroup)sgDis_sg);
+                            SettingSubGroup_v2 disabledSubGroup = mainGroup.getSubGroup_v2(sgDisNr);
+                            if(disabledSubGroup != null) subSubGroup.CausesSubGroupDisablements.Add(subSubGroup.CausesSubGroupDisablements.Count, (SettingSubGroup)disabledSubGroup);
                         }
                         foreach(int gDisNr in subSubGroup.GroupDisablements_numbers.Values)
                         {
                             // Group numbers resolve across all groups of the profile.
-                            SettingGroup_v2 g_g = eep.getGroup_v2(gDisNr);
-                            if(g_g != null) subSubGroup.CausesGroupDisablements.Add(subSubGroup.CausesGroupDisablements.Count, (SettingGroup)g_g);
+                            SettingGroup_v2 disabledGroup = eep.getGroup_v2(gDisNr);
+                            if(disabledGroup != null) subSubGroup.CausesGroupDisablements.Add(subSubGroup.CausesGroupDisablements.Count, (SettingGroup)disabledGroup);
                         }
                     }
                 }
@@ -508,7 +508,7 @@ namespace JaldeLor
         public SettingComObj create_ComObject(configuration dialog, SettingChannel_v2 channel, XmlElement comObject_xml )
         {
                                     string activeByDefault_xml;
-                                    bool above, below;
+                                    bool active, defaultActive;
                                     string index_xml;
                                     short index;
                                     XmlElement dpt_xml;
@@ -546,7 +546,7 @@ namespace JaldeLor
                                     activeByDefault_xml = checkAndGet_onlyOneDirectChildWithTagName(ref comObject_xml, "activeByDefault");
                                     // Only the exact text "1" activates both flags. Any other
                                     // value leaves both false.
-                                    if(activeByDefault_xml.Equals("1")){ above= true; below = true;} else { above = false; below = false;}
+                                    if(activeByDefault_xml.Equals("1")){ active= true; defaultActive = true;} else { active = false; defaultActive = false;}
                                     index_xml = checkAndGet_onlyOneDirectChildWithTagName(ref comObject_xml, "number");
                                     // Unlike the TryParse calls elsewhere, Convert.ToInt16 throws
                                     // FormatException on non-numeric text and OverflowException
@@ -560,7 +560,7 @@ namespace JaldeLor
                                     description = description_xml;
                                     conversion_xml = checkAndGet_onlyOneDirectChildWithTagNameElement(ref comObject_xml, "conversion");
                                     conversion = create_Conversion(dialog, conversion_xml);
-            SettingComObj create_comObject = new SettingComObj(Constants.settings, channel, above, below, name, dpt, index, 0, description, defaultValues_xml, conversion, receiveValueFromENOaccepted, receiveValueFromENOallowed, receiveValueFromEnoIsPossible, receiveValueFromENOwillCauseWriteBackToEno, receiveValueFromENO_autoMappingOrigin, EtecTransmissionPriority.USE_PARAM_SETTING);
+            SettingComObj create_comObject = new SettingComObj(Constants.settings, channel, active, defaultActive, name, dpt, index, 0, description, defaultValues_xml, conversion, receiveValueFromENOaccepted, receiveValueFromENOallowed, receiveValueFromEnoIsPossible, receiveValueFromENOwillCauseWriteBackToEno, receiveValueFromENO_autoMappingOrigin, EtecTransmissionPriority.USE_PARAM_SETTING);
                                         return create_comObject;
         }
         /// <summary>
@@ -569,7 +569,7 @@ namespace JaldeLor
         public SettingComObj_v2 create_ComObject_v2(configuration dialog, SettingChannel_v2 channel, XmlElement comObject_xml )
         {
                                     string activeByDefault_xml;
-                                    bool above, below;
+                                    bool active, defaultActive;
                                     string index_xml;
                                     short index;
                                     XmlElement dpt_xml;
@@ -597,7 +597,7 @@ namespace JaldeLor
                                     }
                                     activeByDefault_xml = checkAndGet_onlyOneDirectChildWithTagName(ref comObject_xml, "activeByDefault");
                                     // Only the exact text "1" activates both flags.
-                                    if(activeByDefault_xml.Equals("1")){ above= true; below = true;} else { above = false; below = false;}
+                                    if(activeByDefault_xml.Equals("1")){ active= true; defaultActive = true;} else { active = false; defaultActive = false;}
                                     index_xml = checkAndGet_onlyOneDirectChildWithTagName(ref comObject_xml, "number");
                                     // Throws on non-numeric or out-of-range text, as in
                                     // create_ComObject.
@@ -611,7 +611,7 @@ namespace JaldeLor
                                     defaultValues = new MultiLanguageText();
                                     conversion_xml = checkAndGet_onlyOneDirectChildWithTagNameElement(ref comObject_xml, "conversion");
                                     conversion = create_Conversion(dialog, conversion_xml);
-            SettingComObj_v2 create_comObject = new SettingComObj_v2(Constants.settings, channel, above, below, name, dpt, index, 0, description, defaultValues, conversion, receiveValueFromENOaccepted, receiveValueFromENOallowed, receiveValueFromEnoIsPossible, receiveValueFromENOwillCauseWriteBackToEno, receiveValueFromENO_autoMappingOrigin, EtecTransmissionPriority.USE_PARAM_SETTING);
+            SettingComObj_v2 create_comObject = new SettingComObj_v2(Constants.settings, channel, active, defaultActive, name, dpt, index, 0, description, defaultValues, conversion, receiveValueFromENOaccepted, receiveValueFromENOallowed, receiveValueFromEnoIsPossible, receiveValueFromENOwillCauseWriteBackToEno, receiveValueFromENO_autoMappingOrigin, EtecTransmissionPriority.USE_PARAM_SETTING);
                                         return create_comObject;
         }
         /// <summary>

@@ -279,7 +279,7 @@ namespace JaldeLor
             string fieldNumber_txt;
             string fieldOffset_txt, fieldSize_txt, scalingFactor_0b00_txt, scalingFactor_0b01_txt, scalingFactor_0b10_txt, scalingFactor_0b11_txt;
             byte fieldNumberByte, offsetByte, sizeByte;
-            short fieldScaling_0b00_screwed, fieldScaling_0b01_screwed, fieldScaling_0b10_screwed, fieldScaling_0b11_screwed;
+            short parsedScaling_0b00, parsedScaling_0b01, parsedScaling_0b10, parsedScaling_0b11;
             byte scalingFactor_0b00, scalingFactor_0b01, scalingFactor_0b10, scalingFactor_0b11;
             byte[] scalingFactor;
             foreach (XmlElement listEntry_field_xml in eepFieldList.Values)
@@ -303,18 +303,18 @@ namespace JaldeLor
                     byte.TryParse(fieldSize_txt, out sizeByte);
 
                     // A failed parse leaves the factor at 0.
-                    short.TryParse(scalingFactor_0b00_txt, out fieldScaling_0b00_screwed);
-                    short.TryParse(scalingFactor_0b01_txt, out fieldScaling_0b01_screwed);
-                    short.TryParse(scalingFactor_0b10_txt, out fieldScaling_0b10_screwed);
-                    short.TryParse(scalingFactor_0b11_txt, out fieldScaling_0b11_screwed);
+                    short.TryParse(scalingFactor_0b00_txt, out parsedScaling_0b00);
+                    short.TryParse(scalingFactor_0b01_txt, out parsedScaling_0b01);
+                    short.TryParse(scalingFactor_0b10_txt, out parsedScaling_0b10);
+                    short.TryParse(scalingFactor_0b11_txt, out parsedScaling_0b11);
 
                     // Only the low byte of the parsed short is kept, so negative factors keep
                     // their two's-complement form. For example, -2 becomes 0xFE and 300 becomes
                     // 0x2C.
-                    scalingFactor_0b00 = (byte)((byte.MaxValue) & fieldScaling_0b00_screwed);
-                    scalingFactor_0b01 = (byte)((byte.MaxValue) & fieldScaling_0b01_screwed);
-                    scalingFactor_0b10 = (byte)((byte.MaxValue) & fieldScaling_0b10_screwed);
-                    scalingFactor_0b11 = (byte)((byte.MaxValue) & fieldScaling_0b11_screwed);
+                    scalingFactor_0b00 = (byte)((byte.MaxValue) & parsedScaling_0b00);
+                    scalingFactor_0b01 = (byte)((byte.MaxValue) & parsedScaling_0b01);
+                    scalingFactor_0b10 = (byte)((byte.MaxValue) & parsedScaling_0b10);
+                    scalingFactor_0b11 = (byte)((byte.MaxValue) & parsedScaling_0b11);
 
                     // The index equals the two-bit case value: 0b00 is at 0 and 0b11 is at 3.
                     scalingFactor = new byte[4] { scalingFactor_0b00, scalingFactor_0b01, scalingFactor_0b10, scalingFactor_0b11 };

@@ -478,7 +478,7 @@ namespace JaldeLor
                 
                 foreach (SettingEEP_v2 eep in sd.listOfEEPs_v2.Values)
                 {
-                    SettingChannel_v2 s2_chVar = null;
+                    SettingChannel_v2 chipsChannel = null;
 
                     // Rorg, Func and Type are overwritten for every EEP, so the last EEP's values
                     // remain.
@@ -520,14 +520,14 @@ namespace JaldeLor
                         // k restarts at 1 on each tx channel and rises by one per rx channel: tx
                         // and rx in one EEP, or a tx EEP followed by an rx EEP, give 2
                         // (bidirectional); a single tx or single rx EEP gives 1.
-                        s2_chVar = eep.txChannel_v2;
+                        chipsChannel = eep.txChannel_v2;
                         k = 1;
                     }
                     //tiene receptor
                     if (eep.rxChannel_v2 != null)
                     {
                         // rx is assigned after tx, so an EEP with both shows the receiver's chips.
-                        s2_chVar = eep.rxChannel_v2;
+                        chipsChannel = eep.rxChannel_v2;
                         k++;
                     }
                     //SI ES UN ÚNICO EEP, SIEMPRE TIENE CHIP
@@ -535,17 +535,17 @@ namespace JaldeLor
                     if (sd.listOfEEPs_v2.Count <= 1 || eep.rxChannel_v2 != null)
                     {
                         //chips guardados
-                        if (s2_chVar != null)
+                        if (chipsChannel != null)
                         {
                             // With several qualifying EEPs, the last one's chips overwrite earlier
                             // ones; chipIDs must hold at least five entries.
-                            idc.MaxNumChips = s2_chVar.maxChipIDs;
+                            idc.MaxNumChips = chipsChannel.maxChipIDs;
                             //chip 1
-                            if (s2_chVar.chipIDs[0].Used)
+                            if (chipsChannel.chipIDs[0].Used)
                             {
                                 // Example: bytes 0x01, 0xA2, 0x00, 0x3F become "01A2003F".
-                                StringBuilder sb1 = new StringBuilder(s2_chVar.chipIDs[0].Bytes.Length * 2);
-                                foreach (byte b in s2_chVar.chipIDs[0].Bytes)
+                                StringBuilder sb1 = new StringBuilder(chipsChannel.chipIDs[0].Bytes.Length * 2);
+                                foreach (byte b in chipsChannel.chipIDs[0].Bytes)
                                     sb1.AppendFormat("{0:X2}", b);
                                 idc.ChipID_1 = sb1.ToString();
                             }
@@ -555,10 +555,10 @@ namespace JaldeLor
                             }
 
                             //chip 2
-                            if (s2_chVar.chipIDs[1].Used)
+                            if (chipsChannel.chipIDs[1].Used)
                             {
-                                StringBuilder sb2 = new StringBuilder(s2_chVar.chipIDs[1].Bytes.Length * 2);
-                                foreach (byte b in s2_chVar.chipIDs[1].Bytes)
+                                StringBuilder sb2 = new StringBuilder(chipsChannel.chipIDs[1].Bytes.Length * 2);
+                                foreach (byte b in chipsChannel.chipIDs[1].Bytes)
                                     sb2.AppendFormat("{0:X2}", b);
                                 idc.ChipID_2 = sb2.ToString();
                             }
@@ -568,10 +568,10 @@ namespace JaldeLor
                             }
 
                             //chip 3
-                            if (s2_chVar.chipIDs[2].Used)
+                            if (chipsChannel.chipIDs[2].Used)
                             {
-                                StringBuilder sb3 = new StringBuilder(s2_chVar.chipIDs[2].Bytes.Length * 2);
-                                foreach (byte b in s2_chVar.chipIDs[2].Bytes)
+                                StringBuilder sb3 = new StringBuilder(chipsChannel.chipIDs[2].Bytes.Length * 2);
+                                foreach (byte b in chipsChannel.chipIDs[2].Bytes)
                                     sb3.AppendFormat("{0:X2}", b);
                                 idc.ChipID_3 = sb3.ToString();
                             }
@@ -580,10 +580,10 @@ namespace JaldeLor
                                 idc.ChipID_3 = string.Empty;
                             }
                             //chip 4
-                            if (s2_chVar.chipIDs[3].Used)
+                            if (chipsChannel.chipIDs[3].Used)
                             {
-                                StringBuilder sb4 = new StringBuilder(s2_chVar.chipIDs[3].Bytes.Length * 2);
-                                foreach (byte b in s2_chVar.chipIDs[3].Bytes)
+                                StringBuilder sb4 = new StringBuilder(chipsChannel.chipIDs[3].Bytes.Length * 2);
+                                foreach (byte b in chipsChannel.chipIDs[3].Bytes)
                                     sb4.AppendFormat("{0:X2}", b);
                                 idc.ChipID_4 = sb4.ToString();
                             }
@@ -593,10 +593,10 @@ namespace JaldeLor
                             }
 
                             //chip 5
-                            if (s2_chVar.chipIDs[4].Used)
+                            if (chipsChannel.chipIDs[4].Used)
                             {
-                                StringBuilder sb5 = new StringBuilder(s2_chVar.chipIDs[4].Bytes.Length * 2);
-                                foreach (byte b in s2_chVar.chipIDs[4].Bytes)
+                                StringBuilder sb5 = new StringBuilder(chipsChannel.chipIDs[4].Bytes.Length * 2);
+                                foreach (byte b in chipsChannel.chipIDs[4].Bytes)
                                     sb5.AppendFormat("{0:X2}", b);
                                 idc.ChipID_5 = sb5.ToString();
                             }
@@ -723,13 +723,13 @@ namespace JaldeLor
                         case Constants.FOUR_BS:
                             if (eep.rorg == Constants.FOUR_BS)
                             {
-                                int rorg4 = 0;
-                                //BYTE 1 - 8 BITS -> 6 RORG, 0-1 EMPTY
-                                rorg4 = response[1] >> 2;              
+                                int func = 0;
+                                //BYTE 1 - 8 BITS -> 6 FUNC, 0-1 EMPTY
+                                func = response[1] >> 2;              
                                 int littleType = 0;
 
                                 littleType = GetEnOceanTypeFromDatagram(response);
-                                if (Convert.ToInt32(eep.func) == rorg4 &&
+                                if (Convert.ToInt32(eep.func) == func &&
                                     Convert.ToInt32(eep.type) == littleType &&
                                     eep.rorg == Constants.FOUR_BS)
                                 {
@@ -748,7 +748,7 @@ namespace JaldeLor
                                     MessageBox.Show(Resources.ResourceManager.GetString("error12") + "\n"
                                         + Resources.ResourceManager.GetString("error30") + " 0x" + (eep.rorg.ToString("X").ToUpper().PadLeft(2, '0')) + "-0x" + (eep.func.ToString("X").ToUpper().PadLeft(2, '0')) + "-0x" +
                                         (eep.type.ToString("X").ToUpper().PadLeft(2, '0')) + "\n" +
-                                        Resources.ResourceManager.GetString("error31") + " 0xA5-0x" + rorg4.ToString("X").ToUpper().PadLeft(2,'0') + "-0x" + littleType.ToString("X").ToUpper().PadLeft(2, '0'),
+                                        Resources.ResourceManager.GetString("error31") + " 0xA5-0x" + func.ToString("X").ToUpper().PadLeft(2,'0') + "-0x" + littleType.ToString("X").ToUpper().PadLeft(2, '0'),
                                         Resources.ResourceManager.GetString("error"),
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     return -1;
@@ -818,23 +818,23 @@ namespace JaldeLor
                     break;
                 case Constants.FOUR_BS: //4BS
                     //obtenemos los datos del datagrama
-                    //RORG
-                    int rorgInt = 0;
-                    //BYTE 1 - 8 BITS -> 6 RORG, 0-1 EMPTY
-                    rorgInt = response[1] >> 2;
+                    //FUNC
+                    int funcInt = 0;
+                    //BYTE 1 - 8 BITS -> 6 FUNC, 0-1 EMPTY
+                    funcInt = response[1] >> 2;
 
                     //TYPE
                     int typeInt = 0;
                     typeInt = GetEnOceanTypeFromDatagram(response);
 
                     //convert to string
-                    string rorg = string.Format("0x{0:X}", rorgInt);
+                    string func = string.Format("0x{0:X}", funcInt);
                     // Pads to two digits after "0x", e.g. "0x2" becomes "0x02"; a 6-bit FUNC and a
                     // 7-bit TYPE never need more. Catalogue values are compared case-sensitively,
                     // so they must use this uppercase form.
-                    if (rorg.Length < 4)
+                    if (func.Length < 4)
                     {
-                        rorg = rorg.Replace("x", "x0");
+                        func = func.Replace("x", "x0");
                     }
                     string type = string.Format("0x{0:X}", typeInt);
                     if (type.Length < 4)
@@ -850,7 +850,7 @@ namespace JaldeLor
                     }
                            
                     //obtenemos un lista ordenada de los dispositivos con rorg func type coincidentes
-                    sortedlist = GetDevicesByRorgFuncType(dialog, settings, "0xA5", rorg, type);
+                    sortedlist = GetDevicesByRorgFuncType(dialog, settings, "0xA5", func, type);
                     learning = false;
                     break;
                 //ERROR
@@ -941,10 +941,10 @@ namespace JaldeLor
                 }
 
                 //guardar los chip Ids
-                int enoceanValue = LearnChipsId(response, eep, dev);
+                int learnResult = LearnChipsId(response, eep, dev);
 
                 //aprendido correctamente
-                if (enoceanValue == 1)
+                if (learnResult == 1)
                 {
                     //parar el aprendizaje
                     if (eep.rxChannel_v2.maxChipIDs == 1)
@@ -955,22 +955,22 @@ namespace JaldeLor
                     {
                         // With more than one slot, learning continues while any of the first five
                         // chip slots is still free, so chipIDs must hold at least five entries.
-                        bool allUsed = false;
+                        bool freeSlotLeft = false;
                         for (int i = 0; i < 5; i++)
                         {
                             if (!eep.rxChannel_v2.chipIDs[i].Used)
                             {
-                                allUsed = true;
+                                freeSlotLeft = true;
                                 break;
                             }
                         }
 
-                        learning = allUsed;
+                        learning = freeSlotLeft;
                     }
                     dialog.RefreshChipsGrid(rowIndex, true);
                 }
                 //error con lectura del chip
-                else if (enoceanValue < 0)
+                else if (learnResult < 0)
                 {
                     learning = false;
                 }

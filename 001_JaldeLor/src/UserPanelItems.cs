@@ -602,9 +602,9 @@ namespace JaldeLor
                     lastControl = text;
 
                     Point newLocation_2 = new Point(lastControl.Location.X + lastControl.Width + 5, lastControl.Location.Y);
-                    LogicFieldUsedComboBox2 test2 = new LogicFieldUsedComboBox2(this.logicField, newLocation_2);
-                    this.Controls.Add(test2);
-                    lastControl = test2;
+                    LogicFieldUsedComboBox2 usedComboBox = new LogicFieldUsedComboBox2(this.logicField, newLocation_2);
+                    this.Controls.Add(usedComboBox);
+                    lastControl = usedComboBox;
 
                     // Shifted 3 px down after the list was placed at the label's original Y, so
                     // the label text lines up with the list text.

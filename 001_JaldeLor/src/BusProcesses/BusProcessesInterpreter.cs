@@ -44,14 +44,14 @@ namespace JaldeLor.BusProcesses
                     }
                     break;
                 case Procedure.EibAdm1Codes.WRITE_PROPERTY:
-                    // Byte 1 must be 4, or the procedure fails. The object type is read from byte
+                    // Byte 1 must be 4, or the procedure fails. The property id is read from byte
                     // 2 and the command data from byte 6 onward.
                     if (procedure.ProcedureData[1] == 4)
                     {
-                        Byte objType;
+                        Byte propertyId;
                         Byte[] payload;
-                        objType = procedure.ProcedureData[2];
-                        switch (objType)
+                        propertyId = procedure.ProcedureData[2];
+                        switch (propertyId)
                         {
                             case 201: // 0xC9 (DEVICE_SETTINGS)
                                 if (!dialog.ba.write_intObj_command(dialog, procedure.ProcedureData[6]))

@@ -419,17 +419,17 @@ namespace JaldeLor.Model
         /// </summary>
         public virtual SettingChannel_v2 addNew_Channel(configuration dialog, DeviceEEPimplementation devEepImp, bool directionKNXtoENO, MultiLanguageText channelName_MLT, short ch_new_absolutIndex, XmlDocument xDoc)
         {
-            short last_used_COIndex_rx_forThis_ch = Constants.settings.getLastUsedChannelIndex(false);
-            short last_used_COIndex_tx_forThis_ch = Constants.settings.getLastUsedChannelIndex(true);
+            short lastUsedRxChannelIndex = Constants.settings.getLastUsedChannelIndex(false);
+            short lastUsedTxChannelIndex = Constants.settings.getLastUsedChannelIndex(true);
             if (directionKNXtoENO)
             {
-                if (ch_new_absolutIndex > last_used_COIndex_tx_forThis_ch + 1)
-                { ch_new_absolutIndex = (short)(last_used_COIndex_tx_forThis_ch + 1); }
+                if (ch_new_absolutIndex > lastUsedTxChannelIndex + 1)
+                { ch_new_absolutIndex = (short)(lastUsedTxChannelIndex + 1); }
             }
             else
             {
-                if (ch_new_absolutIndex > last_used_COIndex_rx_forThis_ch + 1)
-                { ch_new_absolutIndex = (short)(last_used_COIndex_rx_forThis_ch + 1); }
+                if (ch_new_absolutIndex > lastUsedRxChannelIndex + 1)
+                { ch_new_absolutIndex = (short)(lastUsedRxChannelIndex + 1); }
             }
             short numOf_KNXtoENO_channels = Constants.settings.get_KNXtoENO_channels();
             short numOf_ENOtoKNX_channels = Constants.settings.get_ENOtoKNX_channels();

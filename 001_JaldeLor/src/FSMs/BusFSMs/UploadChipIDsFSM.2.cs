@@ -230,11 +230,11 @@ namespace JaldeLor.FSMs.BusFSMs
                     rxConfigTable_bin_inDevice = new DeviceConfigurationTables.RXconfigTable();
                     // Channels that are missing, or were created after the last flush, get empty
                     // rows so they are not read from the device.
-                    for (short ECi = 0; ECi < rxConfigTable_bin_inDevice.rows.Length; ECi++)
+                    for (short channelIndex = 0; channelIndex < rxConfigTable_bin_inDevice.rows.Length; channelIndex++)
                     {
-                        SettingChannel_v2 setting_v2 = settings.get_channel_v2(false, ECi);
-                        if (setting_v2 == null || setting_v2.createdAfterLastFlush)
-                            rxConfigTable_bin_inDevice.rows[ECi].dataBytes = new byte[0];
+                        SettingChannel_v2 channel = settings.get_channel_v2(false, channelIndex);
+                        if (channel == null || channel.createdAfterLastFlush)
+                            rxConfigTable_bin_inDevice.rows[channelIndex].dataBytes = new byte[0];
                     }
                     importRxConfigTableFSM = new UploadConfigurationTableFSM(rxConfigTable_bin_inDevice);
                     fsmStep = FSMsteps.IMPORT_RXCONFIG_FSM;
@@ -286,35 +286,35 @@ namespace JaldeLor.FSMs.BusFSMs
                     break;
 
                 case FSMsteps.UPDATE_SETTINGS:
-                    SettingChannel_v2 setting_v3;
-                    for (int ECi = 0; ECi < chipIDsTable_bin_inDevice.rows.Length; ECi++)
+                    SettingChannel_v2 rxChannel;
+                    for (int channelIndex = 0; channelIndex < chipIDsTable_bin_inDevice.rows.Length; channelIndex++)
                     {
-                        setting_v3 = settings.get_channel_v2(false, (short)ECi);
-                        if (setting_v3 == null)
+                        rxChannel = settings.get_channel_v2(false, (short)channelIndex);
+                        if (rxChannel == null)
                             continue;
-                        for (int chipIDi = 0; chipIDi < setting_v3.chipIDs.Length; chipIDi++)
+                        for (int chipIDi = 0; chipIDi < rxChannel.chipIDs.Length; chipIDi++)
                         {
                             // Every chip ID takes the device's Used flag, but its bytes are copied
                             // only when the row holds all 4 bytes; e.g. chip 2 needs at least 12
                             // bytes, at offsets 8 to 11.
-                            setting_v3.chipIDs[chipIDi].Used = rxConfigTable_bin_inDevice.rxConfigRows[ECi].chipIDs[chipIDi].Used;
-                            if (setting_v3.chipIDs[chipIDi].Used)
+                            rxChannel.chipIDs[chipIDi].Used = rxConfigTable_bin_inDevice.rxConfigRows[channelIndex].chipIDs[chipIDi].Used;
+                            if (rxChannel.chipIDs[chipIDi].Used)
                             {
-                                if (chipIDsTable_bin_inDevice.rows[ECi].dataBytes.Length < ((chipIDi * 4) + 4))
+                                if (chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes.Length < ((chipIDi * 4) + 4))
                                 {
                                 }
                                 else
                                 {
-                                    setting_v3.chipIDs[chipIDi].Bytes[0] = chipIDsTable_bin_inDevice.rows[ECi].dataBytes[(chipIDi * 4)];
-                                    setting_v3.chipIDs[chipIDi].Bytes[1] = chipIDsTable_bin_inDevice.rows[ECi].dataBytes[(chipIDi * 4) + 1];
-                                    setting_v3.chipIDs[chipIDi].Bytes[2] = chipIDsTable_bin_inDevice.rows[ECi].dataBytes[(chipIDi * 4) + 2];
-                                    setting_v3.chipIDs[chipIDi].Bytes[3] = chipIDsTable_bin_inDevice.rows[ECi].dataBytes[(chipIDi * 4) + 3];
+                                    rxChannel.chipIDs[chipIDi].Bytes[0] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4)];
+                                    rxChannel.chipIDs[chipIDi].Bytes[1] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4) + 1];
+                                    rxChannel.chipIDs[chipIDi].Bytes[2] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4) + 2];
+                                    rxChannel.chipIDs[chipIDi].Bytes[3] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4) + 3];
                                    
                                 }
                             }
                             // Once these values come from the device, the channel no longer needs
                             // them sent again.
-                            setting_v3.chipIDsMustBeTransferred = false;
+                            rxChannel.chipIDsMustBeTransferred = false;
                         }
                     }
                     fsmStep = FSMsteps.STOPDIAGMODE_INIT;

@@ -67,12 +67,10 @@ namespace JaldeLor
 
 		public static byte[] serialize ( object obj)
 		{
-			byte[] bytes;
 			BinaryFormatter bf = new BinaryFormatter();
 			MemoryStream ms = new MemoryStream();
 			bf.Serialize(ms, obj);
-			bytes = ms.ToArray();
-			return bytes;
+			return ms.ToArray();
 		}
 		// END OF SAMPLE CODE
 
@@ -102,10 +100,6 @@ namespace JaldeLor
 				byte[] bytes = (byte[])ted;
 				
 				// pasamos de bytes a serializado
-				MemoryStream stmMemory = new MemoryStream();
-				BinaryFormatter stmBinaryFormatter = new BinaryFormatter();
-				stmMemory.Write( bytes, 0, bytes.Length );
-				stmMemory.Seek(0, SeekOrigin.Begin);
 				Settings deserializa = null;
 				Settings_v2 deserializa_v2 = null;
 				try
@@ -201,8 +195,7 @@ namespace JaldeLor
 		{
 	        public override Type BindToType(string assemblyName, string typeName)
 	        {
-	            string mi_ens = Assembly.GetExecutingAssembly().FullName;
-	          	assemblyName = mi_ens;
+	          	assemblyName = Assembly.GetExecutingAssembly().FullName;
 	            Type typeToDeserialize = Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
 				return typeToDeserialize;
 			}

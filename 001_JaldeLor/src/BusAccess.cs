@@ -372,8 +372,7 @@ namespace JaldeLor
             try
             {
                 EibPropertyDataTypes dataType = dialog.getDataType_from_length(10);
-                bool answerbool = this.read_interfaceObject(Constants._theDevice, 4, 205, dataType, ref response);
-                return answerbool;
+                return this.read_interfaceObject(Constants._theDevice, 4, 205, dataType, ref response);
             }
             catch { return false; }
         }
@@ -383,8 +382,7 @@ namespace JaldeLor
             try
             {
                 EibPropertyDataTypes dataType = dialog.getDataType_from_length(10);
-                bool answerbool = this.read_interfaceObject(Constants._theDevice, 4, 206, dataType, ref response);
-                return answerbool;
+                return this.read_interfaceObject(Constants._theDevice, 4, 206, dataType, ref response);
             }
             catch { return false; }
         }
@@ -394,8 +392,7 @@ namespace JaldeLor
             try
             {
                 EibPropertyDataTypes dataType = dialog.getDataType_from_length(1);
-                bool answerbool = this.read_interfaceObject(Constants._theDevice, 4, 207, dataType, ref response);
-                return answerbool;
+                return this.read_interfaceObject(Constants._theDevice, 4, 207, dataType, ref response);
             }
             catch { return false; }
         }
@@ -408,8 +405,7 @@ namespace JaldeLor
             try
             {
                 EibPropertyDataTypes dataType = dialog.getDataType_from_length(1);
-                bool answerbool = this.read_interfaceObject(Constants._theDevice, 4, 208, dataType, ref response);
-                return answerbool;
+                return this.read_interfaceObject(Constants._theDevice, 4, 208, dataType, ref response);
             }
             catch { return false; }
         }

@@ -116,7 +116,7 @@ namespace JaldeLor
                     relatedLUT = new byte[activeRows][];
 
                     
-                    XmlElement rootNode_xml = (XmlElement)listEntry_xml;
+                    XmlElement rootNode_xml = listEntry_xml;
 
                     for (int row = 0; row < relatedLUT.Length; row++)
                     {

@@ -326,9 +326,9 @@ namespace JaldeLor
             // These conversions and the DateTime constructor are outside the try block.
             // Non-numeric text or an impossible date, such as month 13, throws out of
             // load_catalogue.
-            Int16 releaseYear = (Int16)Convert.ToInt16(tmpReleaseDateYear.InnerText);
-            Int16 releaseMonth = (Int16)Convert.ToInt16(tmpReleaseDateMonth.InnerText);
-            Int16 releaseDay = (Int16)Convert.ToInt16(tmpReleaseDateDay.InnerText);
+            Int16 releaseYear = Convert.ToInt16(tmpReleaseDateYear.InnerText);
+            Int16 releaseMonth = Convert.ToInt16(tmpReleaseDateMonth.InnerText);
+            Int16 releaseDay = Convert.ToInt16(tmpReleaseDateDay.InnerText);
 
             DateTime releaseDate = new DateTime(releaseYear, releaseMonth, releaseDay);
             // This gives a dotted string, for example "2.1.0".
@@ -936,21 +936,18 @@ namespace JaldeLor
         }
         public XmlNodeList getGeneralChildsWithTagName(XmlDocument container, String tagName)
         {
-            XmlNodeList childsList = container.GetElementsByTagName(tagName);
-            return childsList;
+            return container.GetElementsByTagName(tagName);
         }
 
         public XmlNodeList getGeneralChildsWithTagName(XmlElement container, String tagName)
         {
-            XmlNodeList childsList = container.GetElementsByTagName(tagName);
-            return childsList;
+            return container.GetElementsByTagName(tagName);
         }
         public XmlNodeList getGeneralChildsWithTagName(XmlNode container, String tagName)
         {
             // The cast means a non-element node passed here throws. A null node throws
             // NullReferenceException.
-            XmlNodeList childsList = ((XmlElement)container).GetElementsByTagName(tagName);
-            return childsList;
+            return ((XmlElement)container).GetElementsByTagName(tagName);
         }
         #endregion
 

@@ -408,7 +408,7 @@ namespace JaldeLor
                     }
                 case 2: // hex
                     {
-                        if ((innerText.Length == 4) && (innerText[0] == (char)'0') && (innerText[1] == (char)'x'))
+                        if ((innerText.Length == 4) && (innerText[0] == '0') && (innerText[1] == 'x'))
                         {
                             for (int i = 2; i < 4; i++)
                             {

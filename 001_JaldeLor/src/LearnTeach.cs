@@ -1037,8 +1037,7 @@ namespace JaldeLor
             {
                 b = response[4];
             }
-            int tttemp = b >> 4;
-            return tttemp % 2 == 0;
+            return (b >> 4) % 2 == 0;
         }
 
         /// <summary>
@@ -1050,9 +1049,8 @@ namespace JaldeLor
             byte b = response[1];
 
             //shift to D0
-            int tttemp = b >> 5;
             //return D0 flag = true para invertir
-            return tttemp % 2 == 0;
+            return (b >> 5) % 2 == 0;
         }
 
         //obtenemos el TYPE del datagrama 4BS a partir de los bytes 1 y 2

@@ -399,8 +399,7 @@ namespace JaldeLor
                     return false;
                 }
 
-                bool v1 = curr_so.isActive();
-                if (!v1.Equals(prev_so.isActive()))
+                if (!curr_so.isActive().Equals(prev_so.isActive()))
                 {
                     return false;
                 }
@@ -420,20 +419,17 @@ namespace JaldeLor
                     return false;
                 }
                 
-                bool v2 = curr_so.get_communicationEnabled();
-                if (!v2.Equals(prev_so.get_communicationEnabled()))
+                if (!curr_so.get_communicationEnabled().Equals(prev_so.get_communicationEnabled()))
                 {
                     return false;
                 }
 
-                bool v3 = curr_so.get_readEnabled();
-                if (!v3.Equals(prev_so.get_readEnabled()))
+                if (!curr_so.get_readEnabled().Equals(prev_so.get_readEnabled()))
                 {
                     return false;
                 }
 
-                bool v4 = curr_so.get_writeEnabled();
-                if (!v4.Equals(prev_so.get_writeEnabled()))
+                if (!curr_so.get_writeEnabled().Equals(prev_so.get_writeEnabled()))
                 {
                     return false;
                 }
@@ -443,8 +439,7 @@ namespace JaldeLor
                     return false;
                 }
 
-                bool v5 = curr_so.get_transmissionEnabled();
-                if (!v5.Equals(prev_so.get_transmissionEnabled()))
+                if (!curr_so.get_transmissionEnabled().Equals(prev_so.get_transmissionEnabled()))
                 {
                     return false;
                 }
@@ -466,8 +461,7 @@ namespace JaldeLor
                 }
 
                 
-                short v6 = curr_so.get_index();
-                if (!v6.Equals(prev_so.get_index()))
+                if (!curr_so.get_index().Equals(prev_so.get_index()))
                 {
                     return false;
                 }

@@ -82,8 +82,7 @@ namespace JaldeLor
             {
                 return DialogResult.Abort;
             }
-            DialogResult result = ShowDialog();
-            return result;
+            return ShowDialog();
         }
 
         /// <summary>

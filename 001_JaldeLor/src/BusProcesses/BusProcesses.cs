@@ -372,15 +372,7 @@ namespace JaldeLor.BusProcesses
                     ImageSegment statusSegment = null;
                     if (StatusSegmentExist(helper, out statusSegment))
                     {
-                        bool statusIsOk = StatusIsOk(statusSegment, command_byteCode);
-                        if (statusIsOk)
-                        {
-                            return true;
-                        }
-                        else
-                        {
-                            return false;
-                        }
+                        return StatusIsOk(statusSegment, command_byteCode);
                     }
                     return false;
                 }
@@ -394,15 +386,7 @@ namespace JaldeLor.BusProcesses
                     ImageSegment statusSegment = null;
                     if (StatusSegmentExist(helper, out statusSegment))
                     {
-                        bool statusIsBusy = StatusIsBusy(statusSegment, command_byteCode);
-                        if (statusIsBusy)
-                        {
-                            return true;
-                        }
-                        else
-                        {
-                            return false;
-                        }
+                        return StatusIsBusy(statusSegment, command_byteCode);
                     }
                     return false;
                 }
@@ -431,15 +415,7 @@ namespace JaldeLor.BusProcesses
                     ImageSegment statusSegment = null;
                     if (StatusSegmentExist(helper, out statusSegment))
                     {
-                        bool statusIsOk = StatusIsOk(statusSegment, command_byteCode);
-                        if (statusIsOk)
-                        {
-                            return true;
-                        }
-                        else
-                        {
-                            return false;
-                        }
+                        return StatusIsOk(statusSegment, command_byteCode);
                     }
                     return false;
                 }
@@ -449,15 +425,7 @@ namespace JaldeLor.BusProcesses
                     ImageSegment statusSegment = null;
                     if (StatusSegmentExist(helper, out statusSegment))
                     {
-                        bool statusIsBusy = StatusIsBusy(statusSegment, command_byteCode);
-                        if (statusIsBusy)
-                        {
-                            return true;
-                        }
-                        else
-                        {
-                            return false;
-                        }
+                        return StatusIsBusy(statusSegment, command_byteCode);
                     }
                     return false;
                 }
@@ -514,15 +482,7 @@ namespace JaldeLor.BusProcesses
                 ImageSegment statusSegment = null;
                 if (StatusSegmentExist(helper, out statusSegment))
                 {
-                    bool statusIsOk = StatusIsOk(statusSegment, command_byteCode);
-                    if (statusIsOk)
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return StatusIsOk(statusSegment, command_byteCode);
                 }
                 return false;
             }
@@ -532,15 +492,7 @@ namespace JaldeLor.BusProcesses
                 ImageSegment statusSegment = null;
                 if (StatusSegmentExist(helper, out statusSegment))
                 {
-                    bool statusIsBusy = StatusIsBusy(statusSegment, command_byteCode);
-                    if (statusIsBusy)
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return StatusIsBusy(statusSegment, command_byteCode);
                 }
                 return false;
             }
@@ -611,15 +563,7 @@ namespace JaldeLor.BusProcesses
                 ImageSegment statusSegment = null;
                 if (StatusSegmentExist(helper, out statusSegment))
                 {
-                    bool statusIsOk = StatusIsOk(statusSegment, command_byteCode);
-                    if (statusIsOk)
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return StatusIsOk(statusSegment, command_byteCode);
                 }
                 return false;
             }
@@ -629,15 +573,7 @@ namespace JaldeLor.BusProcesses
                 ImageSegment statusSegment = null;
                 if (StatusSegmentExist(helper, out statusSegment))
                 {
-                    bool statusIsBusy = StatusIsBusy(statusSegment, command_byteCode);
-                    if (statusIsBusy)
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return StatusIsBusy(statusSegment, command_byteCode);
                 }
                 return false;
             }
@@ -692,15 +628,7 @@ namespace JaldeLor.BusProcesses
                 ImageSegment statusSegment = null;
                 if (StatusSegmentExist(helper, out statusSegment))
                 {
-                    bool statusIsOk = StatusIsOk(statusSegment, command_byteCode);
-                    if (statusIsOk)
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return StatusIsOk(statusSegment, command_byteCode);
                 }
                 return false;
             }
@@ -755,15 +683,7 @@ namespace JaldeLor.BusProcesses
                 ImageSegment statusSegment = null;
                 if (StatusSegmentExist(helper, out statusSegment))
                 {
-                    bool statusIsOk = StatusIsOk(statusSegment, command_byteCode);
-                    if (statusIsOk)
-                    {
-                        return true;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return StatusIsOk(statusSegment, command_byteCode);
                 }
                 return false;
             }

@@ -263,7 +263,7 @@ namespace JaldeLor.FSMs
             // The upper limit is the start of the next step, except that the show and hide
             // substeps share one span from 10 up to the start of SAVE (95). For example,
             // UNLINK_ALLASSOCIATIONS runs from 2 to 10.
-            FSMsteps effFsmStep = (FSMsteps)(step + 1);
+            FSMsteps effFsmStep = step + 1;
             if ((fsmStep >= FSMsteps.SHOW_COMOBJECTS_INIT) && (fsmStep <= FSMsteps.HIDE_COMOBJECTS_LOOP))
             {
                 // Substeps of SHOW_COMOBJECTS_...

@@ -109,10 +109,10 @@ namespace JaldeLor.Model
                 // to 5.
                 in_bal.CopyTo(func_pars_byte_array, 0);
 
-                co.get_conversion().function.parByte0 = (byte)func_pars_byte_array[3];
-                co.get_conversion().function.parByte1 = (byte)func_pars_byte_array[2];
-                co.get_conversion().function.parByte2 = (byte)func_pars_byte_array[1];
-                co.get_conversion().function.parByte3 = (byte)func_pars_byte_array[0];
+                co.get_conversion().function.parByte0 = func_pars_byte_array[3];
+                co.get_conversion().function.parByte1 = func_pars_byte_array[2];
+                co.get_conversion().function.parByte2 = func_pars_byte_array[1];
+                co.get_conversion().function.parByte3 = func_pars_byte_array[0];
 
                 // otherTargets must be non-null here. Each other target gets the same value at its
                 // own offset. The recursive call passes false, so propagation goes only one level

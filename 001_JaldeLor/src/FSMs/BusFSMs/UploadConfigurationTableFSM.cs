@@ -222,7 +222,7 @@ namespace JaldeLor.FSMs.BusFSMs
             bool existResponse = BusProcesses.BusProcesses.ResponseSegmentExist(helper, out response);
             if (existResponse)
             {
-                byte copyBytes = (byte)response.Data[0];
+                byte copyBytes = response.Data[0];
                 for (int i = 0; i < copyBytes; i++)
                 {
                     if ((i + currOffset) < confTable.rows[currRow].dataBytes.Length)

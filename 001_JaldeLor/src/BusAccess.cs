@@ -489,7 +489,7 @@ namespace JaldeLor
                 return true;
             }
 
-            if (!write_intObj_command(dialog, 38)) return false;
+            if (!write_intObj_command(dialog, Constants.StartStopDiagnosisMode_cmd)) return false;
 
             byte[] parameters = new byte[10];
             if (start)
@@ -510,7 +510,7 @@ namespace JaldeLor
             {
                 byte command_status = 0;
                 read_intObj_status(dialog, ref command_status);
-                if (intObj_status_isOk(dialog, 38, command_status))
+                if (intObj_status_isOk(dialog, Constants.StartStopDiagnosisMode_cmd, command_status))
                 {
                     answerbool = true;
                     confirmation = true;

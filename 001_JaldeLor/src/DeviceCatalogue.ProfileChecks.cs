@@ -664,7 +664,7 @@ namespace JaldeLor
         /// </summary>
         public bool isRocker(configuration dialog, byte rorg, byte func, byte type)
         {
-            byte[] rorgs = { 0xF6 };
+            byte[] rorgs = { Constants.RPS };
             byte[] funcs = { 0x01, 0x02, 0x03 };
 
             for (int r = 0; r < rorgs.Length; r++)

@@ -116,7 +116,7 @@ namespace JaldeLor
             }
 
             //commando teachIn
-            if (!dialog.ba.write_intObj_command(dialog, 37))
+            if (!dialog.ba.write_intObj_command(dialog, Constants.WriteTeachIn_cmd))
             {
                 return false;
             }
@@ -142,7 +142,7 @@ namespace JaldeLor
                     byte intobj_status = 0;
                     //leer estado -> con repeticiones
                     dialog.ba.read_intObj_status(dialog, ref intobj_status);
-                    if (dialog.ba.intObj_status_isOk(dialog, 37, intobj_status))
+                    if (dialog.ba.intObj_status_isOk(dialog, Constants.WriteTeachIn_cmd, intobj_status))
                     {
                         status = true;
                         finished = true;
@@ -319,7 +319,7 @@ namespace JaldeLor
             }
 
             //comando aprendizaje
-            if (!dialog.ba.write_intObj_command(dialog, 36))
+            if (!dialog.ba.write_intObj_command(dialog, Constants.LearnGateway_cmd))
             {
                 return false;
             }
@@ -345,7 +345,7 @@ namespace JaldeLor
                 byte intobj_status = 0;
                 //leer estado -> con repeticiones
                 dialog.ba.read_intObj_status(dialog, ref intobj_status);
-                if (dialog.ba.intObj_status_isOk(dialog, 36, intobj_status))
+                if (dialog.ba.intObj_status_isOk(dialog, Constants.LearnGateway_cmd, intobj_status))
                 {
                     finished = true;
 
@@ -429,7 +429,7 @@ namespace JaldeLor
             }
 
             //comando desactivamos aprendizaje
-            if (!dialog.ba.write_intObj_command(dialog, 36))
+            if (!dialog.ba.write_intObj_command(dialog, Constants.LearnGateway_cmd))
             {
                 return false;
             }
@@ -667,7 +667,7 @@ namespace JaldeLor
                                         || (response[6] == 0X10 && (eep.func == 0X03))
                                         || (eep.func >= 0X04))
                                     {
-                                        for (int i = 0; i < 4; i++)
+                                        for (int i = 0; i < SettingChipID.BytesPerChipID; i++)
                                         {
                                             chipsIdList[freePos].Bytes[i] = response[i + id];
                                         }
@@ -699,7 +699,7 @@ namespace JaldeLor
                             {
                                 if (eep.rorg == Constants.ONE_BS)
                                 {
-                                    for (int i = 0; i < 4; i++)
+                                    for (int i = 0; i < SettingChipID.BytesPerChipID; i++)
                                     {
                                         chipsIdList[freePos].Bytes[i] = response[i + id];
                                     }
@@ -733,7 +733,7 @@ namespace JaldeLor
                                     Convert.ToInt32(eep.type) == littleType &&
                                     eep.rorg == Constants.FOUR_BS)
                                 {
-                                    for (int i = 0; i < 4; i++)
+                                    for (int i = 0; i < SettingChipID.BytesPerChipID; i++)
                                     {
                                         chipsIdList[freePos].Bytes[i] = response[i + id];
                                     }
@@ -782,7 +782,7 @@ namespace JaldeLor
             bool isChipRepeat = false;
             for (int i = 0; i < maxChips; i++)
             {
-                byte[] chipId = new byte[4];
+                byte[] chipId = new byte[SettingChipID.BytesPerChipID];
                 chipId[0] = response[id];
                 chipId[1] = response[id + 1];
                 chipId[2] = response[id + 2];
@@ -956,7 +956,7 @@ namespace JaldeLor
                         // With more than one slot, learning continues while any of the first five
                         // chip slots is still free, so chipIDs must hold at least five entries.
                         bool freeSlotLeft = false;
-                        for (int i = 0; i < 5; i++)
+                        for (int i = 0; i < Constants.CHIPIDS_PER_RX_CHANNEL; i++)
                         {
                             if (!eep.rxChannel_v2.chipIDs[i].Used)
                             {

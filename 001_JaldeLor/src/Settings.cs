@@ -976,7 +976,7 @@ namespace JaldeLor
         public Int16 get_available_COs()
         {
             Int16 used = this.get_used_COs();
-            Int16 availableCOs = (Int16)(253 - used);
+            Int16 availableCOs = (Int16)(Constants.CO_AMOUNT - used);
             return availableCOs;
         }
 
@@ -1023,7 +1023,7 @@ namespace JaldeLor
             {
                 if (co.isActive())
                 {
-                    if (realETSindex >= 253)
+                    if (realETSindex >= Constants.CO_AMOUNT)
                     {
                         maxIsReached = true;
                     }
@@ -1114,9 +1114,9 @@ namespace JaldeLor
             
             String returnString;
             // The limit of 15 includes the suffix, so only the name part is truncated.
-            if (sufix.Length + namePart.Length > 15)
+            if (sufix.Length + namePart.Length > Constants.deviceNameLength_max)
             {
-                returnString = namePart.Substring(0, 15 - sufix.Length);
+                returnString = namePart.Substring(0, Constants.deviceNameLength_max - sufix.Length);
                 returnString += sufix;
             }
             else

@@ -92,7 +92,7 @@ namespace JaldeLor
             // Each direction has channel indexes 0..31. With a start index of 30 and 3 channels,
             // 30 + 3 = 33 > 32, so the device is refused.
             if (numRxChannels > 0 &&
-                indexOfRxChannel + numRxChannels > 32)
+                indexOfRxChannel + numRxChannels > Constants.MAX_ENOtoKNX_CHANNELS)
             {
                 errorMsgForThisWriteInStdout = "There are not enough channels with direction \"EnOcean to KNX\" available!";
                 errorMsgForPopUp = "There are not enough channels available!";
@@ -100,7 +100,7 @@ namespace JaldeLor
                 addingEEPsSucceed = false;
             }
             else if (numTxChannels > 0 &&
-                indexOfTxChannel + numTxChannels > 32)
+                indexOfTxChannel + numTxChannels > Constants.MAX_KNXtoENO_CHANNELS)
             {
                 errorMsgForThisWriteInStdout = "There are not enough channels with direction \"KNX to EnOcean\" available!";
                 errorMsgForPopUp = "There are not enough channels available!";
@@ -511,7 +511,7 @@ namespace JaldeLor
                     // Only 0..252 are handed out. Once 253 is reached the counter stops growing,
                     // so every later active CO, in this and all later channels, is disabled with a
                     // pop-up.
-                    if (realETSindex >= 253) { maxIsReached = true; }
+                    if (realETSindex >= Constants.CO_AMOUNT) { maxIsReached = true; }
 
                     if (maxIsReached)
                     {
@@ -695,7 +695,7 @@ namespace JaldeLor
                 }
             }
             if (hasBidirectionalEep) return (byte) 1;
-            return (byte) 5;
+            return (byte) Constants.CHIPIDS_PER_RX_CHANNEL;
         }
     }
 }

@@ -1098,7 +1098,7 @@ namespace JaldeLor
                     /// </summary>
                     public static bool isTarget(SettingEEP_v2 eep, bool deviceIsMainlyEnoActive)
                     {
-                        if (eep.rorg == 0xF6)
+                        if (eep.rorg == Constants.RPS)
                         {
                             if (eep.func == 0x01 || eep.func == 0x02 || eep.func == 0x03)
                             {
@@ -1348,7 +1348,7 @@ namespace JaldeLor
                     /// </summary>
                     public static bool isTarget(SettingEEP_v2 eep, bool deviceIsMainlyEnoActive)
                     {
-                        if (eep.rorg == 0xF6)
+                        if (eep.rorg == Constants.RPS)
                         {
                             if (eep.func == 0x01 || eep.func == 0x02 || eep.func == 0x03)
                             {

@@ -725,7 +725,7 @@ namespace JaldeLor
                 DataGridViewRow row = chipsGrid.Rows[r];
                 row.Tag = idc;
                 // slots beyond the device's number of chip IDs are greyed out
-                for (int c = 1; c <= 5; c++)
+                for (int c = 1; c <= Constants.CHIPIDS_PER_RX_CHANNEL; c++)
                 {
                     if (c > idc.MaxNumChips) row.Cells[c].Style.BackColor = Color.DarkGray;
                 }

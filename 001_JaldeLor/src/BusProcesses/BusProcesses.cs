@@ -338,7 +338,7 @@ namespace JaldeLor.BusProcesses
         /// </summary>
         public class DiagnosisMode
         {
-            const byte command_byteCode = 0x26;
+            const byte command_byteCode = Constants.StartStopDiagnosisMode_cmd;
 
             public class Start
             {
@@ -440,7 +440,7 @@ namespace JaldeLor.BusProcesses
         /// </summary>
         public class WriteResource
         {
-            const byte command_byteCode = 0x22;
+            const byte command_byteCode = Constants.WriteResourceItem_cmd;
 
             public static void addWriteCommandProcedure(ImageHelper helper)
             {
@@ -530,7 +530,7 @@ namespace JaldeLor.BusProcesses
         /// </summary>
         public class ReadResource
         {
-            const byte command_byteCode = 0x23;
+            const byte command_byteCode = Constants.ReadResourceItem_cmd;
 
             public static void addWriteCommandProcedure(ImageHelper helper)
             {
@@ -605,7 +605,7 @@ namespace JaldeLor.BusProcesses
         /// </summary>
         public class ReadRuntimeInfo
         {
-            const byte command_byteCode = 0x27;
+            const byte command_byteCode = Constants.ReadRuntimeInfo_cmd;
 
             public static void addWriteCommandProcedure(ImageHelper helper)
             {
@@ -660,7 +660,7 @@ namespace JaldeLor.BusProcesses
         /// </summary>
         public class ReadRuntimeInfo2
         {
-            const byte command_byteCode = 0x28;
+            const byte command_byteCode = Constants.ReadRuntimeInfo2_cmd;
 
             public static void addWriteCommandProcedure(ImageHelper helper)
             {

@@ -242,7 +242,7 @@ namespace CalveRia
                      if (BusProcesses.ResponseSegmentExist(helper, out resp))
                      {
                         // Fixed at 10 bytes and zero-padded if the response is shorter.
-                        runtimeInfo_resp = new byte[10];
+                        runtimeInfo_resp = new byte[Constants.ResponsePropertyDataBytes];
 
                         for (int i = 0; (i < resp.DataSize) && (i < runtimeInfo_resp.Length); i++)
                         {
@@ -272,7 +272,7 @@ namespace CalveRia
 
                      if (BusProcesses.ResponseSegmentExist(helper, out resp))
                      {
-                        runtimeInfo2_resp = new byte[10];
+                        runtimeInfo2_resp = new byte[Constants.ResponsePropertyDataBytes];
 
                         for (int i = 0; (i < resp.DataSize) && (i < runtimeInfo2_resp.Length); i++)
                         {
@@ -325,13 +325,13 @@ namespace CalveRia
          bool frequency_ok = false;
 
          // Chip and base ID come from the first response and need all 10 bytes.
-         if (runtimeInfo_resp != null && runtimeInfo_resp.Length >= 10)
+         if (runtimeInfo_resp != null && runtimeInfo_resp.Length >= Constants.ResponsePropertyDataBytes)
          {
             chipID = chipID_createParameterInfo();
             baseID = baseID_createParameterInfo();
          }
 
-         if (runtimeInfo2_resp != null && runtimeInfo2_resp.Length >= 10)
+         if (runtimeInfo2_resp != null && runtimeInfo2_resp.Length >= Constants.ResponsePropertyDataBytes)
          {
             // The app-version row is tied to the second response, not the first.
             runtimeInfo_ok = true;

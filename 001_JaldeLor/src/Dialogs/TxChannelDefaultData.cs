@@ -388,7 +388,7 @@ namespace JaldeLor.Dialogs
                     // the offset. The shift then becomes 8 - offset - size. For example, offset 2
                     // and size 3 shift right by 3, so the field is bits 5..3 of data[3]. For any
                     // other rorg, offset 0 and size 8 shift by 24, which reads data[0].
-                    if ((txChannel.eep.rorg == 0xd5) || (txChannel.eep.rorg == 0xf6)) bitsToShift = 24;
+                    if ((txChannel.eep.rorg == Constants.ONE_BS) || (txChannel.eep.rorg == Constants.RPS)) bitsToShift = 24;
                     uint allBits = 0;
                     for (int i = 0; i < currTxChannelData.data.Length; i++)
                     {
@@ -418,7 +418,7 @@ namespace JaldeLor.Dialogs
                 public void setTargetVal(Int32 val)
                 {
                     int bitsToShift = 0;
-                    if ((txChannel.eep.rorg == 0xd5) || (txChannel.eep.rorg == 0xf6)) bitsToShift = 24;
+                    if ((txChannel.eep.rorg == Constants.ONE_BS) || (txChannel.eep.rorg == Constants.RPS)) bitsToShift = 24;
                     //primero pone en 0 (cero a la izqda) los bits a añadir
                     uint allBitsInverted = UInt32.MaxValue & (UInt32.MaxValue << (int)eepField.size);
                     uint leftBits = UInt32.MaxValue - allBitsInverted; //y luego los invierto para q queden a 0 a la dcha

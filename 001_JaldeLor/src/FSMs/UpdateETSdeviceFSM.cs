@@ -109,7 +109,7 @@ namespace JaldeLor.FSMs
                     // The loop hides an index before it tests the bound, so the last index hidden
                     // is 252. If hideIdx already starts at 253 or above, one index is still hidden
                     // before the step ends.
-                    if (hideIdx >= 253)
+                    if (hideIdx >= Constants.CO_AMOUNT)
                     {
                         fsmStep = FSMsteps.SAVE;
                     }
@@ -202,11 +202,11 @@ namespace JaldeLor.FSMs
             {
                 // Both phases scale against 253 indexes. For example, hideIdx 126 gives 49, and
                 // that figure is then fitted into the step's limits.
-                ret = (100 * coCount) / 253;
+                ret = (100 * coCount) / Constants.CO_AMOUNT;
             }
             else if ((fsmStep == FSMsteps.HIDE_COMOBJECTS_INIT) || (fsmStep == FSMsteps.HIDE_COMOBJECTS_LOOP))
             {
-                ret = (100 * hideIdx) / 253;
+                ret = (100 * hideIdx) / Constants.CO_AMOUNT;
             }
             else
             {

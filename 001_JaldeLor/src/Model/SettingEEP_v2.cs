@@ -435,7 +435,7 @@ namespace JaldeLor.Model
             short numOf_ENOtoKNX_channels = Constants.settings.get_ENOtoKNX_channels();
             if (directionKNXtoENO)
             {
-                if (numOf_KNXtoENO_channels >= 32)
+                if (numOf_KNXtoENO_channels >= Constants.MAX_KNXtoENO_CHANNELS)
                 {
                     dialog.show_PopUp_msg(JaldeLor.Properties.Resources.text89);
                     return null;
@@ -443,7 +443,7 @@ namespace JaldeLor.Model
             }
             else
             {
-                if (numOf_ENOtoKNX_channels >= 32)
+                if (numOf_ENOtoKNX_channels >= Constants.MAX_ENOtoKNX_CHANNELS)
                 {
                     dialog.show_PopUp_msg(JaldeLor.Properties.Resources.text88);
                     return null;

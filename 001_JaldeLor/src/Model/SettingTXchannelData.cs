@@ -21,10 +21,10 @@ namespace JaldeLor.Model
             }
 
             // Only EEP F6-10-00 gets status 0x20; every other EEP keeps status 0.
-            if (rorg.Equals(0xF6) && func.Equals(0x10) && type.Equals(0x00))
+            if (rorg.Equals(Constants.RPS) && func.Equals(0x10) && type.Equals(0x00))
             {
                 status = 0x20;
-            } //if (rorg.Equals(0xF6) && func.Equals(0x10) && type.Equals(0x00))
+            } //if (rorg.Equals(Constants.RPS) && func.Equals(0x10) && type.Equals(0x00))
         } //public SettingTXchannelData(byte rorg, byte func, byte type)
 
         public override bool Equals(Object obj)

@@ -300,15 +300,15 @@ namespace JaldeLor.FSMs.BusFSMs
                             rxChannel.chipIDs[chipIDi].Used = rxConfigTable_bin_inDevice.rxConfigRows[channelIndex].chipIDs[chipIDi].Used;
                             if (rxChannel.chipIDs[chipIDi].Used)
                             {
-                                if (chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes.Length < ((chipIDi * 4) + 4))
+                                if (chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes.Length < ((chipIDi * SettingChipID.BytesPerChipID) + SettingChipID.BytesPerChipID))
                                 {
                                 }
                                 else
                                 {
-                                    rxChannel.chipIDs[chipIDi].Bytes[0] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4)];
-                                    rxChannel.chipIDs[chipIDi].Bytes[1] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4) + 1];
-                                    rxChannel.chipIDs[chipIDi].Bytes[2] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4) + 2];
-                                    rxChannel.chipIDs[chipIDi].Bytes[3] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * 4) + 3];
+                                    rxChannel.chipIDs[chipIDi].Bytes[0] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * SettingChipID.BytesPerChipID)];
+                                    rxChannel.chipIDs[chipIDi].Bytes[1] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * SettingChipID.BytesPerChipID) + 1];
+                                    rxChannel.chipIDs[chipIDi].Bytes[2] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * SettingChipID.BytesPerChipID) + 2];
+                                    rxChannel.chipIDs[chipIDi].Bytes[3] = chipIDsTable_bin_inDevice.rows[channelIndex].dataBytes[(chipIDi * SettingChipID.BytesPerChipID) + 3];
                                    
                                 }
                             }

@@ -21,7 +21,7 @@ namespace JaldeLor.Model
             subGroups_v2 = new SortedList<int, SettingSubGroup_v2>();
         }
 
-        #region REFACTORING TO MULTILANGUAGE READINESS
+        #region TRANSLATED NAME
         public string get_name(string lang)
         {
             return this.name_MLT.get_translationText(lang);
@@ -35,7 +35,7 @@ namespace JaldeLor.Model
         }
         #endregion
 
-        #region REFACTORING TO MULTILANGUAGE READINESS
+        #region SUB-GROUPS
         public void addSubGroup_v2(SettingSubGroup_v2 subGroup_v2)
         {
             this.subGroups_v2.Add(subGroup_v2.Number, subGroup_v2);

@@ -14,7 +14,7 @@ namespace JaldeLor.FSMs.BusFSMs
     /// reads device info, checks it against the last flush, then reads the RX config and chip IDs
     /// tables.
     /// </summary>
-    public class UploadChipIDsFSM//changes in FSM or GUIorExeLink_v2 where comments start with ChangeiBoxBehaviour
+    public class UploadChipIDsFSM
     {
         enum FSMsteps { INI, STARTDIAGMODE_INIT, STARTDIAGMODE_FSM,
                         IMPORT_DEVICEINFO_INIT, IMPORT_DEVICEINFO_FSM, CHECK_TIMESTAMP, 
@@ -127,7 +127,7 @@ namespace JaldeLor.FSMs.BusFSMs
             BusProcesses.BusProcesses.declareProperties(helper);
             
             // Stops at once with an error on every call and never advances the steps.
-            if (isCalledByHawkPlugIn)//ChangeiBoxBehaviour
+            if (isCalledByHawkPlugIn)
             {
                 helper.AddProcedure(Procedure.CreateConnectProcedure());//avoid not exit after procedure
                 isOk = false; hasEnded = true;
@@ -338,7 +338,7 @@ namespace JaldeLor.FSMs.BusFSMs
                     hasEnded = true; break;
             }//end switch
 
-            if (isCalledByHawkPlugIn)//ChangeiBoxBehaviour
+            if (isCalledByHawkPlugIn)
                 helper.AddProcedure(Procedure.CreateDisconnectProcedure());
 
             if (!isCalledByHawkPlugIn)//when called by Hawk plugin, the procedure is executed by Hawk

@@ -531,8 +531,8 @@ namespace JaldeLor
                     else
                     {
                         int count = 0;
-                        // Polls the status up to five times with no delay between reads; a busy
-                        // status counts as a failed attempt like any other.
+                        // Polls the status up to five times, 100 ms apart so that a gateway busy
+                        // for a moment can finish.
                         while (!isFinished)
                         {
                             byte status = 0;
@@ -544,6 +544,7 @@ namespace JaldeLor
                             }
                             else
                             {
+                                System.Threading.Thread.Sleep(100);
                                 count++;
                                 if (count >= 5) 
                                 {

@@ -503,7 +503,7 @@ namespace JaldeLor
 
             if (!write_intObj_start(dialog)) return false;
 
-            // Polls up to 5 times back-to-back with no delay, and busy counts the same as not ok.
+            // Polls up to 5 times, 100 ms apart so that a gateway busy for a moment can finish.
             // A failed read leaves status 0, which never matches 38.
             int counter = 0;
             while (confirmation == false)
@@ -517,6 +517,7 @@ namespace JaldeLor
                 }
                 else 
                 {
+                    System.Threading.Thread.Sleep(100);
                     counter = counter + 1;
                     // After the fifth non-ok read, the timeout is logged and the call gives up
                     // with false.

@@ -161,6 +161,7 @@ namespace JaldeLor
                     }
                     else
                     {
+                        System.Threading.Thread.Sleep(100);
                         current++;
                         if (current >= numTries)
                         {

@@ -132,8 +132,8 @@ namespace JaldeLor
                 }
 
                 int counter = 0;
-                // Up to five status reads per round, back to back with no delay; the failure line
-                // reports the attempt count.
+                // Up to five status reads per round, 100 ms apart; the failure line reports the
+                // attempt count.
                 int counter_max = 5;
 
                 bool finished = false;
@@ -149,6 +149,7 @@ namespace JaldeLor
                     }
                     else
                     {
+                        System.Threading.Thread.Sleep(100);
                         counter++;
                         if (counter >= counter_max)
                         {

@@ -205,13 +205,13 @@ namespace JaldeLor
 
         private void button1_Click(object sender, EventArgs e)
         {
-            this.teachNum = 0;
+            this.teachNum = System.Convert.ToInt16(comboBox1.Text);
             this.Close();
         }
 
         private void button2_Click(object sender, EventArgs e)
         {
-            this.teachNum = System.Convert.ToInt16(comboBox1.Text);
+            this.teachNum = 0;
             this.Close();
         }
 

@@ -124,10 +124,18 @@ namespace Tests.JaldeLor
         }
 
         [Fact]
-        public void TeachInSendsTheChosenNumberOfTeachInTelegramsOfTheTxChannel()
+        public void TeachInSendsTheChosenNumberOfTeachInTelegramsOfTheTxChannelAndNoneWhenCancelled()
         {
             SettingDevice_v2 rocker = Session.AddDevice(VirtualRocker);
             Session.SelectChipsRow(rocker);
+            Windows.Answers["TeachInProcedureDialog"] = teachIn =>
+            {
+                All(teachIn).OfType<ComboBox>().Single().SelectedItem = "2";
+                teachIn.CancelButton.PerformClick();
+            };
+            Session.Click("Teach-in...");
+            Assert.Empty(Gateway.Radio.Sent);
+
             Windows.Answers["TeachInProcedureDialog"] = teachIn =>
             {
                 All(teachIn).OfType<ComboBox>().Single().SelectedItem = "2";
